@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SharedUI;
+using LetItGrow.SharedUI;
 using UnityEngine;
 
 namespace LetItGrow.UI

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LetItGrow.Farming;
-using SharedUI;
+using LetItGrow.SharedUI;
 using UnityEngine;
 
 namespace LetItGrow.UI

@@ -1,0 +1,40 @@
+// Stand-in for BepInEx's BaseUnityPlugin: the MonoBehaviour every plugin derives from, giving it
+// its metadata (Info), its log source (Logger) and its config file (Config).
+using System;
+using System.IO;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using UnityEngine;
+
+namespace BepInEx
+{
+    public abstract partial class BaseUnityPlugin : MonoBehaviour
+    {
+        public PluginInfo Info { get; }
+        public ManualLogSource Logger { get; }
+        public ConfigFile Config { get; }
+
+        /// <summary>
+        /// Runs when the component is added: reads the BepInPlugin attribute, opens the log source
+        /// under the plugin's name and the config file "&lt;ConfigPath&gt;/&lt;GUID&gt;.cfg" (read
+        /// now if it exists, written on the first Bind).
+        /// </summary>
+        protected BaseUnityPlugin()
+        {
+            BepInPlugin metadata = BepInPlugin.FromType(GetType());
+            if (metadata == null)
+            {
+                throw new InvalidOperationException("Plugin type " + GetType().FullName + " has no BepInPlugin attribute.");
+            }
+            Info = new PluginInfo
+            {
+                Metadata = metadata,
+                Instance = this,
+                TypeName = GetType().FullName,
+                Location = GetType().Assembly.Location
+            };
+            Logger = new ManualLogSource(metadata.Name);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false, metadata);
+        }
+    }
+}

@@ -1,0 +1,138 @@
+// Stand-in for UnityEngine.Renderer, MeshRenderer, SkinnedMeshRenderer and LineRenderer (Unity
+// engine): enabled flag, shared/instanced materials, per-renderer property block, bounds, shadows;
+// LineRenderer keeps its points, width, loop and colours.
+using System;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public partial class Renderer : Component
+    {
+        public bool m_enabled = true;
+        public Material[] m_materials = Array.Empty<Material>();
+        public ShadowCastingMode m_shadowCastingMode = ShadowCastingMode.On;
+        public bool m_receiveShadows = true;
+        public int m_sortingOrder;
+        [System.NonSerialized] internal MaterialPropertyBlock m_block;
+        internal bool m_instanced;
+
+        public bool enabled { get => m_enabled; set => m_enabled = value; }
+        public bool isVisible => m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy;
+        public ShadowCastingMode shadowCastingMode { get => m_shadowCastingMode; set => m_shadowCastingMode = value; }
+        public bool receiveShadows { get => m_receiveShadows; set => m_receiveShadows = value; }
+        public int sortingOrder { get => m_sortingOrder; set => m_sortingOrder = value; }
+
+        public Material sharedMaterial
+        {
+            get => m_materials.Length > 0 ? m_materials[0] : null;
+            set { if (m_materials.Length == 0) m_materials = new Material[1]; else m_materials = (Material[])m_materials.Clone(); m_materials[0] = value; m_instanced = false; }
+        }
+        public Material[] sharedMaterials { get => (Material[])m_materials.Clone(); set { m_materials = value != null ? (Material[])value.Clone() : Array.Empty<Material>(); m_instanced = false; } }
+
+        /// <summary>The renderer's own copies of its materials (made on first access, as Unity does).</summary>
+        public Material[] materials
+        {
+            get { Instance(); return (Material[])m_materials.Clone(); }
+            set { m_materials = value != null ? (Material[])value.Clone() : Array.Empty<Material>(); m_instanced = true; }
+        }
+        public Material material
+        {
+            get { Instance(); return m_materials.Length > 0 ? m_materials[0] : null; }
+            set { sharedMaterial = value; m_instanced = true; }
+        }
+        private void Instance()
+        {
+            if (m_instanced) return;
+            m_materials = (Material[])m_materials.Clone();
+            for (int i = 0; i < m_materials.Length; i++)
+                if (m_materials[i] != null) m_materials[i] = new Material(m_materials[i]) { name = m_materials[i].name + " (Instance)" };
+            m_instanced = true;
+        }
+
+        public bool HasPropertyBlock() => m_block != null && !m_block.isEmpty;
+        public void GetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (m_block != null) properties.CopyFrom(m_block); else properties.Clear();
+        }
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (properties == null) { m_block = null; return; }
+            m_block ??= new MaterialPropertyBlock();
+            m_block.CopyFrom(properties);
+        }
+
+        public virtual Bounds bounds
+        {
+            get
+            {
+                var mf = m_gameObject?.GetComponent<MeshFilter>();
+                var mesh = mf != null ? mf.sharedMesh : null;
+                if (mesh == null) return new Bounds(transform.position, Vector3.zero);
+                var b = mesh.bounds;
+                return new Bounds(transform.TransformPoint(b.center), Vector3.Scale(b.size, transform.lossyScale));
+            }
+        }
+    }
+
+    public partial class MeshRenderer : Renderer { }
+
+    public partial class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh m_sharedMesh;
+        public Mesh sharedMesh { get => m_sharedMesh; set => m_sharedMesh = value; }
+        public override Bounds bounds => m_sharedMesh == null ? new Bounds(transform.position, Vector3.zero)
+            : new Bounds(transform.TransformPoint(m_sharedMesh.bounds.center), Vector3.Scale(m_sharedMesh.bounds.size, transform.lossyScale));
+    }
+
+    public partial class LineRenderer : Renderer
+    {
+        public Vector3[] m_positions = Array.Empty<Vector3>();
+        public bool m_useWorldSpace = true;
+        public bool m_loop;
+        public float m_startWidth = 1f, m_endWidth = 1f, m_widthMultiplier = 1f;
+        public Color m_startColor = Color.white, m_endColor = Color.white;
+
+        public bool useWorldSpace { get => m_useWorldSpace; set => m_useWorldSpace = value; }
+        public bool loop { get => m_loop; set => m_loop = value; }
+        public float widthMultiplier { get => m_widthMultiplier; set => m_widthMultiplier = value; }
+        public float startWidth { get => m_startWidth; set => m_startWidth = value; }
+        public float endWidth { get => m_endWidth; set => m_endWidth = value; }
+        public Color startColor { get => m_startColor; set => m_startColor = value; }
+        public Color endColor { get => m_endColor; set => m_endColor = value; }
+        public int positionCount
+        {
+            get => m_positions.Length;
+            set { var a = new Vector3[Math.Max(0, value)]; Array.Copy(m_positions, a, Math.Min(a.Length, m_positions.Length)); m_positions = a; }
+        }
+        public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
+        public Vector3 GetPosition(int index) => m_positions[index];
+        public void SetPositions(Vector3[] positions)
+        {
+            for (int i = 0; i < positions.Length && i < m_positions.Length; i++) m_positions[i] = positions[i];
+        }
+        public int GetPositions(Vector3[] positions)
+        {
+            int n = Math.Min(positions.Length, m_positions.Length);
+            Array.Copy(m_positions, positions, n);
+            return n;
+        }
+        /// <summary>The points in world space (converted from local when useWorldSpace is off).</summary>
+        public Vector3[] WorldPoints()
+        {
+            var a = (Vector3[])m_positions.Clone();
+            if (!m_useWorldSpace) for (int i = 0; i < a.Length; i++) a[i] = transform.TransformPoint(a[i]);
+            return a;
+        }
+        public override Bounds bounds
+        {
+            get
+            {
+                var pts = WorldPoints();
+                if (pts.Length == 0) return new Bounds(transform.position, Vector3.zero);
+                var b = new Bounds(pts[0], Vector3.zero);
+                foreach (var p in pts) b.Encapsulate(p);
+                return b;
+            }
+        }
+    }
+}

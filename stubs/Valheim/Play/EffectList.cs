@@ -1,0 +1,136 @@
+// Stand-in for Valheim's EffectList, TimedDestruction and ZSyncAnimation (game assembly): visual
+// and sound effects spawned at a point, an object that removes itself after a timeout, and the
+// animator front a character's tools trigger.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+[Serializable]
+public partial class EffectList
+{
+    [Serializable]
+    public partial class EffectData
+    {
+        public GameObject m_prefab;
+        public bool m_enabled = true;
+        public int m_variant = -1;
+        public bool m_attach;
+        public bool m_inheritParentRotation;
+        public bool m_inheritParentScale;
+        public bool m_randomRotation;
+        public bool m_scale;
+    }
+
+    public EffectData[] m_effectPrefabs = new EffectData[0];
+
+    public bool HasEffects()
+    {
+        foreach (EffectData effect in m_effectPrefabs)
+        {
+            if (effect != null && effect.m_enabled && effect.m_prefab != null)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    // Instantiates every enabled effect at the point; the source is who caused it.
+    public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1, ZDOID source = default(ZDOID))
+    {
+        List<GameObject> created = new List<GameObject>();
+        foreach (EffectData effect in m_effectPrefabs)
+        {
+            if (effect == null || !effect.m_enabled || effect.m_prefab == null)
+            {
+                continue;
+            }
+            if (variant >= 0 && effect.m_variant >= 0 && variant != effect.m_variant)
+            {
+                continue;
+            }
+            Quaternion rot = effect.m_randomRotation ? Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f) : baseRot;
+            GameObject go = UnityEngine.Object.Instantiate(effect.m_prefab, basePos, rot);
+            if (effect.m_scale)
+            {
+                go.transform.localScale = effect.m_prefab.transform.localScale * scale;
+            }
+            if (effect.m_attach && baseParent != null)
+            {
+                go.transform.SetParent(baseParent, true);
+            }
+            TimedDestruction timed = go.GetComponent<TimedDestruction>();
+            if (timed != null)
+            {
+                timed.m_source = source;
+            }
+            created.Add(go);
+        }
+        return created.ToArray();
+    }
+}
+
+public partial class TimedDestruction : MonoBehaviour
+{
+    public float m_timeout = 1f;
+    public bool m_triggerOnAwake = true;
+    public ZDOID m_source = ZDOID.None;
+
+    public void Awake()
+    {
+        if (m_triggerOnAwake)
+        {
+            Trigger();
+        }
+    }
+
+    public void Trigger()
+    {
+        Invoke("DestroyAfterTimeout", m_timeout);
+    }
+
+    public void DestroyAfterTimeout()
+    {
+        ZNetView nview = GetComponent<ZNetView>();
+        if (nview != null && nview.IsValid() && ZNetScene.instance != null)
+        {
+            ZNetScene.instance.Destroy(gameObject);
+        }
+        else
+        {
+            UnityEngine.Object.Destroy(gameObject);
+        }
+    }
+}
+
+public partial class ZSyncAnimation : MonoBehaviour
+{
+    public Dictionary<string, int> m_triggerCounts = new Dictionary<string, int>();
+    public Dictionary<string, bool> m_bools = new Dictionary<string, bool>();
+    public string m_lastTrigger = "";
+
+    public void Awake()
+    {
+        // Fresh state per instance; a clone would otherwise share its prefab's tables.
+        m_triggerCounts = new Dictionary<string, int>();
+        m_bools = new Dictionary<string, bool>();
+    }
+
+    public void SetTrigger(string name)
+    {
+        if (string.IsNullOrEmpty(name))
+        {
+            return;
+        }
+        m_lastTrigger = name;
+        m_triggerCounts.TryGetValue(name, out int count);
+        m_triggerCounts[name] = count + 1;
+    }
+
+    public void SetBool(string name, bool value)
+    {
+        m_bools[name] = value;
+    }
+
+    public bool GetBool(string name) => m_bools.TryGetValue(name, out bool value) && value;
+}

@@ -1,0 +1,285 @@
+// Stand-in for Valheim's ItemDrop (game assembly): an item lying in the world, its per-instance
+// ItemData and the SharedData every copy of one item type shares; DropItem and pick-up.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
+{
+    public static readonly List<ItemDrop> s_instances = new List<ItemDrop>();
+
+    // ZDO keys of a dropped item's own state.
+    public static readonly int s_stackKey = "stack".GetStableHashCode();
+    public static readonly int s_durabilityKey = "durability".GetStableHashCode();
+    public static readonly int s_qualityKey = "quality".GetStableHashCode();
+
+    public ItemData m_itemData = new ItemData();
+    public ZNetView m_nview;
+    public bool m_autoPickup = true;
+
+    public void Awake()
+    {
+        m_nview = GetComponent<ZNetView>();
+        // Every copy of an item type shares the prefab's SharedData, as in the game.
+        GameObject prefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(Utils.GetPrefabName(gameObject)) : null;
+        if (prefab != null)
+        {
+            m_itemData.m_dropPrefab = prefab;
+            ItemDrop prefabDrop = prefab.GetComponent<ItemDrop>();
+            if (prefabDrop != null && prefabDrop != this && prefabDrop.m_itemData.m_shared != null)
+            {
+                m_itemData.m_shared = prefabDrop.m_itemData.m_shared;
+            }
+        }
+        if (m_itemData.m_durability <= 0f && m_itemData.m_shared != null)
+        {
+            m_itemData.m_durability = m_itemData.m_shared.m_maxDurability;
+        }
+        s_instances.Add(this);
+        if (m_nview == null || !m_nview.IsValid())
+        {
+            return;
+        }
+        Load();
+    }
+
+    public void OnDestroy()
+    {
+        s_instances.Remove(this);
+    }
+
+    // Reads stack, durability and quality from the ZDO; a new drop writes its own state there.
+    public void Load()
+    {
+        ZDO zdo = m_nview.GetZDO();
+        int stack = zdo.GetInt(s_stackKey, 0);
+        if (stack <= 0)
+        {
+            Save();
+            return;
+        }
+        m_itemData.m_stack = stack;
+        m_itemData.m_durability = zdo.GetFloat(s_durabilityKey, m_itemData.m_durability);
+        m_itemData.m_quality = zdo.GetInt(s_qualityKey, m_itemData.m_quality);
+    }
+
+    public void Save()
+    {
+        if (m_nview == null || !m_nview.IsValid())
+        {
+            return;
+        }
+        ZDO zdo = m_nview.GetZDO();
+        zdo.Set(s_stackKey, m_itemData.m_stack);
+        zdo.Set(s_durabilityKey, m_itemData.m_durability);
+        zdo.Set(s_qualityKey, m_itemData.m_quality);
+    }
+
+    public void SetStack(int stack)
+    {
+        m_itemData.m_stack = Mathf.Clamp(stack, 1, Mathf.Max(1, m_itemData.m_shared.m_maxStackSize));
+        Save();
+    }
+
+    // Called for a drop spawned by game code: stores its state in its fresh ZDO.
+    public static void OnCreateNew(ItemDrop item)
+    {
+        if (item != null)
+        {
+            item.Save();
+        }
+    }
+
+    public static void OnCreateNew(GameObject go)
+    {
+        OnCreateNew(go != null ? go.GetComponent<ItemDrop>() : null);
+    }
+
+    // Puts a copy of the item into the world at a position.
+    public static ItemDrop DropItem(ItemData item, int amount, Vector3 position, Quaternion rotation)
+    {
+        if (item == null || item.m_dropPrefab == null)
+        {
+            return null;
+        }
+        GameObject go = UnityEngine.Object.Instantiate(item.m_dropPrefab, position, rotation);
+        ItemDrop drop = go.GetComponent<ItemDrop>();
+        if (drop == null)
+        {
+            return null;
+        }
+        drop.m_itemData = item.Clone();
+        drop.m_itemData.m_dropPrefab = item.m_dropPrefab;
+        drop.m_itemData.m_equipped = false;
+        if (amount > 0)
+        {
+            drop.m_itemData.m_stack = amount;
+        }
+        drop.Save();
+        return drop;
+    }
+
+    public bool CanPickup()
+    {
+        return m_nview == null || !m_nview.IsValid() || !m_nview.GetZDO().GetBool("pickedUp".GetStableHashCode(), false);
+    }
+
+    // Moves the item into the humanoid's inventory and removes it from the world.
+    public bool Pickup(Humanoid character)
+    {
+        if (character == null || !CanPickup())
+        {
+            return false;
+        }
+        Inventory inventory = character.GetInventory();
+        if (!inventory.CanAddItem(m_itemData, -1))
+        {
+            character.Message(MessageHud.MessageType.Center, "$msg_noroom", 0, null, false);
+            return false;
+        }
+        ItemData copy = m_itemData.Clone();
+        copy.m_dropPrefab = m_itemData.m_dropPrefab;
+        inventory.AddItem(copy);
+        character.Message(MessageHud.MessageType.TopLeft, "$msg_added " + m_itemData.m_shared.m_name, m_itemData.m_stack, m_itemData.GetIcon(), false);
+        if (m_nview != null && m_nview.IsValid())
+        {
+            m_nview.ClaimOwnership();
+            ZNetScene.instance.Destroy(gameObject);
+        }
+        else
+        {
+            UnityEngine.Object.Destroy(gameObject);
+        }
+        return true;
+    }
+
+    public bool Interact(Humanoid user, bool hold, bool alt)
+    {
+        if (hold)
+        {
+            return false;
+        }
+        return Pickup(user);
+    }
+
+    public bool UseItem(Humanoid user, ItemData item)
+    {
+        return false;
+    }
+
+    public string GetHoverText()
+    {
+        string text = m_itemData.m_shared.m_name + (m_itemData.m_stack > 1 ? " x" + m_itemData.m_stack : "");
+        return Localization.instance.Localize(text + "\n[<color=yellow><b>$KEY_Use</b></color>] $inventory_pickup");
+    }
+
+    public string GetHoverName()
+    {
+        return m_itemData.m_shared.m_name;
+    }
+
+    [Serializable]
+    public partial class ItemData
+    {
+        public enum ItemType
+        {
+            None = 0,
+            Material = 1,
+            Consumable = 2,
+            OneHandedWeapon = 3,
+            Bow = 4,
+            Shield = 5,
+            Helmet = 6,
+            Chest = 7,
+            Ammo = 9,
+            Customization = 10,
+            Legs = 11,
+            Hands = 12,
+            Trophy = 13,
+            TwoHandedWeapon = 14,
+            Torch = 15,
+            Misc = 16,
+            Shoulder = 17,
+            Utility = 18,
+            Tool = 19,
+        }
+
+        public int m_stack = 1;
+        public float m_durability = 100f;
+        public int m_quality = 1;
+        public int m_variant;
+        public int m_worldLevel;
+        public Vector2i m_gridPos;
+        public bool m_equipped;
+        public SharedData m_shared = new SharedData();
+        [NonSerialized]
+        public GameObject m_dropPrefab;
+
+        // A copy for another slot or drop; the SharedData stays shared.
+        public ItemData Clone()
+        {
+            ItemData copy = (ItemData)MemberwiseClone();
+            copy.m_shared = m_shared;
+            copy.m_dropPrefab = m_dropPrefab;
+            return copy;
+        }
+
+        public Sprite GetIcon()
+        {
+            Sprite[] icons = m_shared.m_icons;
+            if (icons == null || icons.Length == 0)
+            {
+                return null;
+            }
+            return icons[Mathf.Clamp(m_variant, 0, icons.Length - 1)];
+        }
+
+        public float GetMaxDurability()
+        {
+            return m_shared.m_maxDurability + Mathf.Max(0, m_quality - 1) * m_shared.m_durabilityPerLevel;
+        }
+
+        public bool IsEquipable()
+        {
+            return m_shared.m_itemType == ItemType.Tool || m_shared.m_itemType == ItemType.OneHandedWeapon
+                || m_shared.m_itemType == ItemType.TwoHandedWeapon || m_shared.m_itemType == ItemType.Torch;
+        }
+
+        public override string ToString()
+        {
+            return m_shared.m_name + " x" + m_stack;
+        }
+    }
+
+    [Serializable]
+    public partial class SharedData
+    {
+        public string m_name = "";
+        public string m_description = "";
+        public ItemData.ItemType m_itemType = ItemData.ItemType.Material;
+        public Sprite[] m_icons = new Sprite[0];
+        public int m_maxStackSize = 1;
+        public int m_maxQuality = 1;
+        public float m_weight = 1f;
+        public int m_value;
+        public bool m_teleportable = true;
+        public bool m_useDurability;
+        public float m_maxDurability = 100f;
+        public float m_durabilityPerLevel = 50f;
+        public float m_useDurabilityDrain = 1f;
+        public bool m_canBeReparied = true;
+        public float m_food;
+        public float m_foodStamina;
+        public float m_foodBurnTime;
+        public PieceTable m_buildPieces;
+        public Attack m_attack = new Attack();
+    }
+}
+
+// Stand-in for Valheim's Attack (game assembly): the cost and animation of a tool's swing.
+[Serializable]
+public partial class Attack
+{
+    public string m_attackAnimation = "";
+    public float m_attackStamina = 20f;
+}
