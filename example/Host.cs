@@ -172,8 +172,7 @@ namespace Example
                 case "remove": Me.HostRemove(); break;
                 case "use": Me.HostUse(w.Length > 1 && w[1] == "alt"); break;
                 case "close":
-                    InventoryGui.instance?.Hide();
-                    Menu.instance?.Hide();
+                    GameUi.CloseAll();
                     break;
                 case "put":
                 case "take":

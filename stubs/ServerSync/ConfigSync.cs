@@ -2,8 +2,9 @@
 // server's. The server sends its synchronized values to a peer that joins (host hook
 // OnPeerJoined, called by ZNet when a peer is added) and to every peer when one of them changes;
 // a client applying a received package sets the synchronized entries' values without writing
-// its file, leaves local-only entries alone, and while the locking entry is on a non-admin's own
-// change to a synchronized entry is put back to the server's value.
+// its file (a later save of the file keeps the client's own values in it), leaves local-only
+// entries alone, and while the locking entry is on a non-admin's own change to a synchronized
+// entry is put back to the server's value.
 //
 // Routed RPC "<Name> ConfigSync" carries one ZPackage:
 //   string currentVersion, string minimumRequiredVersion, bool receiverIsAdmin,
@@ -11,6 +12,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 
@@ -27,6 +29,7 @@ namespace ServerSync
         public readonly VersionCheck VersionCheck;
 
         private readonly List<OwnConfigEntryBase> _entries = new List<OwnConfigEntryBase>();
+        private readonly List<ConfigFile> _files = new List<ConfigFile>();
         private OwnConfigEntryBase _lockingEntry;
         private bool _applying;
         private bool _adminOnServer;
@@ -101,6 +104,12 @@ namespace ServerSync
             var synced = new SyncedConfigEntry<T>(configEntry);
             _entries.Add(synced);
             configEntry.SettingChanged += (_, _) => OnEntryChanged(synced);
+            ConfigFile file = configEntry.ConfigFile;
+            if (file != null && !_files.Contains(file))
+            {
+                _files.Add(file);
+                file.SettingChanged += (_, _) => KeepLocalValuesInFile(file);
+            }
             return synced;
         }
 
@@ -146,9 +155,11 @@ namespace ServerSync
             if (!IsSourceOfTruth)
             {
                 // A client's own change: the lock puts a non-admin back on the server's value.
+                // The attempted value becomes the client's own (file) value, restored on leaving.
                 if (IsLocked && !IsAdmin && entry.ServerSerializedValue != null
                     && entry.BaseConfig.GetSerializedValue() != entry.ServerSerializedValue)
                 {
+                    entry.LocalSerializedValue = entry.BaseConfig.GetSerializedValue();
                     SetWithoutSaving(entry, entry.ServerSerializedValue);
                 }
                 return;
@@ -303,6 +314,57 @@ namespace ServerSync
             IsSourceOfTruth = true;
             _adminOnServer = false;
             VersionCheck.Reset();
+        }
+
+        /// <summary>
+        /// After the file was saved on a client, puts the client's own values back into it for
+        /// every entry that currently holds a server value, so the file never keeps the server's.
+        /// </summary>
+        private void KeepLocalValuesInFile(ConfigFile file)
+        {
+            if (IsSourceOfTruth || _applying || !File.Exists(file.ConfigFilePath))
+            {
+                return;
+            }
+            var local = new Dictionary<ConfigDefinition, string>();
+            foreach (OwnConfigEntryBase entry in _entries)
+            {
+                if (entry.BaseConfig.ConfigFile == file && entry.LocalSerializedValue != null && entry.ServerSerializedValue != null)
+                {
+                    local[entry.BaseConfig.Definition] = entry.LocalSerializedValue;
+                }
+            }
+            if (local.Count == 0)
+            {
+                return;
+            }
+            string[] lines = File.ReadAllLines(file.ConfigFilePath);
+            string section = "";
+            bool changed = false;
+            for (int i = 0; i < lines.Length; i++)
+            {
+                string line = lines[i].Trim();
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                {
+                    section = line.Substring(1, line.Length - 2).Trim();
+                    continue;
+                }
+                int split = line.IndexOf('=');
+                if (line.StartsWith("#") || split < 0)
+                {
+                    continue;
+                }
+                string key = line.Substring(0, split).Trim();
+                if (local.TryGetValue(new ConfigDefinition(section, key), out string value))
+                {
+                    lines[i] = key + " = " + value;
+                    changed = true;
+                }
+            }
+            if (changed)
+            {
+                File.WriteAllText(file.ConfigFilePath, string.Join("\n", lines) + "\n");
+            }
         }
 
         private void SetWithoutSaving(OwnConfigEntryBase entry, string serialized)

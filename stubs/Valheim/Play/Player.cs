@@ -63,7 +63,6 @@ public partial class Player : Humanoid
     public GameObject m_hovering;
     public Character m_hoveringCreature;
 
-
     public override void Awake()
     {
         base.Awake();
@@ -109,6 +108,7 @@ public partial class Player : Humanoid
                 zdo.Set(ZDOVars.s_playerID, id);
             }
             m_playerID = id;
+            zdo.Set(ZDOVars.s_playerName, m_playerName);
         }
         GameUi.EnsureCreated();
         if (GameCamera.instance != null)
@@ -155,7 +155,7 @@ public partial class Player : Humanoid
         return !chat && !Console.IsVisible() && !InventoryGui.IsVisible() && !Menu.IsVisible() && !TextInput.IsVisible();
     }
 
-    // ---- Stamina ----
+    // ---- Tool costs ----
 
     // What a build or remove swing of the held tool costs.
     public float GetBuildStamina()

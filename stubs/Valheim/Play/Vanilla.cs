@@ -193,44 +193,6 @@ public static partial class Vanilla
         return all;
     }
 
-    // Host hook (--modded-pickable NAME): registers a regrowing berry bush NAME with its own food
-    // item NAME_Fruit in ObjectDB and ZNetScene, as another mod would after the scene's Awake.
-    public static GameObject RegisterModdedPickable(string name)
-    {
-        if (ZNetScene.instance == null || ObjectDB.instance == null || string.IsNullOrEmpty(name))
-        {
-            return null;
-        }
-        GameObject existing = ZNetScene.instance.GetPrefab(name);
-        if (existing != null)
-        {
-            return existing;
-        }
-        if (s_moddedHolder == null)
-        {
-            s_moddedHolder = new GameObject("_ModdedPrefabs");
-            s_moddedHolder.SetActive(false);
-            Object.DontDestroyOnLoad(s_moddedHolder);
-        }
-        if (s_plantMaterial == null)
-        {
-            s_plantMaterial = MakeMaterial("plant", "Custom/Vegetation");
-        }
-        string token = "item_" + name.ToLowerInvariant() + "_fruit";
-        Localization.instance.AddWord(token, name + " fruit");
-        GameObject item = Item(s_moddedHolder.transform, name + "_Fruit", "$" + token, ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f);
-        GameObject bush = Bush(s_moddedHolder.transform, name, item.name, 300f, null);
-        ObjectDB.instance.m_items.Add(item);
-        foreach (GameObject prefab in new[] { item, bush })
-        {
-            ZNetScene.instance.m_prefabs.Add(prefab);
-            ZNetScene.instance.m_namedPrefabs[prefab.name.GetStableHashCode()] = prefab;
-        }
-        return bush;
-    }
-
-    private static GameObject s_moddedHolder;
-
     // The game's console on the given object (its Awake registers the console commands).
     public static Console CreateConsole(GameObject root)
     {
