@@ -234,7 +234,7 @@ public partial class Localization
     public static readonly Dictionary<string, string> EnglishWords = new Dictionary<string, string>
     {
         { "KEY_Use", "E" },
-        { "KEY_AltPlace", "Alt" },
+        { "KEY_AltPlace", "Left Alt" },
         { "KEY_Remove", "MMB" },
         { "KEY_Attack", "LMB" },
         { "hud_remove", "Remove" },
