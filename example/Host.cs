@@ -141,6 +141,9 @@ namespace Example
                 case "objects":
                     Objects(F(w[1]));
                     return;
+                case "ghosts":
+                    Ghosts(F(w[1]));
+                    return;
                 default:
                     PlayerCommand(w, rest);
                     break;
@@ -277,6 +280,23 @@ namespace Example
                     state = zdo.GetBool(ZDOVars.s_picked) ? " picked" : " ready";
                 }
                 _print(string.Format(CultureInfo.InvariantCulture, "[object] {0} ({1:0.0}, {2:0.0}){3}", prefab.name, p.x, p.z, state));
+            }
+        }
+
+        // `ghosts R`: the look-alikes drawn in the world without a ZDO (placement ghosts and previews)
+        // within R m, with the tint set on their renderers.
+        private void Ghosts(float radius)
+        {
+            Vector3 centre = Me != null ? Me.transform.position : Vector3.zero;
+            var block = new MaterialPropertyBlock();
+            foreach (var root in UnityEngine.Object.FindObjectsOfType<Renderer>().GroupBy(r => r.transform.root.gameObject)
+                         .Where(g => g.Key.GetComponent<ZNetView>() == null && Vector3.Distance(g.Key.transform.position, centre) <= radius))
+            {
+                root.First().GetPropertyBlock(block);
+                Color c = block.GetColor("_Color");
+                string tint = !block.HasProperty("_Color") ? "" : c.g > c.r && c.g > c.b ? " green" : c.r > c.g && c.r > c.b ? " red" : " other";
+                Vector3 p = root.Key.transform.position;
+                _print(string.Format(CultureInfo.InvariantCulture, "[ghost] {0} ({1:0.0}, {2:0.0}){3}", root.Key.name, p.x, p.z, tint));
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Input (Unity engine): keyboard, mouse buttons, wheel and mouse position.
 // Host hooks (take effect at the start of the next EngineLoop.Frame):
-//   Input.PressKey(KeyCode)  - down that frame (GetKeyDown and GetKey true), GetKeyUp the frame after
+//   Input.PressKey(KeyCode)  - down that frame (GetKeyDown and GetKey true), GetKeyUp the frame after;
+//     pressed again the next frame, it is a new press (down and up that frame)
 //   Input.HoldKey(KeyCode) / Input.ReleaseKey(KeyCode) - keep a key held over several frames
 //   Input.PressMouse(int button) - mouse button 0/1/2 clicked for one frame (also KeyCode.Mouse0..)
 //   Input.Scroll(float delta) - mouse wheel delta for one frame (mouseScrollDelta.y, "Mouse ScrollWheel")
@@ -38,7 +39,12 @@ namespace UnityEngine
             s_down.Clear();
             s_held.Clear();
             s_up.Clear();
-            foreach (var k in s_queued) if (!prev.Contains(k)) s_down.Add(k);
+            foreach (var k in s_queued)
+            {
+                if (!prev.Contains(k)) s_down.Add(k);
+                // Pressed again right after a one-frame press: released and pressed between frames.
+                else if (!s_holding.Contains(k)) { s_down.Add(k); s_up.Add(k); }
+            }
             s_held.UnionWith(s_queued);
             s_held.UnionWith(s_holding);
             foreach (var k in prev) if (!s_held.Contains(k)) s_up.Add(k);
