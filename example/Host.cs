@@ -250,6 +250,15 @@ namespace Example
             {
                 _print("[screen] (no panel open)");
             }
+            // Loops drawn on the ground (the Scarecrow's area ring): centre, reach and first point.
+            foreach (LineRenderer line in UnityEngine.Object.FindObjectsOfType<LineRenderer>().Where(l => l.loop && l.isVisible && l.positionCount > 0))
+            {
+                Vector3 c = line.m_positions.Aggregate(Vector3.zero, (a, p) => a + p) / line.positionCount;
+                var reach = line.m_positions.Select(p => Vector2.Distance(new Vector2(p.x, p.z), new Vector2(c.x, c.z))).ToList();
+                _print(string.Format(CultureInfo.InvariantCulture, "[ring] {0} points around ({1:0.0}, {2:0.0}), {3:0.0} to {4:0.0} m out, first at ({5:0.0}, {6:0.0})",
+                    line.positionCount, c.x, c.z, reach.Min(), reach.Max(), line.m_positions[0].x, line.m_positions[0].z));
+            }
+            _print("[screen] cursor " + (Cursor.lockState == CursorLockMode.None && Cursor.visible ? "free" : "locked"));
         }
 
         private void Objects(float radius)
