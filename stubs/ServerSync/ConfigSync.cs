@@ -34,6 +34,9 @@ namespace ServerSync
         private bool _applying;
         private bool _adminOnServer;
 
+        /// <summary>Host/test hook: the bytes of the last package sent to each peer, as that client receives them.</summary>
+        public readonly Dictionary<long, byte[]> LastSentTo = new Dictionary<long, byte[]>();
+
         public ConfigSync(string name)
         {
             Name = name;
@@ -234,6 +237,7 @@ namespace ServerSync
                 package.Write(entry.BaseConfig.Definition.Key);
                 package.Write(entry.BaseConfig.GetSerializedValue());
             }
+            LastSentTo[peerUid] = package.GetArray();
             ZRoutedRpc.instance.InvokeRoutedRPC(peerUid, RpcName, package);
         }
 

@@ -1,0 +1,83 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace LetItGrow.Tests
+{
+    // J4, J5, J6: crops planted around (200, 200) in the Meadows, each test on its own patch.
+    [Collection("world")]
+    public class GrowingTests
+    {
+        private readonly WorldFixture _world;
+
+        public GrowingTests(WorldFixture world) => _world = world;
+
+        [Fact]
+        public void ACarrotIsReadyAfterItsGrowTimeDividedByTheMultiplier()
+        {
+            _world.Run("at 200 212", "wait 1", "equip Cultivator", "cultivate 200 215 2", "give CarrotSeeds 2", "select sapling_carrot",
+                "look 199 215", "place");
+            try
+            {
+                // Carrots take 4000-5000 s; at the default 18 that is 222-278 s.
+                Assert.Contains("[object] sapling_carrot (199.0, 215.0)", _world.Run("wait 215", "objects 5"));
+                Assert.Contains("[object] Pickable_Carrot (199.0, 215.0) ready", _world.Run("wait 75", "objects 5"));
+
+                string vanilla = _world.Run("config Growth Speed Multiplier = 1", "look 201 215", "place", "hover");
+                Assert.Matches(@"Ready in 1h [0-9]+m", vanilla);
+            }
+            finally
+            {
+                _world.Run("config Growth Speed Multiplier = 18");
+            }
+        }
+
+        [Fact]
+        public void FailedConditionsAreOverriddenOnlyWhileTheirSwitchIsOn()
+        {
+            _world.Run("at 212 200", "wait 1", "equip Cultivator", "cultivate 215 200 2", "cultivate 215 195 1", "give Barley 2",
+                "select sapling_barley", "look 215 200", "place");
+            try
+            {
+                // Barley wants the Plains; Ignore Biome Requirement is on by default, so it grows here.
+                string grown = _world.Run("config Debug Logging = true", "wait 290", "objects 6");
+                Assert.Contains("overrode $piece_sapling_barley status WrongBiome -> Healthy", grown);
+                Assert.Contains("[object] Pickable_Barley (215.0, 200.0) ready", grown);
+
+                // Switches off: a new barley, a carrot on bare ground and one crowded by a pole keep their status.
+                string kept = _world.Run("config Ignore Biome Requirement = false", "look 214 199", "place",
+                    "console spawn sapling_carrot 215 205", "console spawn sapling_carrot 215 195", "console spawn wood_pole2 215.3 195",
+                    "wait 11", "objects 6");
+                Assert.Contains("[object] sapling_barley (214.0, 199.0) WrongBiome", kept);
+                Assert.Contains("[object] sapling_carrot (215.0, 205.0) NotCultivated", kept);
+                Assert.Contains("[object] sapling_carrot (215.0, 195.0) NotEnoughSpace", kept);
+
+                string healthy = _world.Run("config Ignore Cultivation Requirement = true", "config Ignore Space Requirement = true", "wait 11", "objects 6");
+                Assert.Contains("[object] sapling_carrot (215.0, 205.0) Healthy", healthy);
+                Assert.Contains("[object] sapling_carrot (215.0, 195.0) Healthy", healthy);
+                Assert.Contains("overrode $piece_sapling_carrot status NotEnoughSpace -> Healthy", healthy);
+            }
+            finally
+            {
+                _world.Run("config Debug Logging = false", "config Ignore Biome Requirement = true",
+                    "config Ignore Cultivation Requirement = false", "config Ignore Space Requirement = false");
+            }
+        }
+
+        [Fact]
+        public void HoveringACropShowsItsTimerAndTheRemoveHintWithTheCultivator()
+        {
+            string withCultivator = _world.Run("at 185 200", "wait 1", "equip Cultivator", "cultivate 183 200 1", "give CarrotSeeds 1",
+                "select sapling_carrot", "look 183 200", "place", "hover");
+            Match timer = Regex.Match(withCultivator, @"\[hover\] Carrot \( Healthy \) \| Ready in ([0-9])m ([0-9]+)s \| .*Remove");
+            Assert.True(timer.Success, withCultivator);
+            int seconds = int.Parse(timer.Groups[1].Value) * 60 + int.Parse(timer.Groups[2].Value);
+            Assert.InRange(seconds, 215, 278);
+
+            Assert.DoesNotContain("Remove", _world.Run("equip none", "hover"));
+
+            // A carrot on bare ground never grows, so it stays to show that it is due.
+            string due = _world.Run("console spawn sapling_carrot 183 203", "look 183 203", "wait 290", "hover");
+            Assert.Contains("[hover] Carrot ( Not cultivated ) | Ready to harvest", due);
+        }
+    }
+}
