@@ -32,32 +32,32 @@ namespace LetItGrow.Tests
         public void PurgeRefusesNoWorldNonAdminsShortPackagesAndASecondRun()
         {
             string dedicated = HostProcess.Run(HostProcess.NewConfigDir(), "console letitgrow count 10\nquit\n", "--dedicated");
-            _world.Run(new[] { "at 420 140", "peer join cid 420 140", "peer join dee 420 140 admin" }
+            _world.Run(new[] { "at 420 140", "peer join purgecid 420 140", "peer join purgedee 420 140 admin" }
                 .Concat(Enumerable.Repeat("console spawn Pickable_Carrot 421 141", 502)).ToArray());
             var replies = new List<string>();
             Action<string> heard = replies.Add;
             ZRoutedRpc.SentToRemote += heard;
             try
             {
-                Purge("cid", true);
-                Purge("dee");
-                Purge("dee", true);
-                Purge("dee", true);
+                Purge("purgecid", true);
+                Purge("purgedee");
+                Purge("purgedee", true);
+                Purge("purgedee", true);
                 _world.Run("wait 0.1");
 
                 Assert.Contains("[console] LetItGrow: join a world and stand at the farm first.", dedicated);
                 Assert.Equal(new[]
                 {
-                    "cid <- LIG_ScarecrowReply (false, \"letitgrow purge: admins only.\")",
-                    "dee <- LIG_ScarecrowReply (false, \"Server error running the crop purge.\")",
-                    "dee <- LIG_ScarecrowReply (false, \"A crop purge is already running - wait for it to finish.\")",
-                    "dee <- LIG_ScarecrowReply (true, \"Crop purge: removed 501 stacked crop pickable(s) on 1 spot(s) within 5 m of (420, 140), kept 1 per spot (Pickable_Carrot x501).\")",
+                    "purgecid <- LIG_ScarecrowReply (false, \"letitgrow purge: admins only.\")",
+                    "purgedee <- LIG_ScarecrowReply (false, \"Server error running the crop purge.\")",
+                    "purgedee <- LIG_ScarecrowReply (false, \"A crop purge is already running - wait for it to finish.\")",
+                    "purgedee <- LIG_ScarecrowReply (true, \"Crop purge: removed 501 stacked crop pickable(s) on 1 spot(s) within 5 m of (420, 140), kept 1 per spot (Pickable_Carrot x501).\")",
                 }, replies.Where(r => r.Contains("LIG_ScarecrowReply")));
             }
             finally
             {
                 ZRoutedRpc.SentToRemote -= heard;
-                _world.Run("peer leave cid", "peer leave dee");
+                _world.Run("peer leave purgecid", "peer leave purgedee");
             }
         }
 

@@ -65,7 +65,7 @@ namespace LetItGrow.Tests
         public void TheServerRefusesLinksBeyondRangeAboveSixteenNotYoursAndToGoneSilos()
         {
             var spots = Enumerable.Range(0, 17).Select(i => (x: 440 + 5 * Mathf.Cos(i * 0.37f), z: -20 + 5 * Mathf.Sin(i * 0.37f)));
-            _world.Run(new[] { "at 440 -20", "peer join ann 440 -20 admin", "peer join bob 440 -20" }
+            _world.Run(new[] { "at 440 -20", "peer join linkann 440 -20 admin", "peer join linkbob 440 -20" }
                 .Concat(Build("LetItGrow_Scarecrow", (440, -17)))
                 .Concat(spots.Select(s => $"console spawn LetItGrow_FarmSilo {s.x} {s.z}"))
                 .Append("console spawn LetItGrow_FarmSilo 440 -40").ToArray());
@@ -77,24 +77,24 @@ namespace LetItGrow.Tests
                 string capped = _world.Run(new[] { "look 440 -17", "use", "click Link Silos" }
                     .Concat(Enumerable.Repeat("click Link", 17)).Concat(new[] { "click Unlink all", "click Close", "click Close" }).ToArray());
                 ZDO far = Find("LetItGrow_FarmSilo", 440, -40);
-                LinkFrom("ann", far);
-                LinkFrom("bob", Find("LetItGrow_FarmSilo", 445, -20));
+                LinkFrom("linkann", far);
+                LinkFrom("linkbob", Find("LetItGrow_FarmSilo", 445, -20));
                 _world.Run("at 440 -37", "equip Hammer", "look 440 -40", "remove", "wait 0.5", "equip none");
-                LinkFrom("ann", far);
+                LinkFrom("linkann", far);
 
                 Assert.Contains("[hud] Silo linked (16 linked).", capped);
                 Assert.Contains("[hud] A Scarecrow can link at most 16 Silos.", capped);
                 Assert.Equal(new[]
                 {
-                    "ann <- LIG_ScarecrowReply (false, \"That Silo is 23m away - beyond this Scarecrow's 10m Silo Range. Raise the range first.\")",
-                    "bob <- LIG_ScarecrowReply (false, \"Linking needs both the Scarecrow and the Silo to be yours (or an admin).\")",
-                    "ann <- LIG_ScarecrowReply (false, \"That Silo no longer exists.\")",
+                    "linkann <- LIG_ScarecrowReply (false, \"That Silo is 23m away - beyond this Scarecrow's 10m Silo Range. Raise the range first.\")",
+                    "linkbob <- LIG_ScarecrowReply (false, \"Linking needs both the Scarecrow and the Silo to be yours (or an admin).\")",
+                    "linkann <- LIG_ScarecrowReply (false, \"That Silo no longer exists.\")",
                 }, replies.Where(r => r.Contains("LIG_ScarecrowReply")));
             }
             finally
             {
                 ZRoutedRpc.SentToRemote -= heard;
-                _world.Run("peer leave ann", "peer leave bob");
+                _world.Run("peer leave linkann", "peer leave linkbob");
             }
         }
 
