@@ -45,6 +45,7 @@ namespace Example
             Directory.CreateDirectory(Paths.ConfigPath);
             ManualLogSource.Logged += _print;
             MessageHud.Shown += text => _print("[hud] " + text);
+            Hud.StaminaFlashed += () => _print("[hud] (the stamina bar flashes empty)");
             Terminal.Printed += text => _print("[console] " + text);
             ZRoutedRpc.SentToRemote += text => _print("[net] " + text);
             UnityEngine.Debug.Logged += (type, text) =>
