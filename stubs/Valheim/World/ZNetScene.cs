@@ -161,6 +161,8 @@ public partial class ZNetScene : MonoBehaviour
     {
         ZoneSystem zones = ZoneSystem.instance;
         if (zones == null || ZDOMan.instance == null) return;
+        // Once the network is shut down (quitting), nothing is instantiated again.
+        if (ZNet.instance != null && ZNet.instance.m_shutdown) return;
         zones.UpdateActiveZones();
         SyncAndRemoveInstances(zones);
         CreateObjects(zones);
