@@ -1,6 +1,7 @@
 // Stand-in for Valheim's ZDOMan (game assembly): the table of every ZDO by id and by 64 m
 // sector (= zone). Creates ZDOs for this session, destroys owned ones (the instance goes with
-// it), finds the ZDOs of a block of sectors, and scans the world for a prefab in batches.
+// it), finds the ZDOs of a block of sectors, scans the world for a prefab in batches, and hands
+// ownership to the players near an object (HandOwnershipToPlayers).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -140,6 +141,37 @@ public partial class ZDOMan
             }
         }
         return index >= sectors.Count;
+    }
+
+    /// <summary>
+    /// Ownership follows the players (run by the server each frame): a persistent ZDO inside a
+    /// player's active area (the local player for this session, each ready peer for itself) whose
+    /// owner has no area over it - nobody, a peer that left, or a session whose player is far
+    /// away (a dedicated server has none) - is handed to that player with SetOwner.
+    /// </summary>
+    public void HandOwnershipToPlayers(int area)
+    {
+        List<KeyValuePair<long, Vector2i>> players = new List<KeyValuePair<long, Vector2i>>();
+        if (Player.m_localPlayer != null)
+            players.Add(new KeyValuePair<long, Vector2i>(m_sessionID, ZoneSystem.GetZone(Player.m_localPlayer.transform.position)));
+        if (ZNet.instance != null)
+            foreach (ZNetPeer peer in ZNet.instance.GetPeers())
+                if (peer.IsReady()) players.Add(new KeyValuePair<long, Vector2i>(peer.m_uid, ZoneSystem.GetZone(peer.GetRefPos())));
+        List<ZDO> near = new List<ZDO>();
+        foreach (KeyValuePair<long, Vector2i> player in players)
+        {
+            near.Clear();
+            FindSectorObjects(player.Value, area, 0, near);
+            foreach (ZDO zdo in near)
+            {
+                long owner = zdo.GetOwner();
+                if (!zdo.Persistent || !zdo.IsValid() || owner == player.Key) continue;
+                bool ownerNear = false;
+                foreach (KeyValuePair<long, Vector2i> other in players)
+                    ownerNear |= other.Key == owner && Mathf.Max(Mathf.Abs(other.Value.x - zdo.m_sector.x), Mathf.Abs(other.Value.y - zdo.m_sector.y)) <= area;
+                if (!ownerNear) zdo.SetOwner(player.Key);
+            }
+        }
     }
 
     /// <summary>Every ZDO, in id order (for host listings).</summary>

@@ -2,7 +2,8 @@
 // always the server - a listen host with a local player, or dedicated without one - and its
 // other players are simulated remote peers (host hooks AddPeer/MovePeer/RemovePeer). Net time
 // (m_netTime, seconds) advances in UpdateNetTime only while a player is connected (the local
-// player counts); the admin list holds host names.
+// player counts); the admin list holds host names. Each frame the server hands objects near a
+// player to that player when their owner is not near (ZDOMan.HandOwnershipToPlayers).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -63,6 +64,7 @@ public partial class ZNet : MonoBehaviour
         if (m_shutdown) return;
         UpdateNetTime(Time.deltaTime);
         if (m_world != null) m_world.m_netTime = m_netTime;
+        if (IsServer() && ZoneSystem.instance != null) m_zdoMan?.HandOwnershipToPlayers(ZoneSystem.instance.m_activeArea);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

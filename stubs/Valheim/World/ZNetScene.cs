@@ -160,7 +160,7 @@ public partial class ZNetScene : MonoBehaviour
     public void Update()
     {
         ZoneSystem zones = ZoneSystem.instance;
-        if (zones == null || ZDOMan.instance == null) return;
+        if (zones == null || ZDOMan.instance == null || (ZNet.instance != null && ZNet.instance.m_shutdown)) return;
         zones.UpdateActiveZones();
         SyncAndRemoveInstances(zones);
         CreateObjects(zones);
