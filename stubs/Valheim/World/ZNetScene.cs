@@ -1,6 +1,6 @@
 // Stand-in for Valheim's ZNetScene (game assembly): the prefab registry (m_prefabs, and
 // m_namedPrefabs by stable hash of the name, built in Awake) and the bridge between ZDOs and
-// instances. Each frame it drives the zone system: finds the active zones, keeps owned
+// instances. Each frame until the network shuts down it drives the zone system: finds the active zones, keeps owned
 // instances' positions in their ZDOs (and remote ones' ZDO positions on their transforms),
 // removes instances whose ZDO is gone or outside the active zones, creates instances for ZDOs in
 // active zones, then lets the zone system build heightmaps (one frame after a zone's objects).
