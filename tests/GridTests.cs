@@ -26,6 +26,8 @@ namespace LetItGrow.Tests
             _world.Run("at -400 0", "wait 1", "cultivate -400 3 2", "give CarrotSeeds 20", "equip Cultivator",
                 "select sapling_carrot", "look -400 3", "wait 0.5", "place", "wait 0.5", "look -401 3");
             int before = Seeds();
+            // A wild pickable planted earlier leaves a random build rotation; the grid turns with it.
+            Player.m_localPlayer.m_placeRotation = 0;
             try
             {
                 string grid = _world.Run(GridOn.Concat(new[] { "key RightBracket", "key RightBracket", "key Equals", "key Equals",
