@@ -72,9 +72,7 @@ namespace LetItGrow.Tests
                 request.Write(1);
                 request.Write(false);
             }
-            var args = new ZPackage();
-            ZRpc.Serialize(new object[] { request }, args);
-            ZRoutedRpc.instance.HandleLocal(ZNet.instance.GetPeerByPlayerName(peer).m_uid, ZDOID.None, "LIG_CropPurge".GetStableHashCode(), args.GetArray());
+            WorldFixture.SendAs(peer, "LIG_CropPurge", request);
         }
     }
 }

@@ -110,10 +110,7 @@ namespace LetItGrow.Tests
             request.Write(seedsPerPlant);
             request.Write(scarecrow.GetMinReserve());
             request.Write(scarecrow.GetSeedRatio());
-            var args = new ZPackage();
-            args.Write(request);
-            ZRoutedRpc.instance.HandleLocal(ZNet.instance.GetPeerByPlayerName(peer).m_uid, ZDOID.None,
-                "LIG_ScarecrowConfigure".GetStableHashCode(), args.GetArray());
+            WorldFixture.SendAs(peer, "LIG_ScarecrowConfigure", request);
         }
 
         [Fact]

@@ -111,9 +111,7 @@ namespace LetItGrow.Tests
             request.Write(silo.GetPosition());
             request.Write(true);
             request.Write(false);
-            var args = new ZPackage();
-            ZRpc.Serialize(new object[] { request }, args);
-            ZRoutedRpc.instance.HandleLocal(ZNet.instance.GetPeerByPlayerName(peer).m_uid, ZDOID.None, "LIG_SiloLink".GetStableHashCode(), args.GetArray());
+            WorldFixture.SendAs(peer, "LIG_SiloLink", request);
         }
     }
 }

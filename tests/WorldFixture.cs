@@ -31,6 +31,14 @@ namespace LetItGrow.Tests
             return string.Join("\n", _output);
         }
 
+        /// <summary>Delivers a routed call with one package to the server, as the peer's client sends it.</summary>
+        public static void SendAs(string peer, string method, ZPackage request)
+        {
+            var args = new ZPackage();
+            ZRpc.Serialize(new object[] { request }, args);
+            ZRoutedRpc.instance.HandleLocal(ZNet.instance.GetPeerByPlayerName(peer).m_uid, ZDOID.None, method.GetStableHashCode(), args.GetArray());
+        }
+
         public void Dispose() => Host.Execute("quit");
     }
 
