@@ -186,7 +186,9 @@ namespace Example
                     break;
                 case "hover":
                     EngineLoop.Frame();
-                    _print("[hover] " + Localization.instance.Localize(Me.HostHoverText()).Replace("\n", " | "));
+                    // Rich-text tags style the text; the player sees only the text.
+                    string hover = Localization.instance.Localize(Me.HostHoverText());
+                    _print("[hover] " + System.Text.RegularExpressions.Regex.Replace(hover, "<[^>]*>", "").Replace("\n", " | "));
                     return;
                 case "inventory":
                     PrintItems("inventory", Me.GetInventory());

@@ -69,7 +69,7 @@ namespace LetItGrow.Tests
                 Assert.Equal(5, Regex.Matches(output, @"\[object\] Pickable_Carrot .* ready").Count);
                 Assert.Contains(me + "not harvesting - the Silo(s) in range are full for 'Carrot'", output);
                 Assert.Contains(me + "not replanting - the Silo(s) in range are full for 'Carrot'", output);
-                Assert.Contains("(1 silo - <color=orange>FULL, harvest paused</color>)", output);
+                Assert.Contains("(1 silo - FULL, harvest paused)", output);
             }
             finally
             {

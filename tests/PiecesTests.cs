@@ -76,7 +76,7 @@ namespace LetItGrow.Tests
             string shared = _world.Run("look -187 185", "hover");
             string reserved = _world.Run("use alt", "click Link", "click Close", "hover");
 
-            string hint = "[<color=yellow><b>Left Alt + E</b></color>] Scarecrow links";
+            string hint = "[Left Alt + E] Scarecrow links";
             Assert.Contains("| Shared with nearby Scarecrows | " + hint, shared);
             Assert.Contains("[hud] Silo linked.", reserved);
             Assert.Contains("| Reserved for 1 linked Scarecrow | " + hint, reserved);
