@@ -55,10 +55,22 @@ namespace LetItGrow.Tests
                 Assert.Contains("[object] sapling_carrot (215.0, 205.0) Healthy", healthy);
                 Assert.Contains("[object] sapling_carrot (215.0, 195.0) Healthy", healthy);
                 Assert.Contains("overrode $piece_sapling_carrot status NotEnoughSpace -> Healthy", healthy);
+
+                // Sun (a pole 2 m over the carrot, Plains), heat (Ashlands) and cold (Mountain), each on its own spot.
+                foreach ((int x, int z, string rule, string status) in new[] { (1500, 203, "Sun", "NoSun"), (0, -1497, "Heat", "TooHot"), (0, 1503, "Cold", "TooCold") })
+                {
+                    string carrot = $"[object] sapling_carrot ({x}.0, {z}.0) ";
+                    Assert.Contains(carrot + status, _world.Run($"config Ignore {rule} Requirement = false", $"at {x} {z - 3}", "wait 1",
+                        $"cultivate {x} {z} 1", $"console spawn sapling_carrot {x} {z}", rule == "Sun" ? $"console spawn wood_pole2 {x} {z} 2" : "wait 0", "wait 11", "objects 6"));
+                    string on = _world.Run($"config Ignore {rule} Requirement = true", "wait 11", "objects 6");
+                    Assert.Contains(carrot + "Healthy", on);
+                    Assert.Contains($"overrode $piece_sapling_carrot status {status} -> Healthy", on);
+                }
             }
             finally
             {
-                _world.Run("config Debug Logging = false", "config Ignore Biome Requirement = true",
+                _world.Run("config Debug Logging = false", "config Ignore Biome Requirement = true", "config Ignore Sun Requirement = true",
+                    "config Ignore Heat Requirement = true", "config Ignore Cold Requirement = true",
                     "config Ignore Cultivation Requirement = false", "config Ignore Space Requirement = false");
             }
         }

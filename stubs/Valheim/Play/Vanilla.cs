@@ -111,7 +111,9 @@ public static partial class Vanilla
         all.AddRange(new[] { carrot, seedCarrot, turnip, seedTurnip, barley, magecap, beech });
 
         // Cultivator saplings.
-        Heightmap.Biome crops = Heightmap.Biome.Meadows | Heightmap.Biome.BlackForest | Heightmap.Biome.Plains | Heightmap.Biome.Mistlands;
+        // Root crops take the cold and hot lands too, where only heat and cold (a shield) stop them.
+        Heightmap.Biome crops = Heightmap.Biome.Meadows | Heightmap.Biome.BlackForest | Heightmap.Biome.Plains | Heightmap.Biome.Mistlands
+            | Heightmap.Biome.Mountain | Heightmap.Biome.AshLands | Heightmap.Biome.DeepNorth;
         GameObject saplingCarrot = Sapling(holder, "sapling_carrot", "$piece_sapling_carrot", "CarrotSeeds", carrot, crops, 4000f, 5000f, 0.5f, true, vfxPlace, vfxGrow);
         GameObject saplingSeedCarrot = Sapling(holder, "sapling_seedcarrot", "$piece_sapling_seedcarrot", "Carrot", seedCarrot, crops, 4000f, 5000f, 0.5f, true, vfxPlace, vfxGrow);
         GameObject saplingTurnip = Sapling(holder, "sapling_turnip", "$piece_sapling_turnip", "TurnipSeeds", turnip, crops, 4000f, 5000f, 0.5f, true, vfxPlace, vfxGrow);
