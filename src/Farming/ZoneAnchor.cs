@@ -19,9 +19,6 @@ namespace LetItGrow.Farming
         /// </summary>
         public static int Ring => Mathf.Clamp(ConfigManager.AwayTendingRing.Value, 1, 2);
 
-        /// <summary>True while an anchor is set.</summary>
-        public static bool IsSet => _anchored;
-
         /// <summary>
         /// Anchors the zones around <paramref name="pos"/> and pokes them at once. Returns false,
         /// anchoring nothing, when this machine cannot hold zones: no zone system, or not the

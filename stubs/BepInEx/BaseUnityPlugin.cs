@@ -1,5 +1,5 @@
 // Stand-in for BepInEx's BaseUnityPlugin: the MonoBehaviour every plugin derives from, giving it
-// its metadata (Info), its log source (Logger) and its config file (Config).
+// its log source (Logger) and its config file (Config).
 using System;
 using System.IO;
 using BepInEx.Configuration;
@@ -10,7 +10,6 @@ namespace BepInEx
 {
     public abstract partial class BaseUnityPlugin : MonoBehaviour
     {
-        public PluginInfo Info { get; }
         public ManualLogSource Logger { get; }
         public ConfigFile Config { get; }
 
@@ -21,20 +20,9 @@ namespace BepInEx
         /// </summary>
         protected BaseUnityPlugin()
         {
-            BepInPlugin metadata = BepInPlugin.FromType(GetType());
-            if (metadata == null)
-            {
-                throw new InvalidOperationException("Plugin type " + GetType().FullName + " has no BepInPlugin attribute.");
-            }
-            Info = new PluginInfo
-            {
-                Metadata = metadata,
-                Instance = this,
-                TypeName = GetType().FullName,
-                Location = GetType().Assembly.Location
-            };
+            var metadata = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
             Logger = new ManualLogSource(metadata.Name);
-            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false, metadata);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), metadata);
         }
     }
 }

@@ -94,8 +94,6 @@ namespace ServerSync
             }
         }
 
-        public IReadOnlyList<OwnConfigEntryBase> ConfigEntries => _entries;
-
         /// <summary>Registers a BepInEx entry; it is synchronized unless SynchronizedConfig is set false.</summary>
         public SyncedConfigEntry<T> AddConfigEntry<T>(ConfigEntry<T> configEntry)
         {
@@ -197,11 +195,8 @@ namespace ServerSync
             }
         }
 
-        /// <summary>
-        /// Host hook: registers every ConfigSync's routed RPC on the current ZRoutedRpc (once per
-        /// ZRoutedRpc instance). OnPeerJoined calls it too.
-        /// </summary>
-        public static void RegisterRpcs()
+        /// <summary>Registers every ConfigSync's routed RPC on the current ZRoutedRpc (once per instance).</summary>
+        private static void RegisterRpcs()
         {
             ZRoutedRpc rpc = ZRoutedRpc.instance;
             if (rpc == null || ReferenceEquals(rpc, _registeredOn))

@@ -36,7 +36,5 @@ namespace ServerSync
             get => SourceConfig.Value;
             set => SourceConfig.Value = value;
         }
-
-        public override string ToString() => SourceConfig.ToString();
     }
 }

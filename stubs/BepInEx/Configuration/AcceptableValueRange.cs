@@ -6,17 +6,8 @@ namespace BepInEx.Configuration
 {
     public abstract partial class AcceptableValueBase
     {
-        public Type ValueType { get; }
-
-        protected AcceptableValueBase(Type valueType)
-        {
-            ValueType = valueType;
-        }
-
         /// <summary>Returns the nearest allowed value.</summary>
         public abstract object Clamp(object value);
-
-        public abstract bool IsValid(object value);
 
         /// <summary>The comment line written into the file above the setting.</summary>
         public abstract string ToDescriptionString();
@@ -28,14 +19,8 @@ namespace BepInEx.Configuration
         public T MinValue { get; }
         public T MaxValue { get; }
 
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
-            if (minValue == null) throw new ArgumentNullException(nameof(minValue));
-            if (maxValue == null) throw new ArgumentNullException(nameof(maxValue));
-            if (maxValue.CompareTo(minValue) < 0)
-            {
-                throw new ArgumentException("minValue has to be lower than maxValue");
-            }
             MinValue = minValue;
             MaxValue = maxValue;
         }
@@ -46,9 +31,6 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-
-        public override bool IsValid(object value) =>
-            MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
 
         public override string ToDescriptionString() =>
             "# Acceptable value range: From " + TomlTypeConverter.ConvertToString(MinValue, typeof(T))

@@ -23,12 +23,7 @@ namespace BepInEx.Configuration
             ConfigFile = configFile;
             Definition = definition;
             SettingType = settingType;
-            Description = configDescription ?? ConfigDescription.Empty;
-            if (Description.AcceptableValues != null && Description.AcceptableValues.ValueType != settingType)
-            {
-                throw new ArgumentException("AcceptableValues of type " + Description.AcceptableValues.ValueType
-                    + " do not fit a setting of type " + settingType, nameof(configDescription));
-            }
+            Description = configDescription;
             DefaultValue = defaultValue;
         }
 
@@ -57,7 +52,7 @@ namespace BepInEx.Configuration
         /// <summary>Tells the file that this entry changed (it saves and raises its own event).</summary>
         protected void OnSettingChanged(object sender)
         {
-            ConfigFile?.OnSettingChanged(sender, this);
+            ConfigFile.OnSettingChanged(sender);
         }
 
         /// <summary>Writes the comment block and the "Key = Value" line for this entry.</summary>
@@ -112,19 +107,6 @@ namespace BepInEx.Configuration
         {
             get => Value;
             set => Value = (T)value;
-        }
-
-        public override string ToString() => Definition + " = " + GetSerializedValue();
-    }
-
-    /// <summary>Arguments of ConfigFile.SettingChanged: the entry that changed.</summary>
-    public partial class SettingChangedEventArgs : EventArgs
-    {
-        public ConfigEntryBase ChangedSetting { get; }
-
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting)
-        {
-            ChangedSetting = changedSetting;
         }
     }
 }

@@ -8,18 +8,8 @@ namespace BepInEx.Configuration
 {
     public static partial class TomlTypeConverter
     {
-        public static bool CanConvert(Type type) =>
-            type == typeof(string) || type == typeof(bool) || type.IsEnum
-            || type == typeof(byte) || type == typeof(sbyte) || type == typeof(short) || type == typeof(ushort)
-            || type == typeof(int) || type == typeof(uint) || type == typeof(long) || type == typeof(ulong)
-            || type == typeof(float) || type == typeof(double) || type == typeof(decimal);
-
         public static string ConvertToString(object value, Type valueType)
         {
-            if (!CanConvert(valueType))
-            {
-                throw new InvalidOperationException("Cannot convert from type " + valueType);
-            }
             if (valueType == typeof(string))
             {
                 return Escape((string)value ?? "");
@@ -37,10 +27,6 @@ namespace BepInEx.Configuration
 
         public static object ConvertToValue(string value, Type valueType)
         {
-            if (!CanConvert(valueType))
-            {
-                throw new InvalidOperationException("Cannot convert to type " + valueType);
-            }
             value ??= "";
             if (valueType == typeof(string))
             {
@@ -56,10 +42,6 @@ namespace BepInEx.Configuration
             }
             return Convert.ChangeType(value.Trim(), valueType, CultureInfo.InvariantCulture);
         }
-
-        public static T ConvertToValue<T>(string value) => (T)ConvertToValue(value, typeof(T));
-
-        public static string ConvertToString<T>(T value) => ConvertToString(value, typeof(T));
 
         /// <summary>Keeps a string on one line: backslash, newline, carriage return and tab are escaped.</summary>
         private static string Escape(string text)
