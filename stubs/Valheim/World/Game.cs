@@ -12,7 +12,6 @@ public partial class Game : MonoBehaviour
     public static float m_resourceRate = 1f;
 
     public bool m_started;
-    public float m_startTime;
 
     public void Awake()
     {
@@ -23,7 +22,6 @@ public partial class Game : MonoBehaviour
     public void Start()
     {
         m_started = true;
-        m_startTime = Time.time;
     }
 
     public void OnDestroy()
@@ -38,13 +36,6 @@ public partial class Game : MonoBehaviour
         ItemDrop item = drop != null ? drop.GetComponent<ItemDrop>() : null;
         if (item != null && item.m_itemData != null && item.m_itemData.m_shared != null && item.m_itemData.m_shared.m_maxStackSize <= 1)
             return amount;
-        return Mathf.Max(1, Mathf.RoundToInt(amount * m_resourceRate));
-    }
-
-    public int ScaleDrops(ItemDrop.ItemData data, int amount)
-    {
-        if (amount <= 0) return 0;
-        if (data != null && data.m_shared != null && data.m_shared.m_maxStackSize <= 1) return amount;
         return Mathf.Max(1, Mathf.RoundToInt(amount * m_resourceRate));
     }
 }

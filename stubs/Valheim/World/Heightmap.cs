@@ -14,28 +14,22 @@ public partial class Heightmap : MonoBehaviour
     {
         None = 0,
         Meadows = 1,
-        Swamp = 2,
         Mountain = 4,
         BlackForest = 8,
         Plains = 16,
         AshLands = 32,
         DeepNorth = 64,
-        Ocean = 256,
         Mistlands = 512,
-        All = Meadows | Swamp | Mountain | BlackForest | Plains | AshLands | DeepNorth | Ocean | Mistlands,
     }
 
     public static readonly List<Heightmap> s_heightmaps = new List<Heightmap>();
 
     public int m_width = 64;
     public float m_scale = 1f;
-    public bool m_isDistantLod;
-    public Vector2i m_zone;
     public float[] m_heights;
     public bool[] m_cultivated;
     public bool m_dirty;
     public bool m_built;
-    public TerrainCollider m_collider;
 
     public void Awake()
     {
@@ -59,9 +53,7 @@ public partial class Heightmap : MonoBehaviour
         go.layer = LayerMask.NameToLayer("terrain");
         go.transform.position = ZoneSystem.GetZonePos(zone);
         Heightmap hm = go.AddComponent<Heightmap>();
-        hm.m_zone = zone;
-        hm.m_collider = go.AddComponent<TerrainCollider>();
-        hm.m_collider.size = new Vector3(hm.m_width * hm.m_scale, 0f, hm.m_width * hm.m_scale);
+        go.AddComponent<TerrainCollider>().size = new Vector3(hm.m_width * hm.m_scale, 0f, hm.m_width * hm.m_scale);
         hm.Regenerate();
         return hm;
     }
@@ -116,7 +108,6 @@ public partial class Heightmap : MonoBehaviour
 
     public float GetHeight(Vector3 worldPos)
     {
-        if (m_heights == null) Regenerate();
         Vector3 corner = CornerPosition();
         int verts = m_width + 1;
         int x = Mathf.Clamp(Mathf.RoundToInt((worldPos.x - corner.x) / m_scale), 0, m_width);
@@ -126,7 +117,6 @@ public partial class Heightmap : MonoBehaviour
 
     public bool IsCultivated(Vector3 worldPos)
     {
-        if (m_cultivated == null) Regenerate();
         WorldToCell(worldPos, out int x, out int y);
         return m_cultivated[y * m_width + x];
     }
@@ -138,17 +128,9 @@ public partial class Heightmap : MonoBehaviour
     {
         foreach (Heightmap hm in s_heightmaps)
         {
-            if (hm != null && !hm.m_isDistantLod && hm.m_built && hm.IsPointInside(point)) return hm;
+            if (hm != null && hm.m_built && hm.IsPointInside(point)) return hm;
         }
         return null;
-    }
-
-    public static void FindHeightmap(Vector3 point, float radius, List<Heightmap> heightmaps)
-    {
-        foreach (Heightmap hm in s_heightmaps)
-        {
-            if (hm != null && !hm.m_isDistantLod && hm.m_built && hm.IsPointInside(point, radius)) heightmaps.Add(hm);
-        }
     }
 
     public static bool GetHeight(Vector3 worldPos, out float height)
@@ -162,8 +144,6 @@ public partial class Heightmap : MonoBehaviour
         height = 0f;
         return false;
     }
-
-    public static Biome FindBiome(Vector3 point) => WorldGenerator.instance.GetBiome(point);
 
     /// <summary>True when a heightmap touching the circle has a rebuild queued.</summary>
     public static bool HaveQueuedRebuild(Vector3 point, float radius)

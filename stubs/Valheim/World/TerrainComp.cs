@@ -14,7 +14,6 @@ public partial class TerrainComp : MonoBehaviour
 {
     public const int c_version = 1;
     public const int c_opCultivate = 1;
-    public const int c_opUncultivate = 2;
 
     public static readonly List<TerrainComp> s_instances = new List<TerrainComp>();
 
@@ -178,7 +177,7 @@ public partial class TerrainComp : MonoBehaviour
     /// ApplyOperation on the compiler of every zone the circle touches. Returns the number of
     /// zones changed (a zone without a built heightmap is skipped).
     /// </summary>
-    public static int Cultivate(Vector3 centre, float radius, bool cultivate = true)
+    public static int Cultivate(Vector3 centre, float radius)
     {
         int changed = 0;
         Vector2i lo = ZoneSystem.GetZone(centre - new Vector3(radius, 0f, radius));
@@ -192,7 +191,7 @@ public partial class TerrainComp : MonoBehaviour
                 ZPackage op = new ZPackage();
                 op.Write(centre);
                 op.Write(radius);
-                op.Write(cultivate ? c_opCultivate : c_opUncultivate);
+                op.Write(c_opCultivate);
                 comp.m_nview.InvokeRPC("ApplyOperation", op);
                 changed++;
             }

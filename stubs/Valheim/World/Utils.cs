@@ -55,11 +55,4 @@ public static partial class Utils
             return (high << 32) | low;
         }
     }
-
-    public static float DistanceXZ(Vector3 v0, Vector3 v1)
-    {
-        float dx = v1.x - v0.x;
-        float dz = v1.z - v0.z;
-        return Mathf.Sqrt(dx * dx + dz * dz);
-    }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Valheim's World (game assembly) plus the stand-in's world boot host hook.
-// An instance is the running world's save data (name, net time, player history, global keys).
+// An instance is the running world's save data (net time, player history).
 // The static World.Start(dedicated) boots the game as the game's scenes do: ObjectDB, ZNetScene
 // (with ZoneSystem), ZNet, Game, the console, then the local player (listen host only), using the
 // content from the Vanilla content builder. World.Quit() shuts it all down.
@@ -8,12 +8,8 @@ using UnityEngine;
 
 public partial class World
 {
-    public string m_name = "Stand-in World";
     public double m_netTime = 3600.0;
     public List<ZNet.CrossNetworkUserInfo> m_playerHistory = new List<ZNet.CrossNetworkUserInfo>();
-
-    public World() { }
-    public World(string name) { m_name = name; }
 
     // ---- host hooks ----
 
@@ -23,31 +19,16 @@ public partial class World
     /// <summary>The holder of the vanilla prefabs (inactive, so their Awake waits).</summary>
     public static GameObject s_prefabHolder;
 
-    /// <summary>The vanilla prefabs, made once per process (a restarted world reuses them).</summary>
-    public static List<GameObject> s_prefabs;
-
-    /// <summary>Where the local player starts.</summary>
-    public static Vector3 s_spawnPoint = Vector3.zero;
-
-    public static bool IsRunning => s_roots.Count > 0;
-
     /// <summary>
     /// Boots the world: ObjectDB, ZNetScene (+ ZoneSystem), ZNet (server; dedicated has no local
-    /// player), Game, the console, and the local player at s_spawnPoint unless dedicated.
+    /// player), Game, the console, and the local player at the origin unless dedicated.
     /// </summary>
     public static void Start(bool dedicated)
     {
-        if (IsRunning) Quit();
-
-        if (s_prefabHolder == null)
-        {
-            s_prefabs = null;
-            s_prefabHolder = new GameObject("_VanillaPrefabs");
-            s_prefabHolder.SetActive(false);
-            Object.DontDestroyOnLoad(s_prefabHolder);
-        }
-        if (s_prefabs == null) s_prefabs = Vanilla.CreatePrefabs(s_prefabHolder.transform);
-        List<GameObject> prefabs = s_prefabs;
+        s_prefabHolder = new GameObject("_VanillaPrefabs");
+        s_prefabHolder.SetActive(false);
+        Object.DontDestroyOnLoad(s_prefabHolder);
+        List<GameObject> prefabs = Vanilla.CreatePrefabs(s_prefabHolder.transform);
 
         // ObjectDB: its items are set before it wakes.
         GameObject objectDB = NewRoot("_ObjectDB", false);
@@ -62,8 +43,7 @@ public partial class World
         scene.m_prefabs = new List<GameObject>(prefabs);
         netScene.SetActive(true);
 
-        // ZNet: server, dedicated or listen host.
-        ZNet.s_startDedicated = dedicated;
+        // ZNet: the server.
         GameObject znet = NewRoot("_ZNet", false);
         znet.AddComponent<ZNet>();
         znet.SetActive(true);
@@ -74,16 +54,7 @@ public partial class World
 
         if (!dedicated)
         {
-            GameObject playerPrefab = scene.GetPrefab("Player");
-            if (playerPrefab != null)
-            {
-                GameObject player = Object.Instantiate(playerPrefab, s_spawnPoint, Quaternion.identity);
-                s_roots.Add(player);
-            }
-            else
-            {
-                Debug.LogError("World.Start: no 'Player' prefab in ZNetScene - starting without a local player.");
-            }
+            s_roots.Add(Object.Instantiate(scene.GetPrefab("Player"), Vector3.zero, Quaternion.identity));
         }
     }
 

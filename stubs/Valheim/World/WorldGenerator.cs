@@ -17,10 +17,9 @@ public partial class WorldGenerator
     public float m_plainsEastEnd = 2000f;
     public float m_deepNorthSouthEdge = 3000f;
 
-    public Heightmap.Biome GetBiome(UnityEngine.Vector3 point) => GetBiome(point.x, point.z);
-
-    public Heightmap.Biome GetBiome(float wx, float wy)
+    public Heightmap.Biome GetBiome(UnityEngine.Vector3 point)
     {
+        float wx = point.x, wy = point.z;
         if (wy > m_deepNorthSouthEdge) return Heightmap.Biome.DeepNorth;
         if (wy > m_meadowsHalfSize) return Heightmap.Biome.Mountain;
         if (wy < -m_meadowsHalfSize) return Heightmap.Biome.AshLands;

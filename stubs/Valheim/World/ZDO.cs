@@ -1,7 +1,7 @@
 // Stand-in for Valheim's ZDO (game assembly): one networked object's data - id, prefab hash,
-// position/rotation (and so its 64 m sector), owner session, persistent flag, revisions, and
+// position/rotation (and so its 64 m sector), owner session, persistent flag, data revision, and
 // typed values by key hash (a string key is hashed with GetStableHashCode). Bools are stored as
-// ints. DataRevision counts value changes; OwnerRevision counts owner changes.
+// ints. DataRevision counts value changes.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -17,7 +17,6 @@ public partial class ZDO
     public bool m_persistent = true;
     public bool m_valid = true;
     public uint m_dataRevision;
-    public uint m_ownerRevision;
     public ZDOMan m_zdoMan;
 
     public readonly Dictionary<int, int> m_ints = new Dictionary<int, int>();
@@ -25,10 +24,6 @@ public partial class ZDO
     public readonly Dictionary<int, long> m_longs = new Dictionary<int, long>();
     public readonly Dictionary<int, string> m_strings = new Dictionary<int, string>();
     public readonly Dictionary<int, byte[]> m_byteArrays = new Dictionary<int, byte[]>();
-    public readonly Dictionary<int, Vector3> m_vec3 = new Dictionary<int, Vector3>();
-    public readonly Dictionary<int, Quaternion> m_quats = new Dictionary<int, Quaternion>();
-
-    public ZDO() { }
 
     public ZDO(ZDOID id, Vector3 position)
     {
@@ -37,36 +32,19 @@ public partial class ZDO
         m_sector = ZoneSystem.GetZone(position);
     }
 
+    public uint DataRevision => m_dataRevision;
+
     public bool Persistent
     {
         get => m_persistent;
         set => m_persistent = value;
     }
 
-    public uint DataRevision
-    {
-        get => m_dataRevision;
-        set => m_dataRevision = value;
-    }
-
-    public uint OwnerRevision
-    {
-        get => m_ownerRevision;
-        set => m_ownerRevision = value;
-    }
 
     public bool IsValid() => m_valid;
 
-    public ZDOID GetZDOID() => m_uid;
-
     // ---- prefab, transform, sector ----
     public int GetPrefab() => m_prefab;
-    public void SetPrefab(int prefab)
-    {
-        if (m_prefab == prefab) return;
-        m_prefab = prefab;
-        IncreaseDataRevision();
-    }
 
     public Vector3 GetPosition() => m_position;
 
@@ -103,7 +81,6 @@ public partial class ZDO
     public void SetOwnerInternal(long uid)
     {
         m_owner = uid;
-        m_ownerRevision++;
     }
 
     public void IncreaseDataRevision() => m_dataRevision++;
@@ -120,17 +97,11 @@ public partial class ZDO
     public void Set(int hash, int value) => Put(m_ints, hash, value);
     public void Set(string name, float value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, float value) => Put(m_floats, hash, value);
-    public void Set(string name, long value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, long value) => Put(m_longs, hash, value);
     public void Set(string name, string value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, string value) => Put(m_strings, hash, value ?? "");
     public void Set(string name, bool value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, bool value) => Put(m_ints, hash, value ? 1 : 0);
-    public void Set(string name, Vector3 value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, Vector3 value) => Put(m_vec3, hash, value);
-    public void Set(string name, Quaternion value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, Quaternion value) => Put(m_quats, hash, value);
-    public void Set(string name, byte[] value) => Set(name.GetStableHashCode(), value);
 
     public void Set(int hash, byte[] value)
     {
@@ -147,17 +118,11 @@ public partial class ZDO
     public int GetInt(int hash, int defaultValue = 0) => m_ints.TryGetValue(hash, out int v) ? v : defaultValue;
     public float GetFloat(string name, float defaultValue = 0f) => GetFloat(name.GetStableHashCode(), defaultValue);
     public float GetFloat(int hash, float defaultValue = 0f) => m_floats.TryGetValue(hash, out float v) ? v : defaultValue;
-    public long GetLong(string name, long defaultValue = 0L) => GetLong(name.GetStableHashCode(), defaultValue);
     public long GetLong(int hash, long defaultValue = 0L) => m_longs.TryGetValue(hash, out long v) ? v : defaultValue;
     public string GetString(string name, string defaultValue = "") => GetString(name.GetStableHashCode(), defaultValue);
     public string GetString(int hash, string defaultValue = "") => m_strings.TryGetValue(hash, out string v) ? v : defaultValue;
     public bool GetBool(string name, bool defaultValue = false) => GetBool(name.GetStableHashCode(), defaultValue);
     public bool GetBool(int hash, bool defaultValue = false) => m_ints.TryGetValue(hash, out int v) ? v != 0 : defaultValue;
-    public Vector3 GetVec3(string name, Vector3 defaultValue) => GetVec3(name.GetStableHashCode(), defaultValue);
-    public Vector3 GetVec3(int hash, Vector3 defaultValue) => m_vec3.TryGetValue(hash, out Vector3 v) ? v : defaultValue;
-    public Quaternion GetQuaternion(string name, Quaternion defaultValue) => GetQuaternion(name.GetStableHashCode(), defaultValue);
-    public Quaternion GetQuaternion(int hash, Quaternion defaultValue) => m_quats.TryGetValue(hash, out Quaternion v) ? v : defaultValue;
-    public byte[] GetByteArray(string name, byte[] defaultValue = null) => GetByteArray(name.GetStableHashCode(), defaultValue);
     public byte[] GetByteArray(int hash, byte[] defaultValue = null) => m_byteArrays.TryGetValue(hash, out byte[] v) ? v : defaultValue;
 
     public override string ToString() => "ZDO " + m_uid + " prefab " + m_prefab + " at " + m_position;

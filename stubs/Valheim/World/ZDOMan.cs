@@ -17,7 +17,6 @@ public partial class ZDOMan
     public uint m_nextUid = 1u;
     public readonly Dictionary<ZDOID, ZDO> m_objectsByID = new Dictionary<ZDOID, ZDO>();
     public readonly Dictionary<Vector2i, List<ZDO>> m_objectsBySector = new Dictionary<Vector2i, List<ZDO>>();
-    public readonly HashSet<ZDOID> m_deadZDOs = new HashSet<ZDOID>();
 
     public ZDOMan(long sessionID)
     {
@@ -27,8 +26,6 @@ public partial class ZDOMan
     }
 
     public static long GetSessionID() => s_sessionID;
-
-    public int NrOfObjects() => m_objectsByID.Count;
 
     public ZDO CreateNewZDO(Vector3 position, int prefabHash)
     {
@@ -66,7 +63,6 @@ public partial class ZDOMan
     {
         if (zdo == null || !m_objectsByID.Remove(zdo.m_uid)) return;
         RemoveFromSector(zdo, zdo.m_sector);
-        m_deadZDOs.Add(zdo.m_uid);
         zdo.m_valid = false;
         ZNetScene.instance?.OnZDODestroyed(zdo);
     }
@@ -110,7 +106,7 @@ public partial class ZDOMan
     /// <paramref name="sector"/> (Chebyshev distance), skipping those nearer than
     /// <paramref name="minDistance"/>.
     /// </summary>
-    public void FindSectorObjects(Vector2i sector, int area, int minDistance, List<ZDO> sectorObjects, List<ZDO> distantSectorObjects = null)
+    public void FindSectorObjects(Vector2i sector, int area, int minDistance, List<ZDO> sectorObjects)
     {
         for (int dy = -area; dy <= area; dy++)
         {

@@ -3,7 +3,6 @@ public static partial class ZDOVars
 {
     public static readonly int s_creator = "creator".GetStableHashCode();
     public static readonly int s_creatorIndex = "creatorIndex".GetStableHashCode();
-    public static readonly int s_creatorName = "creatorName".GetStableHashCode();
     public static readonly int s_playerID = "playerID".GetStableHashCode();
     public static readonly int s_playerName = "playerName".GetStableHashCode();
     public static readonly int s_inUse = "InUse".GetStableHashCode();

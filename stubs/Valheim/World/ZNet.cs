@@ -13,37 +13,25 @@ public partial class ZNet : MonoBehaviour
 {
     public static ZNet instance;
 
-    /// <summary>Set by World.Start before ZNet wakes: start as a dedicated server.</summary>
-    public static bool s_startDedicated;
-
     public static World m_world;
     public static World World => m_world;
 
-    /// <summary>Raised after a simulated peer joined / before it leaves (host and tests).</summary>
-    public static event Action<ZNetPeer> PeerJoined;
-    public static event Action<ZNetPeer> PeerLeft;
-
     public bool m_isServer = true;
-    public bool m_isDedicated;
-    public bool m_started;
     public bool m_shutdown;
     public double m_netTime;
     public ZDOMan m_zdoMan;
     public ZRoutedRpc m_routedRpc;
     public readonly List<ZNetPeer> m_peers = new List<ZNetPeer>();
-    public SyncedList m_adminList = new SyncedList("adminlist.txt");
-    public SyncedList m_bannedList = new SyncedList("bannedlist.txt");
+    public SyncedList m_adminList = new SyncedList();
 
     public partial struct CrossNetworkUserInfo
     {
         public Splatform.PlatformUserID m_id;
-        public string m_displayName;
     }
 
     public void Awake()
     {
         instance = this;
-        m_isDedicated = s_startDedicated;
         if (m_world == null) m_world = new World();
         m_netTime = m_world.m_netTime;
         m_zdoMan = new ZDOMan(Utils.GenerateUID());
@@ -55,7 +43,6 @@ public partial class ZNet : MonoBehaviour
     public void Start()
     {
         m_netTime = m_world != null ? m_world.m_netTime : m_netTime;
-        m_started = true;
         m_shutdown = false;
     }
 
@@ -87,7 +74,6 @@ public partial class ZNet : MonoBehaviour
         }
         if (m_world != null) m_world.m_netTime = m_netTime;
         m_shutdown = true;
-        m_started = false;
     }
 
     public void OnDestroy()
@@ -100,14 +86,10 @@ public partial class ZNet : MonoBehaviour
 
     // ---- queries ----
     public bool IsServer() => m_isServer;
-    public bool IsDedicated() => m_isDedicated;
-    public long GetUID() => ZDOMan.GetSessionID();
 
     public DateTime GetTime() => new DateTime(TimeSpan.FromSeconds(m_netTime).Ticks);
-    public double GetTimeSeconds() => m_netTime;
 
     public List<ZNetPeer> GetPeers() => m_peers;
-    public int GetPeerConnections() => m_peers.Count;
 
     public ZNetPeer GetPeer(long uid)
     {
@@ -142,27 +124,12 @@ public partial class ZNet : MonoBehaviour
         return count;
     }
 
-    public Vector3 GetReferencePosition()
-    {
-        return Player.m_localPlayer != null ? Player.m_localPlayer.transform.position : Vector3.zero;
-    }
-
-    public bool IsAdmin(string hostName) => ListContainsId(m_adminList, hostName);
-
-    public bool ListContainsId(SyncedList list, string id) => list != null && !string.IsNullOrEmpty(id) && list.Contains(id);
+    public bool IsAdmin(string hostName) => !string.IsNullOrEmpty(hostName) && m_adminList.Contains(hostName);
 
     /// <summary>The host always is; a client would need its host name on the admin list.</summary>
     public bool LocalPlayerIsAdminOrHost() => IsServer() || IsAdmin(GetLocalHostName());
 
     public string GetLocalHostName() => Player.m_localPlayer != null ? Player.m_localPlayer.GetPlayerName() : "";
-
-    /// <summary>True for the character ZDO of a connected remote peer.</summary>
-    public bool IsPeerCharacter(ZDOID id)
-    {
-        foreach (ZNetPeer peer in m_peers)
-            if (peer.m_characterID == id) return true;
-        return false;
-    }
 
     // ---- host hooks: simulated remote peers ----
 
@@ -196,7 +163,6 @@ public partial class ZNet : MonoBehaviour
         peer.m_ready = true;
         net.m_routedRpc.AddPeer(peer);
         ServerSync.ConfigSync.OnPeerJoined(peer.m_uid);
-        PeerJoined?.Invoke(peer);
         return peer;
     }
 
@@ -223,7 +189,6 @@ public partial class ZNet : MonoBehaviour
     public void Disconnect(ZNetPeer peer)
     {
         if (!m_peers.Contains(peer)) return;
-        PeerLeft?.Invoke(peer);
         m_peers.Remove(peer);
         peer.m_ready = false;
         peer.m_socket?.Close();
@@ -236,14 +201,8 @@ public partial class ZNet : MonoBehaviour
 /// <summary>Stand-in for Valheim's SyncedList (game assembly): a list of ids such as the admin list.</summary>
 public partial class SyncedList
 {
-    public readonly string m_fileName;
     public readonly List<string> m_list = new List<string>();
-
-    public SyncedList(string fileName) { m_fileName = fileName; }
 
     public bool Contains(string id) => m_list.Contains(id);
     public void Add(string id) { if (!m_list.Contains(id)) m_list.Add(id); }
-    public void Remove(string id) => m_list.Remove(id);
-    public List<string> GetList() => new List<string>(m_list);
-    public int Count() => m_list.Count;
 }

@@ -29,7 +29,6 @@ public partial class ZNetPeer
     public ZDOID m_characterID = ZDOID.None;
     public UnityEngine.Vector3 m_refPos;
     public bool m_server;
-    public bool m_publicRefPos = true;
     public bool m_ready;
 
     public ZNetPeer(ISocket socket, bool server)

@@ -13,7 +13,6 @@ public partial class ZNetScene : MonoBehaviour
     public static ZNetScene instance;
 
     public List<GameObject> m_prefabs = new List<GameObject>();
-    public List<GameObject> m_nonNetViewPrefabs = new List<GameObject>();
     public Dictionary<int, GameObject> m_namedPrefabs = new Dictionary<int, GameObject>();
     public Dictionary<ZDO, ZNetView> m_instances = new Dictionary<ZDO, ZNetView>();
 
@@ -32,11 +31,6 @@ public partial class ZNetScene : MonoBehaviour
             if (prefab == null) continue;
             m_namedPrefabs[prefab.name.GetStableHashCode()] = prefab;
         }
-        foreach (GameObject prefab in m_nonNetViewPrefabs)
-        {
-            if (prefab == null) continue;
-            m_namedPrefabs[prefab.name.GetStableHashCode()] = prefab;
-        }
     }
 
     public void OnDestroy()
@@ -50,16 +44,6 @@ public partial class ZNetScene : MonoBehaviour
     public GameObject GetPrefab(int hash)
     {
         return m_namedPrefabs.TryGetValue(hash, out GameObject prefab) && prefab != null ? prefab : null;
-    }
-
-    public int GetPrefabHash(GameObject go) => Utils.GetPrefabName(go).GetStableHashCode();
-
-    public List<string> GetPrefabNames()
-    {
-        List<string> names = new List<string>();
-        foreach (GameObject prefab in m_namedPrefabs.Values)
-            if (prefab != null) names.Add(prefab.name);
-        return names;
     }
 
     // ---- instances ----

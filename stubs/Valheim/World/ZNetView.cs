@@ -11,14 +11,10 @@ public partial class ZNetView : MonoBehaviour
 {
     public const long Everybody = 0L;
 
-    /// <summary>While set, instances get no ZDO (ghosts, previews).</summary>
-    public static bool m_forceDisableInit;
-
     /// <summary>The ZDO the next waking ZNetView takes (set by ZNetScene while it creates an instance).</summary>
     public static ZDO m_initZDO;
 
     public bool m_persistent = true;
-    public bool m_distant;
     public ZDO m_zdo;
     public Dictionary<int, RoutedMethodBase> m_functions = new Dictionary<int, RoutedMethodBase>();
 
@@ -29,7 +25,7 @@ public partial class ZNetView : MonoBehaviour
             m_zdo = m_initZDO;
             m_initZDO = null;
         }
-        else if (!m_forceDisableInit && ZDOMan.instance != null)
+        else if (ZDOMan.instance != null)
         {
             m_zdo = ZDOMan.instance.CreateNewZDO(transform.position, Utils.GetPrefabName(gameObject).GetStableHashCode());
             m_zdo.Persistent = m_persistent;
@@ -50,7 +46,6 @@ public partial class ZNetView : MonoBehaviour
     public bool IsValid() => m_zdo != null && m_zdo.IsValid();
     public bool IsOwner() => IsValid() && m_zdo.IsOwner();
     public bool HasOwner() => IsValid() && m_zdo.HasOwner();
-    public string GetPrefabName() => Utils.GetPrefabName(gameObject);
 
     public void ClaimOwnership()
     {
@@ -61,11 +56,7 @@ public partial class ZNetView : MonoBehaviour
     /// <summary>Drops the ZDO without destroying it (the instance stops being networked).</summary>
     public void ResetZDO() => m_zdo = null;
 
-    public void Register(string name, Action<long> f) => m_functions[name.GetStableHashCode()] = new RoutedMethod(f);
     public void Register<T>(string name, Action<long, T> f) => m_functions[name.GetStableHashCode()] = new RoutedMethod<T>(f);
-    public void Register<T, U>(string name, Action<long, T, U> f) => m_functions[name.GetStableHashCode()] = new RoutedMethod<T, U>(f);
-    public void Register<T, U, V>(string name, Action<long, T, U, V> f) => m_functions[name.GetStableHashCode()] = new RoutedMethod<T, U, V>(f);
-    public void Unregister(string name) => m_functions.Remove(name.GetStableHashCode());
 
     /// <summary>Calls the method on the ZDO's owner (the server when nobody owns it).</summary>
     public void InvokeRPC(string method, params object[] parameters)

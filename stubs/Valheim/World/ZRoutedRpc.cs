@@ -1,5 +1,5 @@
 // Stand-in for Valheim's ZRoutedRpc, ZRpc argument (de)serialization and the RoutedMethod
-// handlers (game assembly). Handlers are registered by name (kept by stable hash) with 0-3 typed
+// handlers (game assembly). Handlers are registered by name (kept by stable hash) with 1-2 typed
 // arguments after the sender's uid. Every call's arguments are written to a ZPackage and read
 // back typed by the receiver, as on the wire. Targets: Everybody (0), the server, a peer uid, or
 // an object (ZDOID) handled by that instance's ZNetView. The stand-in is the server: calls to
@@ -13,13 +13,6 @@ using UnityEngine;
 public partial interface RoutedMethodBase
 {
     void Invoke(long sender, ZPackage pkg);
-}
-
-public partial class RoutedMethod : RoutedMethodBase
-{
-    public Action<long> m_action;
-    public RoutedMethod(Action<long> action) { m_action = action; }
-    public void Invoke(long sender, ZPackage pkg) => m_action(sender);
 }
 
 public partial class RoutedMethod<T> : RoutedMethodBase
@@ -42,20 +35,6 @@ public partial class RoutedMethod<T, U> : RoutedMethodBase
     }
 }
 
-public partial class RoutedMethod<T, U, V> : RoutedMethodBase
-{
-    public Action<long, T, U, V> m_action;
-    public RoutedMethod(Action<long, T, U, V> action) { m_action = action; }
-
-    public void Invoke(long sender, ZPackage pkg)
-    {
-        T a = (T)ZRpc.Deserialize(typeof(T), pkg);
-        U b = (U)ZRpc.Deserialize(typeof(U), pkg);
-        V c = (V)ZRpc.Deserialize(typeof(V), pkg);
-        m_action(sender, a, b, c);
-    }
-}
-
 /// <summary>Writes call arguments into a package and reads them back by type.</summary>
 public static partial class ZRpc
 {
@@ -66,33 +45,9 @@ public static partial class ZRpc
             switch (p)
             {
                 case int v: pkg.Write(v); break;
-                case uint v: pkg.Write(v); break;
-                case long v: pkg.Write(v); break;
-                case ulong v: pkg.Write(v); break;
-                case short v: pkg.Write(v); break;
-                case byte v: pkg.Write(v); break;
-                case char v: pkg.Write(v); break;
-                case float v: pkg.Write(v); break;
-                case double v: pkg.Write(v); break;
                 case bool v: pkg.Write(v); break;
                 case string v: pkg.Write(v); break;
-                case byte[] v: pkg.Write(v); break;
                 case ZPackage v: pkg.Write(v); break;
-                case Vector3 v: pkg.Write(v); break;
-                case Vector2i v: pkg.Write(v); break;
-                case Quaternion v: pkg.Write(v); break;
-                case ZDOID v: pkg.Write(v); break;
-                case Enum v: pkg.Write(Convert.ToInt32(v)); break;
-                case string[] v:
-                    pkg.Write(v.Length);
-                    foreach (string s in v) pkg.Write(s);
-                    break;
-                case List<string> v:
-                    pkg.Write(v.Count);
-                    foreach (string s in v) pkg.Write(s);
-                    break;
-                case null: throw new ArgumentException("ZRpc: a null argument cannot be sent");
-                default: throw new ArgumentException("ZRpc: cannot send an argument of type " + p.GetType().Name);
             }
         }
     }
@@ -100,31 +55,9 @@ public static partial class ZRpc
     public static object Deserialize(Type t, ZPackage pkg)
     {
         if (t == typeof(int)) return pkg.ReadInt();
-        if (t == typeof(uint)) return pkg.ReadUInt();
-        if (t == typeof(long)) return pkg.ReadLong();
-        if (t == typeof(ulong)) return pkg.ReadULong();
-        if (t == typeof(short)) return pkg.ReadShort();
-        if (t == typeof(byte)) return pkg.ReadByte();
-        if (t == typeof(char)) return pkg.ReadChar();
-        if (t == typeof(float)) return pkg.ReadSingle();
-        if (t == typeof(double)) return pkg.ReadDouble();
         if (t == typeof(bool)) return pkg.ReadBool();
         if (t == typeof(string)) return pkg.ReadString();
-        if (t == typeof(byte[])) return pkg.ReadByteArray();
-        if (t == typeof(ZPackage)) return pkg.ReadPackage();
-        if (t == typeof(Vector3)) return pkg.ReadVector3();
-        if (t == typeof(Vector2i)) return pkg.ReadVector2i();
-        if (t == typeof(Quaternion)) return pkg.ReadQuaternion();
-        if (t == typeof(ZDOID)) return pkg.ReadZDOID();
-        if (t.IsEnum) return Enum.ToObject(t, pkg.ReadInt());
-        if (t == typeof(string[]) || t == typeof(List<string>))
-        {
-            int n = pkg.ReadInt();
-            List<string> list = new List<string>(n);
-            for (int i = 0; i < n; i++) list.Add(pkg.ReadString());
-            return t == typeof(string[]) ? (object)list.ToArray() : list;
-        }
-        throw new ArgumentException("ZRpc: cannot receive an argument of type " + t.Name);
+        return pkg.ReadPackage();
     }
 
     /// <summary>A short readable form of call arguments for the log line of a remote call.</summary>
@@ -138,9 +71,7 @@ public static partial class ZRpc
             {
                 case string s: sb.Append('"').Append(s).Append('"'); break;
                 case ZPackage pkg: sb.Append("package ").Append(pkg.Size()).Append(" bytes"); break;
-                case byte[] bytes: sb.Append(bytes.Length).Append(" bytes"); break;
                 case bool b: sb.Append(b ? "true" : "false"); break;
-                case float f: sb.Append(f.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture)); break;
                 default: sb.Append(p); break;
             }
         }
@@ -161,7 +92,6 @@ public partial class ZRoutedRpc
     public long m_id;
     public readonly Dictionary<int, RoutedMethodBase> m_functions = new Dictionary<int, RoutedMethodBase>();
     public readonly List<ZNetPeer> m_peers = new List<ZNetPeer>();
-    public Action<long> m_onNewPeer;
 
     public ZRoutedRpc(bool server)
     {
@@ -173,16 +103,12 @@ public partial class ZRoutedRpc
     public void AddPeer(ZNetPeer peer)
     {
         if (!m_peers.Contains(peer)) m_peers.Add(peer);
-        m_onNewPeer?.Invoke(peer.m_uid);
     }
 
     public void RemovePeer(ZNetPeer peer) => m_peers.Remove(peer);
 
-    public void Register(string name, Action<long> f) => m_functions[name.GetStableHashCode()] = new RoutedMethod(f);
     public void Register<T>(string name, Action<long, T> f) => m_functions[name.GetStableHashCode()] = new RoutedMethod<T>(f);
     public void Register<T, U>(string name, Action<long, T, U> f) => m_functions[name.GetStableHashCode()] = new RoutedMethod<T, U>(f);
-    public void Register<T, U, V>(string name, Action<long, T, U, V> f) => m_functions[name.GetStableHashCode()] = new RoutedMethod<T, U, V>(f);
-    public void Unregister(string name) => m_functions.Remove(name.GetStableHashCode());
 
     /// <summary>Calls a routed method on the server.</summary>
     public void InvokeRoutedRPC(string methodName, params object[] parameters)

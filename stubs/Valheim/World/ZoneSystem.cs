@@ -13,7 +13,6 @@ public partial class ZoneSystem : MonoBehaviour
     public static ZoneSystem instance;
 
     public const float c_zoneSize = 64f;
-    public float m_zoneSize = c_zoneSize;
     public int m_activeArea = 2;
     public float m_pokeSeconds = 3f;
 
@@ -60,8 +59,6 @@ public partial class ZoneSystem : MonoBehaviour
 
     /// <summary>Active and its heightmap is built.</summary>
     public bool IsZoneLoaded(Vector2i zone) => IsActiveZone(zone) && m_zoneHeightmaps.TryGetValue(zone, out Heightmap hm) && hm != null;
-
-    public bool IsZoneLoaded(Vector3 point) => IsZoneLoaded(GetZone(point));
 
     public IEnumerable<Vector2i> GetActiveZones() => new List<Vector2i>(m_activeZones.Keys);
 
@@ -123,15 +120,6 @@ public partial class ZoneSystem : MonoBehaviour
         return WorldGenerator.instance.GetHeight(point.x, point.z);
     }
 
-    public bool GetGroundHeight(Vector3 point, out float height)
-    {
-        height = GetGroundHeight(point);
-        return true;
-    }
-
     // ---- global keys ----
     public bool GetGlobalKey(string name) => !string.IsNullOrEmpty(name) && m_globalKeys.Contains(name.ToLowerInvariant());
-    public void SetGlobalKey(string name) { if (!string.IsNullOrEmpty(name)) m_globalKeys.Add(name.ToLowerInvariant()); }
-    public void RemoveGlobalKey(string name) { if (!string.IsNullOrEmpty(name)) m_globalKeys.Remove(name.ToLowerInvariant()); }
-    public List<string> GetGlobalKeys() => new List<string>(m_globalKeys);
 }
