@@ -115,7 +115,7 @@ public partial class TerrainComp : MonoBehaviour
         m_lastDataRevision = zdo.DataRevision;
     }
 
-    /// <summary>Applies one terrain operation (owner only), saves, and rebuilds the heightmap.</summary>
+    /// <summary>Applies one terrain operation (owner only), saves, and queues a heightmap rebuild.</summary>
     public void RPC_ApplyOperation(long sender, ZPackage pkg)
     {
         if (!m_initialized || m_nview == null || !m_nview.IsOwner()) return;
@@ -135,7 +135,7 @@ public partial class TerrainComp : MonoBehaviour
         }
         m_operations++;
         Save();
-        if (m_hmap != null) m_hmap.Poke(false);
+        if (m_hmap != null) m_hmap.Poke(true);
     }
 
     /// <summary>The operation count stored in a compiler ZDO's terrain data (0 without data).</summary>

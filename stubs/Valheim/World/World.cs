@@ -43,7 +43,6 @@ public partial class World
         scene.m_prefabs = new List<GameObject>(prefabs);
         netScene.SetActive(true);
 
-        // ZNet: the server.
         GameObject znet = NewRoot("_ZNet", false);
         znet.AddComponent<ZNet>();
         znet.SetActive(true);

@@ -94,7 +94,6 @@ public partial class ZDOMan
         AddToSector(zdo, zdo.m_sector);
     }
 
-    /// <summary>Appends the ZDOs of one sector.</summary>
     public void FindObjects(Vector2i sector, List<ZDO> objects)
     {
         if (m_objectsBySector.TryGetValue(sector, out List<ZDO> list))

@@ -39,6 +39,4 @@ public partial class ZNetPeer
 
     public bool IsReady() => m_ready && m_socket != null && m_socket.IsConnected();
     public UnityEngine.Vector3 GetRefPos() => m_refPos;
-
-    public override string ToString() => m_playerName + " (" + m_uid + ")";
 }

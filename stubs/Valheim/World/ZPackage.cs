@@ -51,7 +51,6 @@ public partial class ZPackage
         return m_stream.ToArray();
     }
 
-    // ---- writes ----
     public void Write(int data) => m_writer.Write(data);
     public void Write(float data) => m_writer.Write(data);
     public void Write(bool data) => m_writer.Write(data);
@@ -79,7 +78,6 @@ public partial class ZPackage
         m_writer.Write(id.ID);
     }
 
-    // ---- reads ----
     public int ReadInt() => m_reader.ReadInt32();
     public float ReadSingle() => m_reader.ReadSingle();
     public bool ReadBool() => m_reader.ReadBoolean();
