@@ -174,12 +174,11 @@ public partial class TerrainComp : MonoBehaviour
 
     /// <summary>
     /// Host hook: cultivates the ground within radius of centre, as the Cultivator does - an
-    /// ApplyOperation on the compiler of every zone the circle touches. Returns the number of
-    /// zones changed (a zone without a built heightmap is skipped).
+    /// ApplyOperation on the compiler of every zone the circle touches (a zone without a built
+    /// heightmap is skipped).
     /// </summary>
-    public static int Cultivate(Vector3 centre, float radius)
+    public static void Cultivate(Vector3 centre, float radius)
     {
-        int changed = 0;
         Vector2i lo = ZoneSystem.GetZone(centre - new Vector3(radius, 0f, radius));
         Vector2i hi = ZoneSystem.GetZone(centre + new Vector3(radius, 0f, radius));
         for (int y = lo.y; y <= hi.y; y++)
@@ -193,9 +192,7 @@ public partial class TerrainComp : MonoBehaviour
                 op.Write(radius);
                 op.Write(c_opCultivate);
                 comp.m_nview.InvokeRPC("ApplyOperation", op);
-                changed++;
             }
         }
-        return changed;
     }
 }

@@ -22,7 +22,7 @@ public partial class ZNet : MonoBehaviour
     public ZDOMan m_zdoMan;
     public ZRoutedRpc m_routedRpc;
     public readonly List<ZNetPeer> m_peers = new List<ZNetPeer>();
-    public SyncedList m_adminList = new SyncedList();
+    public readonly HashSet<string> m_adminList = new HashSet<string>();
 
     public partial struct CrossNetworkUserInfo
     {
@@ -42,7 +42,7 @@ public partial class ZNet : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Start()
     {
-        m_netTime = m_world != null ? m_world.m_netTime : m_netTime;
+        m_netTime = m_world.m_netTime;
         m_shutdown = false;
     }
 
@@ -124,7 +124,7 @@ public partial class ZNet : MonoBehaviour
         return count;
     }
 
-    public bool IsAdmin(string hostName) => !string.IsNullOrEmpty(hostName) && m_adminList.Contains(hostName);
+    public bool IsAdmin(string hostName) => m_adminList.Contains(hostName);
 
     /// <summary>The host always is; a client would need its host name on the admin list.</summary>
     public bool LocalPlayerIsAdminOrHost() => IsServer() || IsAdmin(GetLocalHostName());
@@ -157,7 +157,7 @@ public partial class ZNet : MonoBehaviour
         character.Set(ZDOVars.s_playerID, Utils.GenerateUID());
         character.Set(ZDOVars.s_playerName, name);
         peer.m_characterID = charId;
-        if (admin && !net.m_adminList.Contains(name)) net.m_adminList.Add(name);
+        if (admin) net.m_adminList.Add(name);
 
         net.m_peers.Add(peer);
         peer.m_ready = true;
@@ -196,13 +196,4 @@ public partial class ZNet : MonoBehaviour
         ZDO character = m_zdoMan?.GetZDO(peer.m_characterID);
         if (character != null) m_zdoMan.HandleDestroyedZDO(character);
     }
-}
-
-/// <summary>Stand-in for Valheim's SyncedList (game assembly): a list of ids such as the admin list.</summary>
-public partial class SyncedList
-{
-    public readonly List<string> m_list = new List<string>();
-
-    public bool Contains(string id) => m_list.Contains(id);
-    public void Add(string id) { if (!m_list.Contains(id)) m_list.Add(id); }
 }
