@@ -14,7 +14,6 @@ public partial class TerrainComp : MonoBehaviour
 {
     public const int c_version = 1;
     public const int c_opCultivate = 1;
-    public const int c_opUncultivate = 2;
 
     public static readonly List<TerrainComp> s_instances = new List<TerrainComp>();
 
@@ -116,7 +115,7 @@ public partial class TerrainComp : MonoBehaviour
         m_lastDataRevision = zdo.DataRevision;
     }
 
-    /// <summary>Applies one terrain operation (owner only), saves, and rebuilds the heightmap.</summary>
+    /// <summary>Applies one terrain operation (owner only), saves, and queues a heightmap rebuild.</summary>
     public void RPC_ApplyOperation(long sender, ZPackage pkg)
     {
         if (!m_initialized || m_nview == null || !m_nview.IsOwner()) return;
@@ -136,7 +135,7 @@ public partial class TerrainComp : MonoBehaviour
         }
         m_operations++;
         Save();
-        if (m_hmap != null) m_hmap.Poke(false);
+        if (m_hmap != null) m_hmap.Poke(true);
     }
 
     /// <summary>The operation count stored in a compiler ZDO's terrain data (0 without data).</summary>
@@ -175,12 +174,11 @@ public partial class TerrainComp : MonoBehaviour
 
     /// <summary>
     /// Host hook: cultivates the ground within radius of centre, as the Cultivator does - an
-    /// ApplyOperation on the compiler of every zone the circle touches. Returns the number of
-    /// zones changed (a zone without a built heightmap is skipped).
+    /// ApplyOperation on the compiler of every zone the circle touches (a zone without a built
+    /// heightmap is skipped).
     /// </summary>
-    public static int Cultivate(Vector3 centre, float radius, bool cultivate = true)
+    public static void Cultivate(Vector3 centre, float radius)
     {
-        int changed = 0;
         Vector2i lo = ZoneSystem.GetZone(centre - new Vector3(radius, 0f, radius));
         Vector2i hi = ZoneSystem.GetZone(centre + new Vector3(radius, 0f, radius));
         for (int y = lo.y; y <= hi.y; y++)
@@ -192,11 +190,9 @@ public partial class TerrainComp : MonoBehaviour
                 ZPackage op = new ZPackage();
                 op.Write(centre);
                 op.Write(radius);
-                op.Write(cultivate ? c_opCultivate : c_opUncultivate);
+                op.Write(c_opCultivate);
                 comp.m_nview.InvokeRPC("ApplyOperation", op);
-                changed++;
             }
         }
-        return changed;
     }
 }

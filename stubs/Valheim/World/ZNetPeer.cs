@@ -29,7 +29,6 @@ public partial class ZNetPeer
     public ZDOID m_characterID = ZDOID.None;
     public UnityEngine.Vector3 m_refPos;
     public bool m_server;
-    public bool m_publicRefPos = true;
     public bool m_ready;
 
     public ZNetPeer(ISocket socket, bool server)
@@ -40,6 +39,4 @@ public partial class ZNetPeer
 
     public bool IsReady() => m_ready && m_socket != null && m_socket.IsConnected();
     public UnityEngine.Vector3 GetRefPos() => m_refPos;
-
-    public override string ToString() => m_playerName + " (" + m_uid + ")";
 }
