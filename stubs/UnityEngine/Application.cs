@@ -1,37 +1,21 @@
 // Stand-in for UnityEngine.Application, Screen, Cursor, CursorLockMode and SystemInfo (Unity engine).
-// Host hooks: Screen.SetResolution / width / height, SystemInfo.graphicsDeviceType (the host sets
-// GraphicsDeviceType.Null for a dedicated server), Application.isBatchMode.
-using System;
+// Host hooks: SystemInfo.graphicsDeviceType (the host sets GraphicsDeviceType.Null for a dedicated
+// server), Application.isBatchMode.
 
 namespace UnityEngine
 {
     public static partial class Application
     {
         public static bool isBatchMode { get; set; }
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static string productName { get; set; } = "Valheim";
-        public static string version { get; set; } = "0.0.0";
-        public static string unityVersion => "2022.3.stand-in";
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool isQuitting { get; private set; }
-        public static event Action quitting;
-        public static void Quit()
-        {
-            if (isQuitting) return;
-            isQuitting = true;
-            quitting?.Invoke();
-        }
     }
 
     public static partial class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static void SetResolution(int w, int h, bool fullscreen) { width = Math.Max(1, w); height = Math.Max(1, h); }
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     public static partial class Cursor
     {
@@ -42,13 +26,10 @@ namespace UnityEngine
     public static partial class SystemInfo
     {
         public static Rendering.GraphicsDeviceType graphicsDeviceType { get; set; } = Rendering.GraphicsDeviceType.Direct3D11;
-        public static string deviceName => System.Environment.MachineName;
-        public static string operatingSystem => System.Environment.OSVersion.ToString();
-        public static int processorCount => System.Environment.ProcessorCount;
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21, Metal = 16 }
+    public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4 }
 }

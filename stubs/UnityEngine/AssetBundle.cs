@@ -3,8 +3,8 @@
 //     Mesh NAME               a mesh named NAME: a closed box 1 x 2 x 1 (x, y, z) centred on the
 //                             origin, so its bounds are min (-0.5,-1,-0.5), max (0.5,1,0.5)
 //     Texture2D NAME W H      a blank W x H texture named NAME
-// Any other line makes the data invalid: LoadFromStream / LoadFromMemory / LoadFromFile then return
-// null and log an error, as Unity does for bytes that are not a bundle. Asset names are matched
+// Any other line makes the data invalid: LoadFromStream then returns null and logs an error, as
+// Unity does for bytes that are not a bundle. Asset names are matched
 // case-insensitively. Example file (the mod's src/Assets/letitgrow_kit):
 //     Mesh scarecrow
 //     Mesh farm_silo
@@ -18,24 +18,13 @@ namespace UnityEngine
     public partial class AssetBundle : Object
     {
         public readonly List<Object> m_assets = new List<Object>();
-        private static readonly List<AssetBundle> s_loaded = new List<AssetBundle>();
 
-        public static AssetBundle LoadFromMemory(byte[] binary)
-        {
-            if (binary == null) return null;
-            return Parse(Encoding.UTF8.GetString(binary), "memory");
-        }
         public static AssetBundle LoadFromStream(Stream stream)
         {
             if (stream == null) { Debug.LogError("AssetBundle.LoadFromStream: stream is null"); return null; }
             using var mem = new MemoryStream();
             stream.CopyTo(mem);
             return Parse(Encoding.UTF8.GetString(mem.ToArray()), "stream");
-        }
-        public static AssetBundle LoadFromFile(string path)
-        {
-            if (!File.Exists(path)) { Debug.LogError($"Unable to open archive file: {path}"); return null; }
-            return Parse(File.ReadAllText(path, Encoding.UTF8), Path.GetFileName(path));
         }
 
         private static AssetBundle Parse(string text, string source)
@@ -58,38 +47,15 @@ namespace UnityEngine
                     return null;
                 }
             }
-            s_loaded.Add(bundle);
             return bundle;
         }
 
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => s_loaded.ToArray();
-
-        public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
-        public Object LoadAsset(string name, Type type)
+        public T LoadAsset<T>(string name) where T : Object
         {
             if (m_destroyed) return null;
-            if (name == null) throw new NullReferenceException("The input asset name cannot be null.");
             foreach (var a in m_assets)
-                if (type.IsInstanceOfType(a) && string.Equals(a.m_name, name, StringComparison.OrdinalIgnoreCase)) return a;
+                if (a is T t && string.Equals(a.m_name, name, StringComparison.OrdinalIgnoreCase)) return t;
             return null;
-        }
-        public T[] LoadAllAssets<T>() where T : Object
-        {
-            var l = new List<T>();
-            foreach (var a in m_assets) if (a is T t) l.Add(t);
-            return l.ToArray();
-        }
-        public Object[] LoadAllAssets() => m_assets.ToArray();
-        public bool Contains(string name) => m_assets.Exists(a => string.Equals(a.m_name, name, StringComparison.OrdinalIgnoreCase));
-        public string[] GetAllAssetNames() => m_assets.ConvertAll(a => a.m_name.ToLowerInvariant()).ToArray();
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects) foreach (var a in m_assets) a.m_destroyed = true;
-            m_assets.Clear();
-            s_loaded.Remove(this);
-            m_destroyed = true;
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's object cloning behind Object.Instantiate (Unity engine).
 // Rules:
 // - A GameObject (or a Component's GameObject) is cloned with its whole hierarchy: name (the root
-//   gets "(Clone)"), activeSelf, layer, tag, local position/rotation/scale, and every component.
+//   gets "(Clone)"), activeSelf, layer, local position/rotation/scale, and every component.
 // - Every instance field of a component is copied (public or private, inherited; not static, not
 //   readonly, not [NonSerialized]); Behaviour.enabled is copied too. The engine's own bookkeeping
 //   (Object/Component/MonoBehaviour internals) is not.
@@ -13,7 +13,7 @@
 //   keeps what its own constructor / field initializer made (so no two instances share a
 //   collection); when that is null, the source's reference is shared (a shallow copy). Elements of
 //   arrays/lists of such classes are shared references.
-// - Awake/OnEnable run for the clone right away when it is active in the hierarchy.
+// - Awake runs for the clone right away when it is active in the hierarchy.
 // - Assets (Material, Mesh, Texture2D, ...) are cloned by a shallow copy (see Object.CloneAsset).
 using System;
 using System.Collections;
@@ -31,7 +31,6 @@ namespace UnityEngine
             var o = (Object)MemberwiseClone();
             o.NewInstanceId();
             o.m_destroyed = false;
-            o.m_destroyPending = false;
             o.m_name = m_name + "(Clone)";
             return o;
         }
@@ -44,7 +43,7 @@ namespace UnityEngine
 
         internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? pos, Quaternion? rot)
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (original == null) return null;
             GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
             if (srcGo == null)
             {
@@ -84,11 +83,9 @@ namespace UnityEngine
 
         private static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
         {
-            var dst = new GameObject(src.m_name, true);
+            var dst = new GameObject(src.m_name);
             dst.m_activeSelf = src.m_activeSelf;
             dst.layer = src.layer;
-            dst.tag = src.tag;
-            dst.hideFlags = src.hideFlags;
             map[src] = dst;
             Transform st = src.m_transform, dt = dst.m_transform;
             dt.m_localPosition = st.m_localPosition;

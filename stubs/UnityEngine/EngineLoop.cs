@@ -2,13 +2,13 @@
 // EngineLoop.Frame() runs one frame of fixed dt (DeltaTime = 0.05 s, simulated time):
 //   1. advance Time (time, deltaTime, frameCount, realtimeSinceStartup, unscaled*), Input.BeginFrame
 //   2. Start (once, before the first Update of an active and enabled MonoBehaviour)
-//   3. FixedUpdate, Update
+//   3. Update
 //   4. due Invoke / InvokeRepeating calls, then coroutines (each resumed at most once per frame)
 //   5. LateUpdate
 //   6. OnGUI passes (GUI.RunOnGUIPasses: Layout, MouseUp if a click is pending, Repaint)
-//   7. deferred Object.Destroy (OnDisable/OnDestroy), then the FrameEnded event.
+//   7. deferred Object.Destroy (OnDestroy).
 // Awake runs when a component becomes active in the hierarchy (at AddComponent or Instantiate if the
-// object is active, else at activation), followed by OnEnable when enabled. Messages are found by
+// object is active, else at activation). Messages are found by
 // name by reflection on any MonoBehaviour (public or private, inherited). Exceptions thrown by a
 // message are logged through Debug.LogException and the loop goes on, as in Unity.
 using System;
@@ -23,17 +23,10 @@ namespace UnityEngine
         /// <summary>Simulated seconds per frame.</summary>
         public static float DeltaTime = 0.05f;
 
-        /// <summary>Raised at the very end of each frame (after deferred destroys).</summary>
-        public static event Action FrameEnded;
-
         private static readonly List<GameObject> s_gameObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         private static readonly List<(Object obj, float due)> s_pendingDestroy = new List<(Object, float)>();
         private static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
-        private static bool s_inFrame;
-
-        /// <summary>True while Frame() is running.</summary>
-        public static bool InFrame => s_inFrame;
 
         /// <summary>Runs frames until 'seconds' of simulated time have passed (at least one frame).</summary>
         public static void Run(float seconds)
@@ -45,63 +38,27 @@ namespace UnityEngine
         /// <summary>Runs one frame.</summary>
         public static void Frame()
         {
-            s_inFrame = true;
-            try
-            {
-                Time.Advance(DeltaTime);
-                Input.BeginFrame();
-                s_behaviours.RemoveAll(b => b.m_destroyed);
-                s_gameObjects.RemoveAll(g => g.m_destroyed);
-
-                RunStarts();
-                foreach (var b in s_behaviours.ToArray())
-                    if (b.m_started && b.isActiveAndEnabled) CallMessage(b, "FixedUpdate", null);
-                RunStarts();
-                foreach (var b in s_behaviours.ToArray())
-                    if (b.m_started && b.isActiveAndEnabled) CallMessage(b, "Update", null);
-
-                RunInvokes();
-                RunCoroutines();
-
-                foreach (var b in s_behaviours.ToArray())
-                    if (b.m_started && b.isActiveAndEnabled) CallMessage(b, "LateUpdate", null);
-
-                var guis = new List<MonoBehaviour>();
-                foreach (var b in s_behaviours)
-                    if (b.isActiveAndEnabled && FindMethod(b.GetType(), "OnGUI", 0) != null) guis.Add(b);
-                GUI.RunOnGUIPasses(guis);
-
-                RunDestroys();
-            }
-            finally { s_inFrame = false; }
-            FrameEnded?.Invoke();
-        }
-
-        /// <summary>Quits as the player does: Application.Quit, OnApplicationQuit on every active
-        /// behaviour, then every object is destroyed (OnDisable/OnDestroy). Time keeps its value.</summary>
-        public static void Quit()
-        {
-            Application.Quit();
-            foreach (var b in s_behaviours.ToArray())
-                if (!b.m_destroyed && b.m_awoken && b.m_gameObject.activeInHierarchy) CallMessage(b, "OnApplicationQuit", null);
-            foreach (var go in s_gameObjects.ToArray())
-                if (!go.m_destroyed && go.m_transform.m_parent == null) DestroyGameObjectNow(go);
-            s_pendingDestroy.Clear();
+            Time.Advance(DeltaTime);
+            Input.BeginFrame();
             s_behaviours.RemoveAll(b => b.m_destroyed);
             s_gameObjects.RemoveAll(g => g.m_destroyed);
-        }
 
-        /// <summary>Destroys every object now and clears the loop's state; time restarts at 0.</summary>
-        public static void Reset()
-        {
-            foreach (var go in s_gameObjects.ToArray())
-                if (!go.m_destroyed && go.m_transform.m_parent == null) DestroyGameObjectNow(go);
-            s_gameObjects.Clear();
-            s_behaviours.Clear();
-            s_pendingDestroy.Clear();
-            Time.ResetClock();
-            Input.ResetAll();
-            GUI.ResetState();
+            RunStarts();
+            foreach (var b in s_behaviours.ToArray())
+                if (b.m_started && b.isActiveAndEnabled) CallMessage(b, "Update", null);
+
+            RunInvokes();
+            RunCoroutines();
+
+            foreach (var b in s_behaviours.ToArray())
+                if (b.m_started && b.isActiveAndEnabled) CallMessage(b, "LateUpdate", null);
+
+            var guis = new List<MonoBehaviour>();
+            foreach (var b in s_behaviours)
+                if (b.isActiveAndEnabled && FindMethod(b.GetType(), "OnGUI", 0) != null) guis.Add(b);
+            GUI.RunOnGUIPasses(guis);
+
+            RunDestroys();
         }
 
         private static void RunStarts()
@@ -115,8 +72,7 @@ namespace UnityEngine
                     if (b.m_started || !b.m_awoken || !b.isActiveAndEnabled) continue;
                     b.m_started = true;
                     any = true;
-                    var r = CallMessage(b, "Start", null);
-                    if (r is IEnumerator e && !b.m_destroyed) b.StartCoroutine(e);
+                    CallMessage(b, "Start", null);
                 }
                 if (!any) break;
             }
@@ -235,26 +191,7 @@ namespace UnityEngine
         {
             if (c.m_awoken || c.m_destroyed) return;
             c.m_awoken = true;
-            if (c is MonoBehaviour mb)
-            {
-                CallMessage(mb, "Awake", null);
-                EnableNow(mb);
-            }
-        }
-
-        /// <summary>Calls OnEnable once per enabled period (active in hierarchy and enabled).</summary>
-        private static void EnableNow(MonoBehaviour mb)
-        {
-            if (mb.m_onEnabled || mb.m_destroyed || !mb.m_awoken || !mb.m_enabled || !mb.m_gameObject.activeInHierarchy) return;
-            mb.m_onEnabled = true;
-            CallMessage(mb, "OnEnable", null);
-        }
-
-        private static void DisableNow(MonoBehaviour mb)
-        {
-            if (!mb.m_onEnabled) return;
-            mb.m_onEnabled = false;
-            CallMessage(mb, "OnDisable", null);
+            if (c is MonoBehaviour mb) CallMessage(mb, "Awake", null);
         }
 
         internal static HashSet<GameObject> SnapshotActive(GameObject root)
@@ -264,7 +201,7 @@ namespace UnityEngine
             return set;
         }
 
-        /// <summary>Calls Awake/OnEnable or OnDisable on the objects under root whose activeInHierarchy changed.</summary>
+        /// <summary>Awakes the objects under root that became active; stops the coroutines of those that became inactive.</summary>
         internal static void ApplyActivation(GameObject root, HashSet<GameObject> before)
         {
             foreach (var go in new List<GameObject>(root.Descendants(true)))
@@ -278,30 +215,17 @@ namespace UnityEngine
                     if (now)
                     {
                         if (!go.activeInHierarchy) break;
-                        if (!c.m_awoken) Awaken(c);
-                        else if (c is MonoBehaviour mb) EnableNow(mb);
+                        Awaken(c);
                     }
-                    else if (c is MonoBehaviour mb)
-                    {
-                        DisableNow(mb);
-                        mb.StopAllCoroutines();
-                    }
+                    else if (c is MonoBehaviour mb) mb.StopAllCoroutines();
                 }
             }
-        }
-
-        internal static void OnEnabledChanged(Behaviour b, bool was)
-        {
-            if (!(b is MonoBehaviour mb) || !mb.m_awoken) return;
-            if (mb.isActiveAndEnabled) EnableNow(mb);
-            else DisableNow(mb);
         }
 
         // ---------------------------------------------------------------- destroy
         internal static void ScheduleDestroy(Object obj, float delay)
         {
             if (obj is Transform) { Debug.LogError("Destroying the transform component is not allowed; destroy the GameObject."); return; }
-            obj.m_destroyPending = true;
             s_pendingDestroy.Add((obj, Time.time + Math.Max(0f, delay)));
         }
 
@@ -318,9 +242,6 @@ namespace UnityEngine
                 all.Add(g);
                 foreach (var k in g.m_transform.m_children) stack.Push(k.m_gameObject);
             }
-            foreach (var g in all)
-                foreach (var c in g.m_components.ToArray())
-                    if (c is MonoBehaviour mb) DisableNow(mb);
             foreach (var g in all)
                 foreach (var c in g.m_components.ToArray())
                     if (c is MonoBehaviour mb && mb.m_awoken && !mb.m_destroyed) CallMessage(mb, "OnDestroy", null);
@@ -342,7 +263,6 @@ namespace UnityEngine
             if (c is Transform) { DestroyGameObjectNow(c.m_gameObject); return; }
             if (c is MonoBehaviour mb)
             {
-                DisableNow(mb);
                 if (mb.m_awoken) CallMessage(mb, "OnDestroy", null);
                 mb.m_invokes.Clear();
                 mb.StopAllCoroutines();

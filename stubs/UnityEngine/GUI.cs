@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GUI and GUIUtility (Unity engine): immediate-mode GUI driven by
+// Stand-in for UnityEngine.GUI (Unity engine): immediate-mode GUI driven by
 // EngineLoop. Each frame GUI.RunOnGUIPasses calls every active MonoBehaviour's OnGUI once per pass:
 //   Layout; then MouseDrag if GUI.PendingDrag is set; then MouseUp if GUI.PendingClick is set and
 //   matches a control; then Repaint (Event.current.type tells the pass). GUI.Window calls its
@@ -56,7 +56,6 @@ namespace UnityEngine
             public int Count;
             public Vector2 Drag;
             public int RecordStart;
-            public int GroupDepth;
         }
 
         // ---- host hooks ----
@@ -83,11 +82,6 @@ namespace UnityEngine
         private static string s_tooltip = "";
 
         public static bool enabled { get; set; } = true;
-        public static bool changed { get; set; }
-        public static int depth { get; set; }
-        public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static GUISkin skin { get => s_skin ??= new GUISkin(); set => s_skin = value; }
         public static string tooltip { get => s_tooltip; set => s_tooltip = value ?? ""; }
 
@@ -146,10 +140,8 @@ namespace UnityEngine
                     if (b.m_destroyed || !b.isActiveAndEnabled) continue;
                     var e = new Event(type) { m_mousePosition = PointerFor(0) };
                     if (type == EventType.MouseDrag && PendingDrag.HasValue) e.m_delta = PendingDrag.Value;
-                    if (type == EventType.MouseUp) e.m_clickCount = 1;
                     Event.current = e;
                     enabled = true;
-                    color = backgroundColor = contentColor = Color.white;
                     GUILayout.ResetGroups();
                     s_win = null;
                     EngineLoop.CallMessage(b, "OnGUI", null);
@@ -161,13 +153,6 @@ namespace UnityEngine
                 s_win = null;
                 GUILayout.ResetGroups();
             }
-        }
-
-        internal static void ResetState()
-        {
-            PendingClick = null; PointAt = null; PendingDrag = null; LastClickResult = null;
-            s_last = new List<ControlRecord>(); s_records = new List<ControlRecord>();
-            s_windowOrder.Clear(); s_seen.Clear(); s_tooltip = "";
         }
 
         private static int? FrontWindow()
@@ -256,31 +241,12 @@ namespace UnityEngine
             if (s_pass != EventType.MouseUp || e == null || e.type != EventType.MouseUp || !rec.Enabled || !Same(rec, s_clickTarget)) return false;
             e.Use();
             s_clickDone = true;
-            changed = true;
             return true;
         }
 
         // ---------------------------------------------------------------- controls (absolute rects)
-        public static void Label(Rect position, string text) => Label(position, new GUIContent(text), skin.label);
         public static void Label(Rect position, string text, GUIStyle style) => Label(position, new GUIContent(text), style);
-        public static void Label(Rect position, GUIContent content) => Label(position, content, skin.label);
         public static void Label(Rect position, GUIContent content, GUIStyle style) => Record("label", content, position, null);
-
-        public static void Box(Rect position, string text) => Box(position, new GUIContent(text), skin.box);
-        public static void Box(Rect position, string text, GUIStyle style) => Box(position, new GUIContent(text), style);
-        public static void Box(Rect position, GUIContent content) => Box(position, content, skin.box);
-        public static void Box(Rect position, GUIContent content, GUIStyle style) => Record("box", content, position, null);
-
-        public static bool Button(Rect position, string text) => Button(position, new GUIContent(text), skin.button);
-        public static bool Button(Rect position, string text, GUIStyle style) => Button(position, new GUIContent(text), style);
-        public static bool Button(Rect position, GUIContent content) => Button(position, content, skin.button);
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) => TakeClick(Record("button", content, position, null));
-
-        public static bool Toggle(Rect position, bool value, string text) => Toggle(position, value, new GUIContent(text), skin.toggle);
-        public static bool Toggle(Rect position, bool value, string text, GUIStyle style) => Toggle(position, value, new GUIContent(text), style);
-        public static bool Toggle(Rect position, bool value, GUIContent content) => Toggle(position, value, content, skin.toggle);
-        public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) =>
-            TakeClick(Record("toggle", content, position, value)) ? !value : value;
 
         private static int s_textureDraws;
         /// <summary>Number of textures drawn in the current frame's passes so far.</summary>
@@ -289,13 +255,8 @@ namespace UnityEngine
         {
             if (image != null && s_pass == EventType.Repaint) s_textureDraws++;
         }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) => DrawTexture(position, image);
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) => DrawTexture(position, image);
 
         // ---------------------------------------------------------------- windows
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => Window(id, clientRect, func, new GUIContent(text), skin.window);
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) => Window(id, clientRect, func, new GUIContent(text), style);
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) => Window(id, clientRect, func, content, skin.window);
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent title, GUIStyle style)
         {
             if (!s_inPass || func == null) return clientRect;
@@ -342,39 +303,11 @@ namespace UnityEngine
             s_dragDone = true;
             e.Use();
         }
-        public static void DragWindow() => DragWindow(new Rect(0f, 0f, 10000f, 10000f));
 
         public static void BringWindowToFront(int windowID)
         {
             s_windowOrder.Remove(windowID);
             s_windowOrder.Insert(0, windowID);
         }
-        public static void FocusWindow(int windowID) => BringWindowToFront(windowID);
-        public static void BringWindowToBack(int windowID)
-        {
-            s_windowOrder.Remove(windowID);
-            s_windowOrder.Add(windowID);
-        }
-        public static void UnfocusWindow()
-        {
-            if (s_windowOrder.Count > 1) { var id = s_windowOrder[0]; s_windowOrder.RemoveAt(0); s_windowOrder.Add(id); }
-        }
-
-        /// <summary>Window ids, front first (host/tests).</summary>
-        public static IReadOnlyList<int> WindowOrder => s_windowOrder;
-        internal static Vector2 WindowOffset => s_win != null ? s_win.Rect.position : Vector2.zero;
-    }
-
-    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
-
-    public static partial class GUIUtility
-    {
-        private static int s_nextId = 1;
-        public static int hotControl { get; set; }
-        public static int keyboardControl { get; set; }
-        public static int GetControlID(FocusType focus) => s_nextId++;
-        public static int GetControlID(int hint, FocusType focus) => s_nextId++;
-        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) => guiPoint + GUI.WindowOffset;
-        public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) => screenPoint - GUI.WindowOffset;
     }
 }

@@ -45,7 +45,7 @@ namespace UnityEngine
         {
             style ??= GUIStyle.none;
             var g = Top;
-            float? w = null, h = null, minW = null, maxW = null, minH = null, maxH = null;
+            float? w = null, h = null;
             bool? expandW = null;
             if (options != null)
                 foreach (var o in options)
@@ -53,20 +53,12 @@ namespace UnityEngine
                     {
                         case GUILayoutOption.Type.fixedWidth: w = (float)o.value; break;
                         case GUILayoutOption.Type.fixedHeight: h = (float)o.value; break;
-                        case GUILayoutOption.Type.minWidth: minW = (float)o.value; break;
-                        case GUILayoutOption.Type.maxWidth: maxW = (float)o.value; break;
-                        case GUILayoutOption.Type.minHeight: minH = (float)o.value; break;
-                        case GUILayoutOption.Type.maxHeight: maxH = (float)o.value; break;
                         case GUILayoutOption.Type.stretchWidth: expandW = (int)o.value != 0; break;
                     }
             var size = style.CalcSize(content);
             float width = w ?? (style.fixedWidth > 0 ? style.fixedWidth
                 : (!g.Horizontal && (expandW ?? style.stretchWidth)) ? Math.Max(size.x, g.Width) : size.x);
-            if (minW.HasValue) width = Math.Max(width, minW.Value);
-            if (maxW.HasValue) width = Math.Min(width, maxW.Value);
             float height = h ?? (style.fixedHeight > 0 ? style.fixedHeight : Math.Max(size.y, style.CalcHeight(content, width)));
-            if (minH.HasValue) height = Math.Max(height, minH.Value);
-            if (maxH.HasValue) height = Math.Min(height, maxH.Value);
             return Place(width, height);
         }
 
@@ -102,16 +94,12 @@ namespace UnityEngine
 
         // ---- groups ----
         public static void BeginHorizontal(params GUILayoutOption[] options) => BeginGroup(true, options);
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) => BeginGroup(true, options);
         public static void EndHorizontal() => EndGroup(true);
         public static void BeginVertical(params GUILayoutOption[] options) => BeginGroup(false, options);
-        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) => BeginGroup(false, options);
         public static void EndVertical() => EndGroup(false);
 
         public static void BeginArea(Rect screenRect) =>
             s_groups.Add(new Group { IsArea = true, StartX = screenRect.x, StartY = screenRect.y, X = screenRect.x, Y = screenRect.y, Width = screenRect.width, FixedHeight = screenRect.height });
-        public static void BeginArea(Rect screenRect, string text) => BeginArea(screenRect);
-        public static void BeginArea(Rect screenRect, GUIStyle style) => BeginArea(screenRect);
         public static void EndArea()
         {
             for (int i = s_groups.Count - 1; i >= 0; i--)
@@ -120,11 +108,7 @@ namespace UnityEngine
         }
 
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) =>
-            BeginScrollView(scrollPosition, false, false, GUI.skin.horizontalScrollbar, GUI.skin.verticalScrollbar, GUI.skin.scrollView, options);
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) =>
-            BeginScrollView(scrollPosition, alwaysShowHorizontal, alwaysShowVertical, GUI.skin.horizontalScrollbar, GUI.skin.verticalScrollbar, GUI.skin.scrollView, options);
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) =>
-            BeginScrollView(scrollPosition, false, false, GUI.skin.horizontalScrollbar, GUI.skin.verticalScrollbar, style, options);
+            BeginScrollView(scrollPosition, false, false, GUIStyle.none, GUI.skin.verticalScrollbar, GUI.skin.scrollView, options);
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical,
             GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, GUIStyle background, params GUILayoutOption[] options)
         {
@@ -148,46 +132,20 @@ namespace UnityEngine
         }
 
         // ---- controls ----
-        public static void Label(string text, params GUILayoutOption[] options) => Label(new GUIContent(text), GUI.skin.label, options);
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Label(new GUIContent(text), style, options);
-        public static void Label(GUIContent content, params GUILayoutOption[] options) => Label(content, GUI.skin.label, options);
         public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) =>
             GUI.Record("label", content, ControlRect(content, style, options), null);
-        public static void Label(Texture image, params GUILayoutOption[] options) => Label(new GUIContent(image), GUI.skin.label, options);
 
-        public static void Box(string text, params GUILayoutOption[] options) => Box(new GUIContent(text), GUI.skin.box, options);
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) => Box(new GUIContent(text), style, options);
-        public static void Box(GUIContent content, params GUILayoutOption[] options) => Box(content, GUI.skin.box, options);
-        public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) =>
-            GUI.Record("box", content, ControlRect(content, style, options), null);
-
-        public static bool Button(string text, params GUILayoutOption[] options) => Button(new GUIContent(text), GUI.skin.button, options);
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => Button(new GUIContent(text), style, options);
-        public static bool Button(GUIContent content, params GUILayoutOption[] options) => Button(content, GUI.skin.button, options);
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) =>
             GUI.TakeClick(GUI.Record("button", content, ControlRect(content, style, options), null));
 
-        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => Toggle(value, new GUIContent(text), GUI.skin.toggle, options);
-        public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => Toggle(value, new GUIContent(text), style, options);
-        public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) => Toggle(value, content, GUI.skin.toggle, options);
-        public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) =>
-            GUI.TakeClick(GUI.Record("toggle", content, ControlRect(content, style, options), value)) ? !value : value;
-
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options) =>
-            GUI.Window(id, screenRect, func, new GUIContent(text), GUI.skin.window);
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, GUIContent content, params GUILayoutOption[] options) =>
-            GUI.Window(id, screenRect, func, content, GUI.skin.window);
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, GUIContent content, GUIStyle style, params GUILayoutOption[] options) =>
-            GUI.Window(id, screenRect, func, content, style);
+        public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) =>
+            GUI.TakeClick(GUI.Record("toggle", content, ControlRect(content, GUI.skin.toggle, options), value)) ? !value : value;
 
         // ---- options ----
         public static GUILayoutOption Width(float width) => new GUILayoutOption(GUILayoutOption.Type.fixedWidth, width);
         public static GUILayoutOption Height(float height) => new GUILayoutOption(GUILayoutOption.Type.fixedHeight, height);
-        public static GUILayoutOption MinWidth(float minWidth) => new GUILayoutOption(GUILayoutOption.Type.minWidth, minWidth);
-        public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption(GUILayoutOption.Type.maxWidth, maxWidth);
-        public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption(GUILayoutOption.Type.minHeight, minHeight);
-        public static GUILayoutOption MaxHeight(float maxHeight) => new GUILayoutOption(GUILayoutOption.Type.maxHeight, maxHeight);
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(GUILayoutOption.Type.stretchWidth, expand ? 1 : 0);
-        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption(GUILayoutOption.Type.stretchHeight, expand ? 1 : 0);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.GameObject (Unity engine): a named object with a Transform and components,
-// active/inactive state (activeInHierarchy follows the parents), layer and tag, component lookup by
+// active/inactive state (activeInHierarchy follows the parents), layer, component lookup by
 // type or interface on itself, its children or its parents.
 using System;
 using System.Collections.Generic;
@@ -12,19 +12,7 @@ namespace UnityEngine
         internal bool m_activeSelf = true;
         internal Transform m_transform;
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, Array.Empty<Type>()) { }
-        public GameObject(string name, params Type[] components)
-        {
-            m_name = name ?? "";
-            m_transform = new Transform();
-            m_transform.m_gameObject = this;
-            m_components.Add(m_transform);
-            EngineLoop.Register(this);
-            if (components != null) foreach (var t in components) AddComponent(t);
-        }
-        // Used by the cloner: no Transform creation side effects beyond the object itself.
-        internal GameObject(string name, bool forClone)
+        public GameObject(string name)
         {
             m_name = name ?? "";
             m_transform = new Transform();
@@ -34,11 +22,7 @@ namespace UnityEngine
         }
 
         public Transform transform => m_transform;
-        public GameObject gameObject => this;
         public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
-        public bool isStatic { get; set; }
 
         public bool activeSelf => m_activeSelf;
         public bool activeInHierarchy
@@ -65,11 +49,6 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             if (componentType == typeof(Transform)) return m_transform;
-            foreach (var req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-            {
-                var rt = ((RequireComponent)req).m_Type0;
-                if (rt != null && GetComponent(rt) == null) AddComponent(rt);
-            }
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_gameObject = this;
             m_components.Add(c);
@@ -85,14 +64,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { foreach (var c in m_components) if (!c.m_destroyed && c is T t) return t; return default; }
-        public Component GetComponent(Type type) { foreach (var c in m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) return c; return null; }
-        public Component GetComponent(string type) { foreach (var c in m_components) if (!c.m_destroyed && c.GetType().Name == type) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
-
-        public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); foreach (var c in m_components) if (!c.m_destroyed && c is T t) results.Add(t); }
-        public Component[] GetComponents(Type type) { var l = new List<Component>(); foreach (var c in m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) l.Add(c); return l.ToArray(); }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -100,26 +71,11 @@ namespace UnityEngine
             foreach (var go in Descendants(includeInactive)) { var c = go.GetComponent<T>(); if (c != null) return c; }
             return default;
         }
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-        public Component GetComponentInChildren(Type type, bool includeInactive)
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
-            foreach (var go in Descendants(includeInactive)) { var c = go.GetComponent(type); if (c != null) return c; }
-            return null;
-        }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); GetComponentsInChildren(includeInactive, l); return l.ToArray(); }
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
+            var l = new List<T>();
             foreach (var go in Descendants(includeInactive))
-                foreach (var c in go.m_components) if (!c.m_destroyed && c is T t) results.Add(t);
-        }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var l = new List<Component>();
-            foreach (var go in Descendants(includeInactive))
-                foreach (var c in go.m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) l.Add(c);
+                foreach (var c in go.m_components) if (!c.m_destroyed && c is T t) l.Add(t);
             return l.ToArray();
         }
 
@@ -128,20 +84,6 @@ namespace UnityEngine
         {
             foreach (var go in Ancestors(includeInactive)) { var c = go.GetComponent<T>(); if (c != null) return c; }
             return default;
-        }
-        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
-        public Component GetComponentInParent(Type type, bool includeInactive)
-        {
-            foreach (var go in Ancestors(includeInactive)) { var c = go.GetComponent(type); if (c != null) return c; }
-            return null;
-        }
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var l = new List<T>();
-            foreach (var go in Ancestors(includeInactive))
-                foreach (var c in go.m_components) if (!c.m_destroyed && c is T t) l.Add(t);
-            return l.ToArray();
         }
 
         /// <summary>This object and every descendant, depth first (skipping inactive ones unless asked).</summary>
@@ -175,21 +117,6 @@ namespace UnityEngine
                 if (!includeInactive && !go.activeInHierarchy) continue;
                 yield return go;
             }
-        }
-
-        // ---- messages / lookup ----
-        public void SendMessage(string methodName) => SendMessage(methodName, null);
-        public void SendMessage(string methodName, object value)
-        {
-            foreach (var c in m_components.ToArray())
-                if (c is MonoBehaviour mb && !c.m_destroyed) EngineLoop.CallMessage(mb, methodName, value);
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (var go in EngineLoop.AllGameObjects())
-                if (go.activeInHierarchy && go.m_name == name) return go;
-            return null;
         }
 
         internal override void DestroyNow() => EngineLoop.DestroyGameObjectNow(this);

@@ -1,14 +1,11 @@
 // Stand-in for UnityEngine.LayerMask (Unity engine): layer names from one fixed table, and the
-// bit masks built from them (GetMask, NameToLayer, LayerToName).
+// bit masks built from them (GetMask, NameToLayer).
 using System;
 
 namespace UnityEngine
 {
-    [Serializable]
     public partial struct LayerMask
     {
-        public int m_Mask;
-
         /// <summary>The fixed layer table (index = layer number).</summary>
         public static readonly string[] Layers =
         {
@@ -18,16 +15,11 @@ namespace UnityEngine
             "pathblocker", "viewblock", "character_net", "character_noenv", "vehicle", "", "", "smoke",
         };
 
-        public int value { get => m_Mask; set => m_Mask = value; }
-        public static implicit operator int(LayerMask m) => m.m_Mask;
-        public static implicit operator LayerMask(int i) => new LayerMask { m_Mask = i };
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
             return Array.IndexOf(Layers, layerName);
         }
-        public static string LayerToName(int layer) => layer >= 0 && layer < Layers.Length ? Layers[layer] : "";
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

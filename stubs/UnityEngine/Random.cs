@@ -3,25 +3,12 @@ namespace UnityEngine
 {
     public static partial class Random
     {
-        private static System.Random s_rng = new System.Random(12345);
+        private static readonly System.Random s_rng = new System.Random(12345);
 
-        public static void InitState(int seed) { s_rng = new System.Random(seed); }
-        public static float value => (float)s_rng.NextDouble();
         /// <summary>Float in [min, max] (inclusive, as Unity).</summary>
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)s_rng.NextDouble() * (maxInclusive - minInclusive);
         /// <summary>Int in [min, max) (max exclusive, as Unity); returns min when max &lt;= min.</summary>
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : s_rng.Next(minInclusive, maxExclusive);
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    var v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.sqrMagnitude <= 1f) return v;
-                }
-            }
-        }
         public static Vector2 insideUnitCircle
         {
             get
@@ -33,17 +20,5 @@ namespace UnityEngine
                 }
             }
         }
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    var v = insideUnitSphere;
-                    if (v.sqrMagnitude > 1e-6f) return v.normalized;
-                }
-            }
-        }
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 }
