@@ -1,6 +1,6 @@
 // Stand-in for Unity's object cloning behind Object.Instantiate (Unity engine).
 // Rules:
-// - A GameObject (or a Component's GameObject) is cloned with its whole hierarchy: name (the root
+// - A GameObject is cloned with its whole hierarchy: name (the root
 //   gets "(Clone)"), activeSelf, layer, local position/rotation/scale, and every component.
 // - Every instance field of a component is copied (public or private, inherited; not static, not
 //   readonly, not [NonSerialized]); Behaviour.enabled is copied too. The engine's own bookkeeping
@@ -14,7 +14,6 @@
 //   collection); when that is null, the source's reference is shared (a shallow copy). Elements of
 //   arrays/lists of such classes are shared references.
 // - Awake runs for the clone right away when it is active in the hierarchy.
-// - Assets (Material, Mesh, Texture2D, ...) are cloned by a shallow copy (see Object.CloneAsset).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,33 +22,14 @@ using System.Runtime.Serialization;
 
 namespace UnityEngine
 {
-    public partial class Object
-    {
-        /// <summary>Clone of a non-GameObject asset; types with inner collections override it.</summary>
-        internal virtual Object CloneAsset()
-        {
-            var o = (Object)MemberwiseClone();
-            o.NewInstanceId();
-            o.m_destroyed = false;
-            o.m_name = m_name + "(Clone)";
-            return o;
-        }
-    }
-
     internal static partial class Cloner
     {
         private static readonly object Skip = new object();
         private static readonly Dictionary<Type, FieldInfo[]> s_fields = new Dictionary<Type, FieldInfo[]>();
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? pos, Quaternion? rot)
+        internal static GameObject Clone(GameObject srcGo, Transform parent, bool worldPositionStays, Vector3? pos, Quaternion? rot)
         {
-            if (original == null) return null;
-            GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
-            if (srcGo == null)
-            {
-                var asset = original.CloneAsset();
-                return asset;
-            }
+            if (srcGo == null) return null;
 
             var map = new Dictionary<Object, Object>(RefComparer.Instance);
             var pairs = new List<(Component src, Component dst)>();
@@ -78,7 +58,7 @@ namespace UnityEngine
             foreach (var (src, dst) in pairs) CopyFields(src, dst, map, deepMap);
 
             if (root.activeInHierarchy) EngineLoop.ApplyActivation(root, new HashSet<GameObject>());
-            return map[original];
+            return root;
         }
 
         private static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map, List<(Component, Component)> pairs)

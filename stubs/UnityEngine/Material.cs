@@ -9,8 +9,8 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShaderPropertyType { Color = 0, Vector = 1, Float = 2, Range = 3, Texture = 4, Int = 5 }
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum ShaderPropertyType { Color = 0, Vector = 1, Float = 2, Range = 3, Texture = 4 }
+    public enum ShadowCastingMode { Off = 0, On = 1 }
 }
 
 namespace UnityEngine
@@ -56,7 +56,6 @@ namespace UnityEngine
             for (int i = 0; i < m_properties.Length; i++) if (m_properties[i].name == propertyName) return i;
             return -1;
         }
-        public static int PropertyToID(string name) => name == null ? 0 : name.GetHashCode();
     }
 
     public partial class Material : Object
@@ -65,7 +64,6 @@ namespace UnityEngine
         public Dictionary<string, object> m_values = new Dictionary<string, object>();
         public Dictionary<string, (Vector2 scale, Vector2 offset)> m_st = new Dictionary<string, (Vector2, Vector2)>();
         public HashSet<string> m_keywords = new HashSet<string>();
-        public int m_renderQueue = 2000;
 
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
@@ -75,7 +73,6 @@ namespace UnityEngine
             m_values = new Dictionary<string, object>(source.m_values);
             m_st = new Dictionary<string, (Vector2, Vector2)>(source.m_st);
             m_keywords = new HashSet<string>(source.m_keywords);
-            m_renderQueue = source.m_renderQueue;
         }
 
         public Shader shader
@@ -98,22 +95,14 @@ namespace UnityEngine
                 }
             }
         }
-        public int renderQueue { get => m_renderQueue; set => m_renderQueue = value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public string[] shaderKeywords { get { var a = new string[m_keywords.Count]; m_keywords.CopyTo(a); return a; } set => m_keywords = new HashSet<string>(value ?? Array.Empty<string>()); }
 
         public bool HasProperty(string name) => m_shader != null ? m_shader.FindPropertyIndex(name) >= 0 || m_values.ContainsKey(name) : m_values.ContainsKey(name);
         public void SetFloat(string name, float value) => m_values[name] = value;
         public float GetFloat(string name) => m_values.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetInt(string name, int value) => m_values[name] = (float)value;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => m_values[name] = value;
         public Color GetColor(string name) => m_values.TryGetValue(name, out var v) ? v is Color c ? c : v is Vector4 q ? (Color)q : default : default;
-        public void SetVector(string name, Vector4 value) => m_values[name] = value;
-        public Vector4 GetVector(string name) => m_values.TryGetValue(name, out var v) ? v is Vector4 q ? q : v is Color c ? (Vector4)c : default : default;
         public void SetTexture(string name, Texture value) => m_values[name] = value;
         public Texture GetTexture(string name) => m_values.TryGetValue(name, out var v) ? v as Texture : null;
         public Vector2 GetTextureScale(string name) => m_st.TryGetValue(name, out var st) ? st.scale : Vector2.one;
@@ -121,37 +110,14 @@ namespace UnityEngine
         public void SetTextureScale(string name, Vector2 value) => m_st[name] = (value, GetTextureOffset(name));
         public void SetTextureOffset(string name, Vector2 value) => m_st[name] = (GetTextureScale(name), value);
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            foreach (var kv in mat.m_values) m_values[kv.Key] = kv.Value;
-            foreach (var kv in mat.m_st) m_st[kv.Key] = kv.Value;
-        }
-
-        internal override Object CloneAsset()
-        {
-            var m = (Material)base.CloneAsset();
-            m.m_values = new Dictionary<string, object>(m_values);
-            m.m_st = new Dictionary<string, (Vector2, Vector2)>(m_st);
-            m.m_keywords = new HashSet<string>(m_keywords);
-            return m;
-        }
     }
 
     public sealed partial class MaterialPropertyBlock
     {
         public readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
-        public bool isEmpty => m_values.Count == 0;
         public void Clear() => m_values.Clear();
         public void SetColor(string name, Color value) => m_values[name] = value;
         public Color GetColor(string name) => m_values.TryGetValue(name, out var v) && v is Color c ? c : default;
-        public void SetFloat(string name, float value) => m_values[name] = value;
-        public float GetFloat(string name) => m_values.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetVector(string name, Vector4 value) => m_values[name] = value;
-        public Vector4 GetVector(string name) => m_values.TryGetValue(name, out var v) && v is Vector4 q ? q : default;
-        public void SetTexture(string name, Texture value) => m_values[name] = value;
-        public Texture GetTexture(string name) => m_values.TryGetValue(name, out var v) ? v as Texture : null;
         public bool HasProperty(string name) => m_values.ContainsKey(name);
         internal void CopyFrom(MaterialPropertyBlock other)
         {

@@ -24,7 +24,6 @@ namespace UnityEngine
         internal virtual void SetName(string value) => m_name = value ?? "";
 
         public int GetInstanceID() => m_instanceId;
-        internal void NewInstanceId() => m_instanceId = s_nextId++;
 
         public override string ToString() => m_destroyed ? "null" : $"{name} ({GetType().Name})";
         public override bool Equals(object other) => other is Object o ? this == o : (other == null && m_destroyed);
@@ -63,9 +62,9 @@ namespace UnityEngine
         }
 
         // ---- instantiate ----
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, false, position, rotation);
+        public static GameObject Instantiate(GameObject original, Transform parent) => Cloner.Clone(original, parent, false, null, null);
+        public static GameObject Instantiate(GameObject original, Transform parent, bool worldPositionStays) => Cloner.Clone(original, parent, worldPositionStays, null, null);
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, null, false, position, rotation);
 
         // ---- find ----
         public static T[] FindObjectsOfType<T>() where T : Object

@@ -1,16 +1,14 @@
-// Stand-in for UnityEngine.Physics, RaycastHit, Ray and QueryTriggerInteraction (Unity engine).
+// Stand-in for UnityEngine.Physics and RaycastHit (Unity engine).
 // Queries test the enabled colliders on active objects whose layer is in the mask, by bounding
 // sphere (Collider.WorldCenter / WorldRadius). A TerrainCollider is a flat plane at its
 // transform's y over its size: a ray going down hits it; an overlap sphere touches it when the
 // sphere reaches the plane inside its extent. Rays starting inside a collider do not hit it (as in
-// Unity). Triggers are skipped unless QueryTriggerInteraction.Collide is asked for.
+// Unity).
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-
     public partial struct RaycastHit
     {
         public Collider m_Collider;
@@ -18,28 +16,13 @@ namespace UnityEngine
         public Vector3 m_Normal;
         public float m_Distance;
         public Collider collider => m_Collider;
-        public Vector3 point { get => m_Point; set => m_Point = value; }
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-        public float distance { get => m_Distance; set => m_Distance = value; }
-        public Transform transform => m_Collider != null ? m_Collider.transform : null;
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-    }
-
-    public partial struct Ray
-    {
-        public Vector3 m_Origin, m_Direction;
-        public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
-        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
+        public Vector3 point => m_Point;
+        public Vector3 normal => m_Normal;
     }
 
     public static partial class Physics
     {
-        public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
-        public static bool queriesHitTriggers { get; set; } = true;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool autoSyncTransforms { get; set; } = true;
 
         private static readonly List<Collider> s_colliders = new List<Collider>();
@@ -51,7 +34,7 @@ namespace UnityEngine
         /// <summary>Drops the collider list gathered this frame so the next query sees every change.</summary>
         public static void SyncTransforms() { s_cache = null; s_cacheFrame = -1; }
 
-        private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
+        private static IEnumerable<Collider> Candidates(int layerMask)
         {
             // With autoSyncTransforms (the default) every query sees the scene as it is now;
             // without it, the live colliders are gathered once per frame or after SyncTransforms.
@@ -61,11 +44,10 @@ namespace UnityEngine
                 s_cache = new List<Collider>(s_colliders);
                 s_cacheFrame = Time.frameCount;
             }
-            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
             var result = new List<Collider>();
             foreach (var col in s_cache)
             {
-                if (col.m_destroyed || !col.m_enabled || (!triggers && col.m_isTrigger)) continue;
+                if (col.m_destroyed || !col.m_enabled) continue;
                 var go = col.m_gameObject;
                 if (go == null || (layerMask & (1 << go.layer)) == 0 || !go.activeInHierarchy) continue;
                 result.Add(col);
@@ -74,31 +56,23 @@ namespace UnityEngine
         }
 
         // ---- overlap ----
-        public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, AllLayers, QueryTriggerInteraction.UseGlobal);
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) => OverlapSphere(position, radius, layerMask, QueryTriggerInteraction.UseGlobal);
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, AllLayers);
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
         {
             var list = new List<Collider>();
-            foreach (var c in Candidates(layerMask, queryTriggerInteraction))
+            foreach (var c in Candidates(layerMask))
                 if (Touches(c, position, radius)) list.Add(c);
             return list.ToArray();
         }
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results) => OverlapSphereNonAlloc(position, radius, results, AllLayers, QueryTriggerInteraction.UseGlobal);
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask) => OverlapSphereNonAlloc(position, radius, results, layerMask, QueryTriggerInteraction.UseGlobal);
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask)
         {
             int n = 0;
-            foreach (var c in Candidates(layerMask, queryTriggerInteraction))
+            foreach (var c in Candidates(layerMask))
             {
                 if (n >= results.Length) break;
                 if (Touches(c, position, radius)) results[n++] = c;
             }
             return n;
-        }
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            foreach (var c in Candidates(layerMask, q)) if (Touches(c, position, radius)) return true;
-            return false;
         }
 
         private static bool Touches(Collider c, Vector3 p, float radius)
@@ -110,19 +84,15 @@ namespace UnityEngine
         }
 
         // ---- raycast ----
-        public static bool Raycast(Vector3 origin, Vector3 direction) => Raycast(origin, direction, out _, float.PositiveInfinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(origin, direction, out _, maxDistance, layerMask, q);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) => Raycast(origin, direction, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(origin, direction, out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => Raycast(origin, direction, out _, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = default;
             bool found = false;
             float best = maxDistance;
             var dir = direction.normalized;
             if (dir.sqrMagnitude == 0f) return false;
-            foreach (var c in Candidates(layerMask, queryTriggerInteraction))
+            foreach (var c in Candidates(layerMask))
             {
                 if (CastAgainst(c, origin, dir, 0f, best, out var h) && h.m_Distance <= best)
                 {
@@ -133,19 +103,13 @@ namespace UnityEngine
             }
             return found;
         }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, q);
-
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            SphereCastAll(origin, 0f, direction, maxDistance, layerMask, q);
-
         // ---- sphere cast ----
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask)
         {
             var dir = direction.normalized;
             var list = new List<RaycastHit>();
             if (dir.sqrMagnitude == 0f) return list.ToArray();
-            foreach (var c in Candidates(layerMask, queryTriggerInteraction))
+            foreach (var c in Candidates(layerMask))
             {
                 if (c is TerrainCollider || radius > 0f)
                 {
@@ -173,15 +137,6 @@ namespace UnityEngine
             }
             return list.ToArray();
         }
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            hitInfo = default;
-            bool found = false;
-            foreach (var h in SphereCastAll(origin, radius, direction, maxDistance, layerMask, q))
-                if (!found || h.m_Distance < hitInfo.m_Distance) { hitInfo = h; found = true; }
-            return found;
-        }
-
         private static bool CastAgainst(Collider c, Vector3 origin, Vector3 dir, float radius, float maxDistance, out RaycastHit hit)
         {
             hit = default;

@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.Renderer, MeshRenderer, SkinnedMeshRenderer and LineRenderer (Unity
-// engine): enabled flag, shared/instanced materials, per-renderer property block, bounds, shadows;
-// LineRenderer keeps its points, width, loop and colours.
+// Stand-in for UnityEngine.Renderer, MeshRenderer and LineRenderer (Unity engine): enabled flag,
+// shared/instanced materials, per-renderer property block, bounds, shadows; LineRenderer keeps its
+// points, width and loop.
 using System;
 using UnityEngine.Rendering;
 
@@ -12,7 +12,6 @@ namespace UnityEngine
         public Material[] m_materials = Array.Empty<Material>();
         public ShadowCastingMode m_shadowCastingMode = ShadowCastingMode.On;
         public bool m_receiveShadows = true;
-        public int m_sortingOrder;
         [System.NonSerialized] internal MaterialPropertyBlock m_block;
         internal bool m_instanced;
 
@@ -20,21 +19,14 @@ namespace UnityEngine
         public bool isVisible => m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy;
         public ShadowCastingMode shadowCastingMode { get => m_shadowCastingMode; set => m_shadowCastingMode = value; }
         public bool receiveShadows { get => m_receiveShadows; set => m_receiveShadows = value; }
-        public int sortingOrder { get => m_sortingOrder; set => m_sortingOrder = value; }
 
         public Material sharedMaterial
         {
             get => m_materials.Length > 0 ? m_materials[0] : null;
             set { if (m_materials.Length == 0) m_materials = new Material[1]; else m_materials = (Material[])m_materials.Clone(); m_materials[0] = value; m_instanced = false; }
         }
-        public Material[] sharedMaterials { get => (Material[])m_materials.Clone(); set { m_materials = value != null ? (Material[])value.Clone() : Array.Empty<Material>(); m_instanced = false; } }
 
-        /// <summary>The renderer's own copies of its materials (made on first access, as Unity does).</summary>
-        public Material[] materials
-        {
-            get { Instance(); return (Material[])m_materials.Clone(); }
-            set { m_materials = value != null ? (Material[])value.Clone() : Array.Empty<Material>(); m_instanced = true; }
-        }
+        /// <summary>The renderer's own copy of its material (made on first access, as Unity does).</summary>
         public Material material
         {
             get { Instance(); return m_materials.Length > 0 ? m_materials[0] : null; }
@@ -49,7 +41,6 @@ namespace UnityEngine
             m_instanced = true;
         }
 
-        public bool HasPropertyBlock() => m_block != null && !m_block.isEmpty;
         public void GetPropertyBlock(MaterialPropertyBlock properties)
         {
             if (m_block != null) properties.CopyFrom(m_block); else properties.Clear();
@@ -76,29 +67,16 @@ namespace UnityEngine
 
     public partial class MeshRenderer : Renderer { }
 
-    public partial class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh m_sharedMesh;
-        public Mesh sharedMesh { get => m_sharedMesh; set => m_sharedMesh = value; }
-        public override Bounds bounds => m_sharedMesh == null ? new Bounds(transform.position, Vector3.zero)
-            : new Bounds(transform.TransformPoint(m_sharedMesh.bounds.center), Vector3.Scale(m_sharedMesh.bounds.size, transform.lossyScale));
-    }
-
     public partial class LineRenderer : Renderer
     {
         public Vector3[] m_positions = Array.Empty<Vector3>();
         public bool m_useWorldSpace = true;
         public bool m_loop;
-        public float m_startWidth = 1f, m_endWidth = 1f, m_widthMultiplier = 1f;
-        public Color m_startColor = Color.white, m_endColor = Color.white;
+        public float m_widthMultiplier = 1f;
 
         public bool useWorldSpace { get => m_useWorldSpace; set => m_useWorldSpace = value; }
         public bool loop { get => m_loop; set => m_loop = value; }
         public float widthMultiplier { get => m_widthMultiplier; set => m_widthMultiplier = value; }
-        public float startWidth { get => m_startWidth; set => m_startWidth = value; }
-        public float endWidth { get => m_endWidth; set => m_endWidth = value; }
-        public Color startColor { get => m_startColor; set => m_startColor = value; }
-        public Color endColor { get => m_endColor; set => m_endColor = value; }
         public int positionCount
         {
             get => m_positions.Length;
@@ -106,16 +84,6 @@ namespace UnityEngine
         }
         public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
         public Vector3 GetPosition(int index) => m_positions[index];
-        public void SetPositions(Vector3[] positions)
-        {
-            for (int i = 0; i < positions.Length && i < m_positions.Length; i++) m_positions[i] = positions[i];
-        }
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_positions.Length);
-            Array.Copy(m_positions, positions, n);
-            return n;
-        }
         /// <summary>The points in world space (converted from local when useWorldSpace is off).</summary>
         public Vector3[] WorldPoints()
         {
