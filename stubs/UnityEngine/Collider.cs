@@ -1,5 +1,5 @@
-// Stand-in for Unity's colliders and Rigidbody (Unity engine): Collider (enabled, bounds,
-// attachedRigidbody), SphereCollider, CapsuleCollider, BoxCollider, MeshCollider, TerrainCollider.
+// Stand-in for Unity's colliders and Rigidbody (Unity engine): Collider (attachedRigidbody),
+// SphereCollider, CapsuleCollider, BoxCollider, TerrainCollider.
 // Physics tests use each collider's bounding sphere (WorldCenter / WorldRadius); a TerrainCollider
 // is a flat plane at its transform's y over 'size' (x,z extent centred at its transform).
 using System;
@@ -9,10 +9,7 @@ namespace UnityEngine
     public partial class Collider : Component
     {
         public bool m_enabled = true;
-
-        public bool enabled { get => m_enabled; set => m_enabled = value; }
         public Rigidbody attachedRigidbody => m_gameObject?.GetComponentInParent<Rigidbody>(true);
-        public Bounds bounds { get { float r = WorldRadius; return new Bounds(WorldCenter, new Vector3(2 * r, 2 * r, 2 * r)); } }
 
         /// <summary>Centre of the bounding sphere in world space.</summary>
         public virtual Vector3 WorldCenter => transform.position;
@@ -51,14 +48,6 @@ namespace UnityEngine
         public Vector3 size { get => m_size; set => m_size = value; }
         public override Vector3 WorldCenter => transform.TransformPoint(m_center);
         public override float WorldRadius => Vector3.Scale(m_size, transform.lossyScale).magnitude * 0.5f;
-    }
-
-    public partial class MeshCollider : Collider
-    {
-        public Mesh m_sharedMesh;
-        public Mesh sharedMesh { get => m_sharedMesh; set => m_sharedMesh = value; }
-        public override Vector3 WorldCenter => m_sharedMesh != null ? transform.TransformPoint(m_sharedMesh.bounds.center) : transform.position;
-        public override float WorldRadius => m_sharedMesh != null ? m_sharedMesh.bounds.extents.magnitude * MaxScale : 0.5f * MaxScale;
     }
 
     /// <summary>Flat ground: a plane at transform.position.y covering size.x by size.z around the transform.</summary>

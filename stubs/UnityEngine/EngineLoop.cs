@@ -127,12 +127,6 @@ namespace UnityEngine
         internal static void Register(GameObject go) => s_gameObjects.Add(go);
         internal static void RegisterBehaviour(MonoBehaviour b) => s_behaviours.Add(b);
 
-        /// <summary>Every live GameObject, in creation order.</summary>
-        public static IEnumerable<GameObject> AllGameObjects()
-        {
-            foreach (var go in s_gameObjects.ToArray()) if (!go.m_destroyed) yield return go;
-        }
-
         internal static List<Object> FindAll(Type type, bool includeInactive)
         {
             var result = new List<Object>();

@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public EventType type => m_type;
         public Vector2 mousePosition => m_mousePosition;
-        public Vector2 delta => m_delta;
 
         /// <summary>Marks the event as used: later controls in this pass see EventType.Used.</summary>
         public void Use() => m_type = EventType.Used;

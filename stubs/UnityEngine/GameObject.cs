@@ -24,7 +24,6 @@ namespace UnityEngine
         public Transform transform => m_transform;
         public int layer { get; set; }
 
-        public bool activeSelf => m_activeSelf;
         public bool activeInHierarchy
         {
             get

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Renderer, MeshRenderer and LineRenderer (Unity engine): enabled flag,
-// shared/instanced materials, per-renderer property block, bounds, shadows; LineRenderer keeps its
-// points, width and loop.
+// shared/instanced materials, per-renderer property block, shadows; LineRenderer keeps its points,
+// width and loop.
 using System;
 using UnityEngine.Rendering;
 
@@ -51,18 +51,6 @@ namespace UnityEngine
             m_block ??= new MaterialPropertyBlock();
             m_block.CopyFrom(properties);
         }
-
-        public virtual Bounds bounds
-        {
-            get
-            {
-                var mf = m_gameObject?.GetComponent<MeshFilter>();
-                var mesh = mf != null ? mf.sharedMesh : null;
-                if (mesh == null) return new Bounds(transform.position, Vector3.zero);
-                var b = mesh.bounds;
-                return new Bounds(transform.TransformPoint(b.center), Vector3.Scale(b.size, transform.lossyScale));
-            }
-        }
     }
 
     public partial class MeshRenderer : Renderer { }
@@ -83,24 +71,5 @@ namespace UnityEngine
             set { var a = new Vector3[Math.Max(0, value)]; Array.Copy(m_positions, a, Math.Min(a.Length, m_positions.Length)); m_positions = a; }
         }
         public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
-        public Vector3 GetPosition(int index) => m_positions[index];
-        /// <summary>The points in world space (converted from local when useWorldSpace is off).</summary>
-        public Vector3[] WorldPoints()
-        {
-            var a = (Vector3[])m_positions.Clone();
-            if (!m_useWorldSpace) for (int i = 0; i < a.Length; i++) a[i] = transform.TransformPoint(a[i]);
-            return a;
-        }
-        public override Bounds bounds
-        {
-            get
-            {
-                var pts = WorldPoints();
-                if (pts.Length == 0) return new Bounds(transform.position, Vector3.zero);
-                var b = new Bounds(pts[0], Vector3.zero);
-                foreach (var p in pts) b.Encapsulate(p);
-                return b;
-            }
-        }
     }
 }

@@ -6,7 +6,6 @@ namespace UnityEngine
         private static double s_time, s_realtime;
         public static float time => (float)s_time;
         public static float deltaTime { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.05f;
         public static float realtimeSinceStartup => (float)s_realtime;
         public static int frameCount { get; private set; }
 
