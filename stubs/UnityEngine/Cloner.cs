@@ -1,7 +1,7 @@
 // Stand-in for Unity's object cloning behind Object.Instantiate (Unity engine).
 // Rules:
-// - A GameObject is cloned with its whole hierarchy: name (the root
-//   gets "(Clone)"), activeSelf, layer, local position/rotation/scale, and every component.
+// - A GameObject is cloned with its whole hierarchy: name (the root gets "(Clone)"), activeSelf,
+//   layer, local position/rotation/scale, and every component.
 // - Every instance field of a component is copied (public or private, inherited; not static, not
 //   readonly, not [NonSerialized]); Behaviour.enabled is copied too. The engine's own bookkeeping
 //   (Object/Component/MonoBehaviour internals) is not.

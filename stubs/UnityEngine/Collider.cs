@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public partial class Collider : Component
     {
-        public bool m_enabled = true;
         public Rigidbody attachedRigidbody => m_gameObject?.GetComponentInParent<Rigidbody>(true);
 
         /// <summary>Centre of the bounding sphere in world space.</summary>

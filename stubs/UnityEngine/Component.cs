@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.Component and UnityEngine.Behaviour (Unity engine): a part attached to a
 // GameObject; forwards name/transform and component lookup to its GameObject. Behaviour adds
 // 'enabled'.
-using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

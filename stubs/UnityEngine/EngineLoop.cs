@@ -1,6 +1,6 @@
 // Stand-in for Unity's player loop (Unity engine), the host hook that drives the stand-in engine.
 // EngineLoop.Frame() runs one frame of fixed dt (DeltaTime = 0.05 s, simulated time):
-//   1. advance Time (time, deltaTime, frameCount, realtimeSinceStartup, unscaled*), Input.BeginFrame
+//   1. advance Time (time, deltaTime, frameCount, realtimeSinceStartup), Input.BeginFrame
 //   2. Start (once, before the first Update of an active and enabled MonoBehaviour)
 //   3. Update
 //   4. due Invoke / InvokeRepeating calls, then coroutines (each resumed at most once per frame)
@@ -8,11 +8,10 @@
 //   6. OnGUI passes (GUI.RunOnGUIPasses: Layout, MouseUp if a click is pending, Repaint)
 //   7. deferred Object.Destroy (OnDestroy).
 // Awake runs when a component becomes active in the hierarchy (at AddComponent or Instantiate if the
-// object is active, else at activation). Messages are found by
-// name by reflection on any MonoBehaviour (public or private, inherited). Exceptions thrown by a
-// message are logged through Debug.LogException and the loop goes on, as in Unity.
+// object is active, else at activation). Messages are found by name by reflection on any
+// MonoBehaviour (public or private, inherited). Exceptions thrown by a message are logged through
+// Debug.LogException and the loop goes on, as in Unity.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 

@@ -14,7 +14,7 @@
 //       control kind) until changed; GUI.tooltip is that control's tooltip while drawing.
 //   GUI.PendingDrag (Vector2?) - GUI.DragWindow in the front window moves it by this many pixels
 //       next frame (front window: the last one brought to front or newly opened). Cleared after.
-//   GUI.LastFrameControls      - labels, buttons, toggles and boxes drawn in the last Repaint pass,
+//   GUI.LastFrameControls      - labels, buttons and toggles drawn in the last Repaint pass,
 //       with their window's title (the window's own title, else its first label).
 // Layout is estimated (rows of ~22 px, text width from the style), enough for rects and tooltips.
 using System;
@@ -32,7 +32,7 @@ namespace UnityEngine
         {
             public string Window = "";
             public int WindowId;
-            public string Kind = "";   // label, button, toggle, box
+            public string Kind = "";   // label, button, toggle
             public string Text = "";
             public string PlainText = "";
             public string Tooltip = "";

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input (Unity engine): keyboard, mouse buttons, wheel and mouse position.
+// Stand-in for UnityEngine.Input (Unity engine): keyboard, mouse buttons and wheel.
 // Host hooks (take effect at the start of the next EngineLoop.Frame):
 //   Input.PressKey(KeyCode)  - down that frame (GetKeyDown and GetKey true), GetKeyUp the frame after;
 //     pressed again the next frame, it is a new press (down and up that frame)

@@ -3,7 +3,6 @@
 // Shader.Find knows a small fixed table of shaders (name -> properties) and returns null for any
 // other name, as a build without that shader does. A Material keeps its own property values
 // (defaults from its shader), keywords and texture scale/offset.
-using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 

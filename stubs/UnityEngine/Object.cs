@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Object (Unity engine): names, instance ids, Unity's "== null" for destroyed
 // objects, deferred Destroy / DestroyImmediate, Instantiate (hierarchy clone with field remap, see
 // Cloner.cs), FindObjectsOfType / FindObjectsByType and DontDestroyOnLoad.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine

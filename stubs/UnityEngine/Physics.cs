@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Physics and RaycastHit (Unity engine).
-// Queries test the enabled colliders on active objects whose layer is in the mask, by bounding
+// Queries test the colliders on active objects whose layer is in the mask, by bounding
 // sphere (Collider.WorldCenter / WorldRadius). A TerrainCollider is a flat plane at its
 // transform's y over its size: a ray going down hits it; an overlap sphere touches it when the
 // sphere reaches the plane inside its extent. Rays starting inside a collider do not hit it (as in
@@ -47,7 +47,7 @@ namespace UnityEngine
             var result = new List<Collider>();
             foreach (var col in s_cache)
             {
-                if (col.m_destroyed || !col.m_enabled) continue;
+                if (col.m_destroyed) continue;
                 var go = col.m_gameObject;
                 if (go == null || (layerMask & (1 << go.layer)) == 0 || !go.activeInHierarchy) continue;
                 result.Add(col);
