@@ -11,7 +11,7 @@ public partial class Game : MonoBehaviour
     public static float m_durabilityRate = 1f;
     public static float m_resourceRate = 1f;
 
-    public bool m_started;
+    public bool m_sessionStarted;
 
     public void Awake()
     {
@@ -21,7 +21,7 @@ public partial class Game : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Start()
     {
-        m_started = true;
+        m_sessionStarted = true;
     }
 
     public void OnDestroy()
