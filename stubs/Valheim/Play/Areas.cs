@@ -14,7 +14,6 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
     public float m_radius = 32f;
     public ZNetView m_nview;
     public Piece m_piece;
-    public float m_flashTime;
 
     public void Awake()
     {
@@ -59,12 +58,6 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
         return false;
     }
 
-    public void AddPermitted(long playerID)
-    {
-        string permitted = m_nview.GetZDO().GetString(s_permittedKey, "");
-        m_nview.GetZDO().Set(s_permittedKey, permitted.Length == 0 ? playerID.ToString() : permitted + "," + playerID);
-    }
-
     // False when the point lies in an enabled ward the local player is not permitted in.
     public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false)
     {
@@ -81,10 +74,6 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
                 continue;
             }
             access = false;
-            if (flash)
-            {
-                area.m_flashTime = Time.time;
-            }
         }
         return access;
     }
@@ -120,7 +109,6 @@ public partial class Location : MonoBehaviour
 
     public bool m_noBuild = true;
     public float m_exteriorRadius = 20f;
-    public bool m_hasInterior;
 
     public void Awake()
     {
@@ -150,25 +138,12 @@ public partial class Location : MonoBehaviour
         }
         return false;
     }
-
-    public static Location GetLocation(Vector3 point)
-    {
-        foreach (Location location in s_allLocations)
-        {
-            if (location != null && location.IsInside(point, 0f))
-            {
-                return location;
-            }
-        }
-        return null;
-    }
 }
 
 public partial class ShieldGenerator : MonoBehaviour
 {
     public static readonly List<ShieldGenerator> m_instances = new List<ShieldGenerator>();
 
-    public float m_maxShieldRadius = 30f;
     public float m_radius = 30f;
 
     public void Awake()
@@ -199,9 +174,7 @@ public partial class CraftingStation : MonoBehaviour, Hoverable
     public static readonly List<CraftingStation> m_allStations = new List<CraftingStation>();
 
     public new string m_name = "";
-    public Sprite m_icon;
     public float m_rangeBuild = 20f;
-    public float m_discoverRange = 4f;
     public readonly List<StationExtension> m_attachedExtensions = new List<StationExtension>();
     public ZNetView m_nview;
 
@@ -221,8 +194,6 @@ public partial class CraftingStation : MonoBehaviour, Hoverable
     }
 
     public int GetLevel() => 1 + m_attachedExtensions.Count;
-
-    public int GetExtensionCount() => m_attachedExtensions.Count;
 
     public bool InUseDistance(Vector3 point) => Vector3.Distance(transform.position, point) < m_rangeBuild;
 

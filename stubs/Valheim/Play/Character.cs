@@ -11,8 +11,6 @@ public partial class Character : MonoBehaviour, Hoverable
     public new string m_name = "";
     public Transform m_eye;
     public float m_health = 100f;
-    public float m_walkSpeed = 1.6f;
-    public float m_runSpeed = 7f;
     public Vector3 m_lookDir = Vector3.forward;
     public float m_noiseRange;
 
@@ -47,8 +45,6 @@ public partial class Character : MonoBehaviour, Hoverable
     {
         return m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().m_uid : ZDOID.None;
     }
-
-    public virtual bool IsPlayer() => false;
 
     public float GetHealth()
     {
@@ -110,10 +106,6 @@ public partial class Character : MonoBehaviour, Hoverable
         m_staminaLastUseTime = Time.time;
     }
 
-    public float GetStamina() => m_stamina;
-
-    public float GetMaxStamina() => m_maxStamina;
-
     // A message to this character's player: shown on the HUD when it is the local player.
     public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null, bool localize = false)
     {
@@ -145,7 +137,7 @@ public partial class Humanoid : Character
     public override void Awake()
     {
         // Each character gets its own inventory (an instance never shares its prefab's).
-        m_inventory = new Inventory("Inventory", null, m_inventoryWidth, m_inventoryHeight);
+        m_inventory = new Inventory("Inventory", m_inventoryWidth, m_inventoryHeight);
         m_rightItem = null;
         base.Awake();
     }
@@ -189,6 +181,4 @@ public partial class Humanoid : Character
             m_zanim.SetBool("rightHandItem", m_rightItem != null);
         }
     }
-
-    public bool IsItemEquiped(ItemDrop.ItemData item) => item != null && item == m_rightItem;
 }

@@ -8,8 +8,6 @@ public partial class Container : MonoBehaviour, Hoverable, Interactable
 {
     public enum PrivacySetting
     {
-        Private = 0,
-        Group = 1,
         Public = 2,
     }
 
@@ -19,12 +17,10 @@ public partial class Container : MonoBehaviour, Hoverable, Interactable
     public int m_width = 3;
     public int m_height = 2;
     public PrivacySetting m_privacy = PrivacySetting.Public;
-    public bool m_checkGuardStone = true;
     public EffectList m_openEffects = new EffectList();
     public EffectList m_closeEffects = new EffectList();
 
     public ZNetView m_nview;
-    public Piece m_piece;
     public Inventory m_inventory;
     public uint m_lastRevision = uint.MaxValue;
     public string m_lastDataString = "";
@@ -33,8 +29,7 @@ public partial class Container : MonoBehaviour, Hoverable, Interactable
     public void Awake()
     {
         m_nview = GetComponent<ZNetView>();
-        m_piece = GetComponent<Piece>();
-        m_inventory = new Inventory(m_name, null, m_width, m_height);
+        m_inventory = new Inventory(m_name, m_width, m_height);
         m_inventory.m_onChanged = (Action)Delegate.Combine(m_inventory.m_onChanged, new Action(OnContainerChanged));
         if (m_nview != null && m_nview.IsValid())
         {
@@ -137,19 +132,6 @@ public partial class Container : MonoBehaviour, Hoverable, Interactable
         Save();
     }
 
-    public bool CheckAccess(long playerID)
-    {
-        switch (m_privacy)
-        {
-            case PrivacySetting.Public:
-                return true;
-            case PrivacySetting.Private:
-                return m_piece == null || m_piece.GetCreator() == playerID;
-            default:
-                return m_piece == null || m_piece.GetCreator() == playerID || m_piece.GetCreator() == 0L;
-        }
-    }
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool Interact(Humanoid character, bool hold, bool alt)
     {
@@ -157,15 +139,8 @@ public partial class Container : MonoBehaviour, Hoverable, Interactable
         {
             return false;
         }
-        if (m_checkGuardStone && !PrivateArea.CheckAccess(transform.position, 0f, true, false))
+        if (!PrivateArea.CheckAccess(transform.position, 0f, true, false))
         {
-            return true;
-        }
-        Player player = character as Player;
-        long playerID = player != null ? player.GetPlayerID() : 0L;
-        if (!CheckAccess(playerID))
-        {
-            character.Message(MessageHud.MessageType.Center, "$msg_cantopen", 0, null, false);
             return true;
         }
         if (IsInUse())

@@ -13,27 +13,9 @@ public partial class EffectList
     {
         public GameObject m_prefab;
         public bool m_enabled = true;
-        public int m_variant = -1;
-        public bool m_attach;
-        public bool m_inheritParentRotation;
-        public bool m_inheritParentScale;
-        public bool m_randomRotation;
-        public bool m_scale;
     }
 
     public EffectData[] m_effectPrefabs = new EffectData[0];
-
-    public bool HasEffects()
-    {
-        foreach (EffectData effect in m_effectPrefabs)
-        {
-            if (effect != null && effect.m_enabled && effect.m_prefab != null)
-            {
-                return true;
-            }
-        }
-        return false;
-    }
 
     // Instantiates every enabled effect at the point; the source is who caused it.
     public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1, ZDOID source = default(ZDOID))
@@ -45,20 +27,7 @@ public partial class EffectList
             {
                 continue;
             }
-            if (variant >= 0 && effect.m_variant >= 0 && variant != effect.m_variant)
-            {
-                continue;
-            }
-            Quaternion rot = effect.m_randomRotation ? Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f) : baseRot;
-            GameObject go = UnityEngine.Object.Instantiate(effect.m_prefab, basePos, rot);
-            if (effect.m_scale)
-            {
-                go.transform.localScale = effect.m_prefab.transform.localScale * scale;
-            }
-            if (effect.m_attach && baseParent != null)
-            {
-                go.transform.SetParent(baseParent, true);
-            }
+            GameObject go = UnityEngine.Object.Instantiate(effect.m_prefab, basePos, baseRot);
             TimedDestruction timed = go.GetComponent<TimedDestruction>();
             if (timed != null)
             {
@@ -73,15 +42,11 @@ public partial class EffectList
 public partial class TimedDestruction : MonoBehaviour
 {
     public float m_timeout = 1f;
-    public bool m_triggerOnAwake = true;
     public ZDOID m_source = ZDOID.None;
 
     public void Awake()
     {
-        if (m_triggerOnAwake)
-        {
-            Trigger();
-        }
+        Trigger();
     }
 
     public void Trigger()
@@ -107,7 +72,6 @@ public partial class ZSyncAnimation : MonoBehaviour
 {
     public Dictionary<string, int> m_triggerCounts = new Dictionary<string, int>();
     public Dictionary<string, bool> m_bools = new Dictionary<string, bool>();
-    public string m_lastTrigger = "";
 
     public void Awake()
     {
@@ -122,7 +86,6 @@ public partial class ZSyncAnimation : MonoBehaviour
         {
             return;
         }
-        m_lastTrigger = name;
         m_triggerCounts.TryGetValue(name, out int count);
         m_triggerCounts[name] = count + 1;
     }
@@ -131,6 +94,4 @@ public partial class ZSyncAnimation : MonoBehaviour
     {
         m_bools[name] = value;
     }
-
-    public bool GetBool(string name) => m_bools.TryGetValue(name, out bool value) && value;
 }

@@ -9,7 +9,6 @@ using UnityEngine;
 public partial class GameCamera : MonoBehaviour
 {
     public static GameCamera instance;
-    public bool m_mouseCapture = true;
 
     public void Awake()
     {
@@ -52,9 +51,8 @@ public partial class GameCamera : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateMouseCapture()
     {
-        bool free = InventoryGui.IsVisible() || Menu.IsVisible() || Console.IsVisible() || TextInput.IsVisible()
+        bool free = InventoryGui.IsVisible() || Menu.IsVisible() || Console.IsVisible()
             || (Chat.instance != null && Chat.instance.HasFocus()) || Hud.IsPieceSelectionVisible();
-        m_mouseCapture = !free;
         CursorLockMode mode = free ? CursorLockMode.None : CursorLockMode.Locked;
         if (Cursor.lockState != mode)
         {
@@ -113,7 +111,7 @@ public partial class PlayerController : MonoBehaviour
     public bool TakeInput()
     {
         bool chat = Chat.instance != null && Chat.instance.HasFocus();
-        return !chat && !Menu.IsVisible() && !Console.IsVisible() && !InventoryGui.IsVisible() && !TextInput.IsVisible();
+        return !chat && !Menu.IsVisible() && !Console.IsVisible() && !InventoryGui.IsVisible();
     }
 }
 
@@ -190,11 +188,6 @@ public partial class Localization
         }
     }
 
-    public void AddWord(string key, string value)
-    {
-        m_translations[key] = value;
-    }
-
     public string Translate(string word)
     {
         return m_translations.TryGetValue(word, out string value) ? value : "[" + word + "]";
@@ -236,7 +229,6 @@ public partial class Localization
         { "KEY_Use", "E" },
         { "KEY_AltPlace", "Left Alt" },
         { "KEY_Remove", "MMB" },
-        { "KEY_Attack", "LMB" },
         { "hud_remove", "Remove" },
         { "inventory_pickup", "Pick up" },
         { "msg_added", "Added" },
@@ -250,7 +242,6 @@ public partial class Localization
         { "msg_needcultivated", "Needs cultivated ground" },
         { "msg_needspace", "Needs more space" },
         { "msg_invalidplacement", "Invalid placement" },
-        { "msg_cantopen", "You can't open this" },
         { "msg_inuse", "Someone else is using this" },
         { "msg_level", "Level" },
         { "piece_container_empty", "Empty" },
@@ -277,7 +268,6 @@ public partial class Localization
         { "piece_sapling_barley", "Barley" },
         { "piece_sapling_magecap", "Magecap" },
         { "prop_beech_sapling", "Beech sapling" },
-        { "prop_beech", "Beech" },
         { "item_wood", "Wood" },
         { "item_bronzenails", "Bronze nails" },
         { "item_leatherscraps", "Leather scraps" },

@@ -1,6 +1,6 @@
 // Stand-in for Valheim's HUD and vanilla windows (game assembly): Hoverable/Interactable,
 // MessageHud (with the host's Shown event), InventoryGui (open container, with the host's put and
-// take), Menu, Chat, TextInput, Hud (piece selection, stamina flash) and GameUi, which brings them
+// take), Menu, Chat, Hud (piece selection, stamina flash) and GameUi, which brings them
 // up with the local player.
 using System;
 using System.Collections.Generic;
@@ -36,7 +36,6 @@ public static partial class GameUi
         s_root.AddComponent<InventoryGui>();
         s_root.AddComponent<Menu>();
         s_root.AddComponent<Chat>();
-        s_root.AddComponent<TextInput>();
         if (GameCamera.instance == null)
         {
             GameObject camera = new GameObject("_GameMain_Camera");
@@ -46,14 +45,13 @@ public static partial class GameUi
     }
 
     // Host hook (`close`): closes every open vanilla window - the inventory (and its chest),
-    // the menu, the chat, the console, a text prompt and the build menu.
+    // the menu, the chat, the console and the build menu.
     public static void CloseAll()
     {
         if (InventoryGui.instance != null) InventoryGui.instance.Hide();
         if (Menu.instance != null) Menu.instance.Hide();
         if (Chat.instance != null) Chat.instance.SetFocus(false);
         if (Console.instance != null) Console.instance.m_visible = false;
-        if (TextInput.instance != null) TextInput.instance.Hide();
         if (Hud.instance != null) Hud.instance.m_pieceSelectionVisible = false;
     }
 }
@@ -71,9 +69,6 @@ public partial class MessageHud : MonoBehaviour
     // Raised with the localized text of every message shown (the host prints it).
     public static event Action<string> Shown;
 
-    public readonly List<string> m_shownMessages = new List<string>();
-    public string m_centerText = "";
-    public float m_centerTime;
 
     public void Awake()
     {
@@ -98,16 +93,6 @@ public partial class MessageHud : MonoBehaviour
         if (amount > 1)
         {
             shown += " x" + amount;
-        }
-        if (type == MessageType.Center)
-        {
-            m_centerText = shown;
-            m_centerTime = Time.time;
-        }
-        m_shownMessages.Add(shown);
-        if (m_shownMessages.Count > 100)
-        {
-            m_shownMessages.RemoveAt(0);
         }
         Shown?.Invoke(shown);
     }
@@ -190,8 +175,6 @@ public partial class InventoryGui : MonoBehaviour
         }
         m_visible = false;
     }
-
-    public Container GetCurrentContainer() => m_currentContainer;
 
     private static ItemDrop.ItemData FindItem(Inventory inventory, string name)
     {
@@ -305,8 +288,6 @@ public partial class Chat : MonoBehaviour
 {
     public static Chat instance;
     public bool m_focused;
-    public string m_input = "";
-    public readonly List<string> m_lines = new List<string>();
 
     public void Awake()
     {
@@ -326,10 +307,6 @@ public partial class Chat : MonoBehaviour
     public void SetFocus(bool focused)
     {
         m_focused = focused;
-        if (!focused)
-        {
-            m_input = "";
-        }
     }
 
     public void Update()
@@ -340,53 +317,9 @@ public partial class Chat : MonoBehaviour
         }
         else if (Input.GetKeyDown(KeyCode.Return) && !Console.IsVisible() && !Menu.IsVisible())
         {
-            if (m_focused && m_input.Length > 0)
-            {
-                SendText(m_input);
-            }
             SetFocus(!m_focused);
         }
     }
-
-    public void SendText(string text)
-    {
-        string name = Player.m_localPlayer != null ? Player.m_localPlayer.GetPlayerName() : "Server";
-        m_lines.Add(name + ": " + text);
-        if (m_lines.Count > 50)
-        {
-            m_lines.RemoveAt(0);
-        }
-    }
-}
-
-public partial class TextInput : MonoBehaviour
-{
-    public static TextInput instance;
-    public bool m_visible;
-    public string m_topic = "";
-
-    public void Awake()
-    {
-        instance = this;
-    }
-
-    public void OnDestroy()
-    {
-        if (instance == this)
-        {
-            instance = null;
-        }
-    }
-
-    public static bool IsVisible() => instance != null && instance.m_visible;
-
-    public void Show(string topic)
-    {
-        m_topic = topic;
-        m_visible = true;
-    }
-
-    public void Hide() => m_visible = false;
 }
 
 public partial class Hud : MonoBehaviour
@@ -398,8 +331,6 @@ public partial class Hud : MonoBehaviour
     public static event Action StaminaFlashed;
 
     public bool m_pieceSelectionVisible;
-    public float m_staminaFlashTime = -9999f;
-    public int m_staminaFlashCount;
 
     public void Awake()
     {
@@ -437,8 +368,6 @@ public partial class Hud : MonoBehaviour
 
     public void StaminaBarEmptyFlash()
     {
-        m_staminaFlashTime = Time.time;
-        m_staminaFlashCount++;
         StaminaFlashed?.Invoke();
     }
 }

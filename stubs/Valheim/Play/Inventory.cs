@@ -9,23 +9,20 @@ public partial class Inventory
     public const int c_version = 106;
 
     public string m_name = "";
-    public Sprite m_bkg;
     public int m_width = 4;
     public int m_height = 4;
     public List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
     public Action m_onChanged;
 
-    public Inventory(string name, Sprite bkg, int w, int h)
+    public Inventory(string name, int w, int h)
     {
         m_name = name;
-        m_bkg = bkg;
         m_width = w;
         m_height = h;
     }
 
     public int GetWidth() => m_width;
     public int GetHeight() => m_height;
-    public string GetName() => m_name;
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
     public int NrOfItems() => m_inventory.Count;
 
@@ -69,8 +66,6 @@ public partial class Inventory
         }
         return Mathf.Max(0, m_width * m_height - used);
     }
-
-    public bool HaveEmptySlot() => GetEmptySlots() > 0;
 
     private static bool SameItem(ItemDrop.ItemData a, string name, int quality, float worldLevel, bool matchWorldLevel)
     {
@@ -217,21 +212,6 @@ public partial class Inventory
             }
         }
         return count;
-    }
-
-    public bool HaveItem(string name, bool matchWorldLevel = true) => CountItems(name, -1, matchWorldLevel) > 0;
-
-    public ItemDrop.ItemData GetItem(string name, int quality = -1, bool isPrefabName = false)
-    {
-        foreach (ItemDrop.ItemData item in m_inventory)
-        {
-            string itemName = isPrefabName ? (item.m_dropPrefab != null ? item.m_dropPrefab.name : "") : item.m_shared.m_name;
-            if (itemName == name && (quality < 0 || item.m_quality == quality))
-            {
-                return item;
-            }
-        }
-        return null;
     }
 
     // Removes amount of the named item, smallest stacks first.

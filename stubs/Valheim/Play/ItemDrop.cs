@@ -6,8 +6,6 @@ using UnityEngine;
 
 public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
 {
-    public static readonly List<ItemDrop> s_instances = new List<ItemDrop>();
-
     // ZDO keys of a dropped item's own state.
     public static readonly int s_stackKey = "stack".GetStableHashCode();
     public static readonly int s_durabilityKey = "durability".GetStableHashCode();
@@ -15,7 +13,6 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
 
     public ItemData m_itemData = new ItemData();
     public ZNetView m_nview;
-    public bool m_autoPickup = true;
 
     public void Awake()
     {
@@ -35,17 +32,11 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
         {
             m_itemData.m_durability = m_itemData.m_shared.m_maxDurability;
         }
-        s_instances.Add(this);
         if (m_nview == null || !m_nview.IsValid())
         {
             return;
         }
         Load();
-    }
-
-    public void OnDestroy()
-    {
-        s_instances.Remove(this);
     }
 
     // Reads stack, durability and quality from the ZDO; a new drop writes its own state there.
@@ -81,20 +72,6 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
         Save();
     }
 
-    // Called for a drop spawned by game code: stores its state in its fresh ZDO.
-    public static void OnCreateNew(ItemDrop item)
-    {
-        if (item != null)
-        {
-            item.Save();
-        }
-    }
-
-    public static void OnCreateNew(GameObject go)
-    {
-        OnCreateNew(go != null ? go.GetComponent<ItemDrop>() : null);
-    }
-
     // Puts a copy of the item into the world at a position.
     public static ItemDrop DropItem(ItemData item, int amount, Vector3 position, Quaternion rotation)
     {
@@ -119,15 +96,10 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
         return drop;
     }
 
-    public bool CanPickup()
-    {
-        return m_nview == null || !m_nview.IsValid() || !m_nview.GetZDO().GetBool("pickedUp".GetStableHashCode(), false);
-    }
-
     // Moves the item into the humanoid's inventory and removes it from the world.
     public bool Pickup(Humanoid character)
     {
-        if (character == null || !CanPickup())
+        if (character == null)
         {
             return false;
         }
@@ -183,24 +155,8 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
     {
         public enum ItemType
         {
-            None = 0,
             Material = 1,
             Consumable = 2,
-            OneHandedWeapon = 3,
-            Bow = 4,
-            Shield = 5,
-            Helmet = 6,
-            Chest = 7,
-            Ammo = 9,
-            Customization = 10,
-            Legs = 11,
-            Hands = 12,
-            Trophy = 13,
-            TwoHandedWeapon = 14,
-            Torch = 15,
-            Misc = 16,
-            Shoulder = 17,
-            Utility = 18,
             Tool = 19,
         }
 
@@ -241,8 +197,7 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
 
         public bool IsEquipable()
         {
-            return m_shared.m_itemType == ItemType.Tool || m_shared.m_itemType == ItemType.OneHandedWeapon
-                || m_shared.m_itemType == ItemType.TwoHandedWeapon || m_shared.m_itemType == ItemType.Torch;
+            return m_shared.m_itemType == ItemType.Tool;
         }
 
         public override string ToString()
@@ -255,22 +210,13 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
     public partial class SharedData
     {
         public string m_name = "";
-        public string m_description = "";
         public ItemData.ItemType m_itemType = ItemData.ItemType.Material;
         public Sprite[] m_icons = new Sprite[0];
         public int m_maxStackSize = 1;
-        public int m_maxQuality = 1;
-        public float m_weight = 1f;
-        public int m_value;
-        public bool m_teleportable = true;
         public bool m_useDurability;
         public float m_maxDurability = 100f;
         public float m_durabilityPerLevel = 50f;
         public float m_useDurabilityDrain = 1f;
-        public bool m_canBeReparied = true;
-        public float m_food;
-        public float m_foodStamina;
-        public float m_foodBurnTime;
         public PieceTable m_buildPieces;
         public Attack m_attack = new Attack();
     }

@@ -14,13 +14,11 @@ public partial class Pickable : MonoBehaviour, Hoverable, Interactable
     public int m_amount = 1;
     public int m_minAmountScaled = 1;
     public bool m_dontScale;
-    public string m_overrideName = "";
     public float m_respawnTimeMinutes;
     public float m_spawnOffset = 0.5f;
     public bool m_harvestable;
     public bool m_useInteractAnimation;
     public EffectList m_pickEffector = new EffectList();
-    public bool m_pickEffectAtSpawnPoint;
 
     public ZNetView m_nview;
     public bool m_picked;
@@ -62,10 +60,6 @@ public partial class Pickable : MonoBehaviour, Hoverable, Interactable
 
     public string GetHoverName()
     {
-        if (!string.IsNullOrEmpty(m_overrideName))
-        {
-            return m_overrideName;
-        }
         ItemDrop drop = m_itemPrefab != null ? m_itemPrefab.GetComponent<ItemDrop>() : null;
         return drop != null ? drop.m_itemData.m_shared.m_name : Utils.GetPrefabName(gameObject);
     }
@@ -100,9 +94,8 @@ public partial class Pickable : MonoBehaviour, Hoverable, Interactable
         {
             return;
         }
-        Vector3 effectPos = m_pickEffectAtSpawnPoint ? transform.position + Vector3.up * m_spawnOffset : transform.position;
         // The picker is the local player, whose character gets the credit for the effect.
-        m_pickEffector.Create(effectPos, Quaternion.identity, null, 1f, -1, Player.m_localPlayer.GetZDOID());
+        m_pickEffector.Create(transform.position, Quaternion.identity, null, 1f, -1, Player.m_localPlayer.GetZDOID());
         int amount = m_dontScale || Game.instance == null
             ? m_amount
             : Mathf.Max(m_minAmountScaled, Game.instance.ScaleDrops(m_itemPrefab, m_amount));
@@ -141,7 +134,6 @@ public partial class Pickable : MonoBehaviour, Hoverable, Interactable
         if (drop != null)
         {
             drop.SetStack(stack);
-            ItemDrop.OnCreateNew(drop);
         }
     }
 

@@ -11,19 +11,13 @@ public partial class Piece : MonoBehaviour
         Misc = 0,
         Crafting = 1,
         BuildingWorkbench = 2,
-        BuildingStonecutter = 3,
         Furniture = 4,
-        Max = 5,
-        All = 100,
     }
 
     [Flags]
     public enum UsageTagFlags
     {
-        None = 0,
         Default = 1,
-        Workbench = 2,
-        Cultivator = 4,
     }
 
     [Serializable]
@@ -31,17 +25,8 @@ public partial class Piece : MonoBehaviour
     {
         public ItemDrop m_resItem;
         public int m_amount = 1;
-        public int m_extraAmountOnlyOneIngredient;
-        public int m_amountPerLevel = 1;
         public bool m_recover = true;
-
-        public int GetAmount(int qualityLevel)
-        {
-            return qualityLevel <= 1 ? m_amount : (qualityLevel - 1) * m_amountPerLevel;
-        }
     }
-
-    public static readonly List<Piece> s_allPieces = new List<Piece>();
 
     public new string m_name = "";
     public string m_description = "";
@@ -53,37 +38,27 @@ public partial class Piece : MonoBehaviour
     public CraftingStation m_craftingStation;
     public EffectList m_placeEffect = new EffectList();
 
-    public bool m_groundPiece;
     public bool m_groundOnly;
     public bool m_cultivatedGroundOnly;
     public bool m_clipGround;
-    public bool m_clipEverything;
     public bool m_noInWater;
     public bool m_notOnWood;
     public bool m_notOnTiltingSurface;
-    public bool m_notOnFloor;
     public bool m_allowedInDungeons;
     public bool m_canRotate = true;
     public bool m_randomInitBuildRotation;
     public bool m_canBeRemoved = true;
-    public float m_spaceRequirement;
 
     public ZNetView m_nview;
     public long m_creator;
 
     public void Awake()
     {
-        s_allPieces.Add(this);
         m_nview = GetComponent<ZNetView>();
         if (m_nview != null && m_nview.IsValid())
         {
             m_creator = m_nview.GetZDO().GetLong(ZDOVars.s_creator, 0L);
         }
-    }
-
-    public void OnDestroy()
-    {
-        s_allPieces.Remove(this);
     }
 
     // Records who built the piece: the player id and the index of their platform id in the
@@ -122,13 +97,6 @@ public partial class Piece : MonoBehaviour
             return m_nview.GetZDO().GetLong(ZDOVars.s_creator, m_creator);
         }
         return m_creator;
-    }
-
-    public bool IsPlacedByPlayer() => GetCreator() != 0L;
-
-    public bool IsCreator()
-    {
-        return Player.m_localPlayer != null && GetCreator() == Player.m_localPlayer.GetPlayerID();
     }
 
     // A chest must be empty and not open before it can be taken down.
@@ -184,7 +152,6 @@ public partial class Piece : MonoBehaviour
 public partial class PieceTable : MonoBehaviour
 {
     public List<GameObject> m_pieces = new List<GameObject>();
-    public bool m_useCategories = true;
     public bool m_canRemovePieces = true;
     public int m_selectedPiece;
 
@@ -225,13 +192,5 @@ public partial class PieceTable : MonoBehaviour
             }
         }
         return false;
-    }
-
-    public void NextPiece()
-    {
-        if (m_pieces.Count > 0)
-        {
-            m_selectedPiece = (m_selectedPiece + 1) % m_pieces.Count;
-        }
     }
 }

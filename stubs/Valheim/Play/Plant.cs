@@ -31,23 +31,18 @@ public partial class Plant : MonoBehaviour, Hoverable
     public float m_minScale = 1f;
     public float m_maxScale = 1f;
     public float m_growRadius = 1f;
-    public float m_growRadiusVines;
     public bool m_needCultivatedGround;
-    public bool m_destroyIfCantGrow;
     public bool m_tolerateHeat;
     public bool m_tolerateCold;
     public float m_attachDistance;
     public GameObject m_healthy;
     public GameObject m_unhealthy;
-    public GameObject m_healthyGrown;
-    public GameObject m_unhealthyGrown;
     public Heightmap.Biome m_biome;
     public EffectList m_growEffect = new EffectList();
 
     public Status m_status;
     public ZNetView m_nview;
     public float m_updateTime;
-    public float m_spawnTime;
 
     public static int m_spaceMask;
     public static int m_roofMask;
@@ -66,7 +61,6 @@ public partial class Plant : MonoBehaviour, Hoverable
             m_roofMask = LayerMask.GetMask("Default", "static_solid", "piece");
             m_pieceMask = LayerMask.GetMask("piece");
         }
-        m_spawnTime = Time.time;
         // The first check comes a random part of an interval in, so plants do not all check at
         // once.
         m_updateTime = Time.time - UnityEngine.Random.Range(0f, c_updateInterval);
@@ -206,15 +200,7 @@ public partial class Plant : MonoBehaviour, Hoverable
     [MethodImpl(MethodImplOptions.NoInlining)]
     public GameObject Grow()
     {
-        if (m_status != Status.Healthy)
-        {
-            if (m_destroyIfCantGrow)
-            {
-                Destroy();
-            }
-            return null;
-        }
-        if (m_grownPrefabs == null || m_grownPrefabs.Length == 0)
+        if (m_status != Status.Healthy || m_grownPrefabs == null || m_grownPrefabs.Length == 0)
         {
             return null;
         }

@@ -11,29 +11,21 @@ public partial class Player : Humanoid
     public enum RequirementMode
     {
         CanBuild = 0,
-        IsKnown = 1,
-        CanAlmostBuild = 2,
     }
 
     public enum PlacementStatus
     {
         Valid = 0,
         Invalid = 1,
-        BlockedbyPlayer = 2,
         NoBuildZone = 3,
         PrivateZone = 4,
         MoreSpace = 5,
-        NoTeleportArea = 6,
         ExtensionMissingStation = 7,
-        WrongBiome = 8,
         NeedCultivated = 9,
-        NeedDirt = 10,
-        NotInDungeon = 11,
         NoRayHits = 12,
     }
 
     public static Player m_localPlayer;
-    public static readonly List<Player> s_players = new List<Player>();
 
     public static int s_placeRayMask;
     public static int s_removeRayMask;
@@ -57,16 +49,13 @@ public partial class Player : Humanoid
     public float m_lastToolUseTime;
     public float m_removeDelay = 0.25f;
     public float m_placeDelay = 0.4f;
-    public bool m_noPlacementCost;
     public EffectList m_removeEffects = new EffectList();
 
     public GameObject m_hovering;
-    public Character m_hoveringCreature;
 
     public override void Awake()
     {
         base.Awake();
-        s_players.Add(this);
         if (s_placeRayMask == 0)
         {
             s_placeRayMask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "piece_nonsolid", "terrain", "vehicle");
@@ -84,15 +73,12 @@ public partial class Player : Humanoid
     public override void OnDestroy()
     {
         base.OnDestroy();
-        s_players.Remove(this);
         DestroyPlacementGhost();
         if (m_localPlayer == this)
         {
             m_localPlayer = null;
         }
     }
-
-    public override bool IsPlayer() => true;
 
     // Makes this the local player: gives it a player id and brings up the camera and the HUD.
     public void SetLocalPlayer()
@@ -128,8 +114,6 @@ public partial class Player : Humanoid
 
     public string GetPlayerName() => m_playerName;
 
-    public static List<Player> GetAllPlayers() => s_players;
-
     public override void Update()
     {
         base.Update();
@@ -152,7 +136,7 @@ public partial class Player : Humanoid
     public bool TakeInput()
     {
         bool chat = Chat.instance != null && Chat.instance.HasFocus();
-        return !chat && !Console.IsVisible() && !InventoryGui.IsVisible() && !Menu.IsVisible() && !TextInput.IsVisible();
+        return !chat && !Console.IsVisible() && !InventoryGui.IsVisible() && !Menu.IsVisible();
     }
 
     // ---- Tool costs ----
@@ -175,7 +159,6 @@ public partial class Player : Humanoid
     public void UpdateHover()
     {
         m_hovering = null;
-        m_hoveringCreature = null;
         if (GameCamera.instance == null || m_eye == null)
         {
             return;
@@ -194,10 +177,7 @@ public partial class Player : Humanoid
             return;
         }
         m_hovering = hit.collider.attachedRigidbody != null ? hit.collider.attachedRigidbody.gameObject : hit.collider.gameObject;
-        m_hoveringCreature = hit.collider.GetComponentInParent<Character>();
     }
-
-    public GameObject GetHoverObject() => m_hovering;
 
     public bool Interact(GameObject go, bool hold, bool alt)
     {
@@ -470,10 +450,7 @@ public partial class Player : Humanoid
             return false;
         }
         PlacePiece(piece, m_placementGhost.transform.position, m_placementGhost.transform.rotation, true, false);
-        if (!m_noPlacementCost)
-        {
-            ConsumeResources(piece.m_resources, 0, -1, 1);
-        }
+        ConsumeResources(piece.m_resources, 0, -1, 1);
         UseStamina(GetBuildStamina());
         if (tool != null && tool.m_shared.m_useDurability)
         {
@@ -592,7 +569,7 @@ public partial class Player : Humanoid
         {
             return false;
         }
-        if (m_noPlacementCost || (ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(piece.FreeBuildKey())))
+        if (ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(piece.FreeBuildKey()))
         {
             return true;
         }
@@ -603,11 +580,7 @@ public partial class Player : Humanoid
                 continue;
             }
             int have = m_inventory.CountItems(requirement.m_resItem.m_itemData.m_shared.m_name, -1, true);
-            if (mode == RequirementMode.IsKnown)
-            {
-                continue;
-            }
-            if (mode == RequirementMode.CanAlmostBuild ? have <= 0 : have < requirement.m_amount)
+            if (have < requirement.m_amount)
             {
                 return false;
             }
@@ -627,7 +600,7 @@ public partial class Player : Humanoid
             {
                 continue;
             }
-            int amount = requirement.GetAmount(qualityLevel) * multiplier;
+            int amount = requirement.m_amount * multiplier;
             if (amount > 0)
             {
                 m_inventory.RemoveItem(requirement.m_resItem.m_itemData.m_shared.m_name, amount, itemQuality, true);

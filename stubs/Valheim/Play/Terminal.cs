@@ -11,13 +11,10 @@ public partial class Terminal : MonoBehaviour
 {
     public delegate void ConsoleEvent(ConsoleEventArgs args);
 
-    public delegate object ConsoleEventFailable(ConsoleEventArgs args);
-
     public delegate List<string> ConsoleOptionsFetcher();
 
     public static readonly Dictionary<string, ConsoleCommand> commands = new Dictionary<string, ConsoleCommand>();
     public static bool m_terminalInitialized;
-    public static bool m_cheat;
 
     // Every printed console line (the host prints them).
     public static event Action<string> Printed;
@@ -28,95 +25,29 @@ public partial class Terminal : MonoBehaviour
     {
         public string Command;
         public string Description;
-        public bool IsCheat;
-        public bool IsNetwork;
-        public bool OnlyServer;
-        public bool IsSecret;
-        public bool AllowInDevBuild;
-        public bool RemoteCommand;
-        public bool OnlyAdmin;
-        public bool AlwaysRefreshTabOptions;
         public ConsoleEvent action;
-        public ConsoleEventFailable actionFailable;
-        public ConsoleOptionsFetcher m_tabOptionsFetcher;
 
         public ConsoleCommand(string command, string description, ConsoleEvent action, bool isCheat = false, bool isNetwork = false,
             bool onlyServer = false, bool isSecret = false, bool allowInDevBuild = false, ConsoleOptionsFetcher optionsFetcher = null,
             bool alwaysRefreshTabOptions = false, bool remoteCommand = false, bool onlyAdmin = false)
         {
-            Init(command, description, isCheat, isNetwork, onlyServer, isSecret, allowInDevBuild, optionsFetcher, alwaysRefreshTabOptions, remoteCommand, onlyAdmin);
-            this.action = action;
-        }
-
-        public ConsoleCommand(string command, string description, ConsoleEventFailable action, bool isCheat = false, bool isNetwork = false,
-            bool onlyServer = false, bool isSecret = false, bool allowInDevBuild = false, ConsoleOptionsFetcher optionsFetcher = null,
-            bool alwaysRefreshTabOptions = false, bool remoteCommand = false, bool onlyAdmin = false)
-        {
-            Init(command, description, isCheat, isNetwork, onlyServer, isSecret, allowInDevBuild, optionsFetcher, alwaysRefreshTabOptions, remoteCommand, onlyAdmin);
-            actionFailable = action;
-        }
-
-        private void Init(string command, string description, bool isCheat, bool isNetwork, bool onlyServer, bool isSecret,
-            bool allowInDevBuild, ConsoleOptionsFetcher optionsFetcher, bool alwaysRefreshTabOptions, bool remoteCommand, bool onlyAdmin)
-        {
             Command = command.ToLowerInvariant();
             Description = description;
-            IsCheat = isCheat;
-            IsNetwork = isNetwork;
-            OnlyServer = onlyServer;
-            IsSecret = isSecret;
-            AllowInDevBuild = allowInDevBuild;
-            m_tabOptionsFetcher = optionsFetcher;
-            AlwaysRefreshTabOptions = alwaysRefreshTabOptions;
-            RemoteCommand = remoteCommand;
-            OnlyAdmin = onlyAdmin;
+            this.action = action;
             commands[Command] = this;
         }
 
-        public List<string> GetTabOptions() => m_tabOptionsFetcher != null ? m_tabOptionsFetcher() : new List<string>();
-
-        public bool IsValid(Terminal context, bool skipAllowedCheck = false)
-        {
-            if (skipAllowedCheck || !IsCheat)
-            {
-                return true;
-            }
-            return m_cheat;
-        }
-
-        // Runs the command; false (with the reason printed) when it may not run here.
-        public bool RunAction(ConsoleEventArgs args)
-        {
-            if (OnlyServer && ZNet.instance != null && !ZNet.instance.IsServer())
-            {
-                args.Context?.AddString("'" + Command + "' runs on the server only.");
-                return false;
-            }
-            if (action != null)
-            {
-                action(args);
-                return true;
-            }
-            object result = actionFailable?.Invoke(args);
-            if (result is string error)
-            {
-                args.Context?.AddString("Error executing command: " + error);
-                return false;
-            }
-            return result == null || !(result is bool ok) || ok;
-        }
+        public void RunAction(ConsoleEventArgs args) => action?.Invoke(args);
     }
 
     public partial class ConsoleEventArgs
     {
         public string[] Args;
-        public string FullLine;
         public Terminal Context;
 
         public ConsoleEventArgs(string line, Terminal context)
         {
             Context = context;
-            FullLine = line;
             Args = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
@@ -141,18 +72,6 @@ public partial class Terminal : MonoBehaviour
             }
             return defaultValue;
         }
-
-        public bool HasArgumentAnywhere(string value, int firstIndexToCheck = 0)
-        {
-            for (int i = firstIndexToCheck; i < Args.Length; i++)
-            {
-                if (string.Equals(Args[i], value, StringComparison.OrdinalIgnoreCase))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
     }
 
     public virtual void Awake()
@@ -175,11 +94,7 @@ public partial class Terminal : MonoBehaviour
             names.Sort(StringComparer.Ordinal);
             foreach (string name in names)
             {
-                ConsoleCommand command = commands[name];
-                if (!command.IsSecret)
-                {
-                    args.Context?.AddString(name + " - " + command.Description);
-                }
+                args.Context?.AddString(name + " - " + commands[name].Description);
             }
         }));
         new ConsoleCommand("spawn", "[prefab] [x z [height]] - spawns a prefab at a spot (on the ground, or height metres above it), or in front of you", (ConsoleEvent)(args =>
@@ -220,7 +135,6 @@ public partial class Terminal : MonoBehaviour
                 pos.y += args.TryParameterFloat(4, 0f);
             }
             GameObject go = UnityEngine.Object.Instantiate(prefab, pos, Quaternion.identity);
-            ItemDrop.OnCreateNew(go);
             args.Context?.AddString("Spawning object " + prefab.name + " at " + pos.x.ToString("0.0", CultureInfo.InvariantCulture)
                 + " " + pos.z.ToString("0.0", CultureInfo.InvariantCulture));
         }));
@@ -238,7 +152,7 @@ public partial class Terminal : MonoBehaviour
     }
 
     // Runs one typed line: the first word picks the command.
-    public void TryRunCommand(string text, bool silentFail = false, bool skipAllowedCheck = false)
+    public void TryRunCommand(string text)
     {
         if (string.IsNullOrWhiteSpace(text))
         {
@@ -252,18 +166,7 @@ public partial class Terminal : MonoBehaviour
         string name = args[0].ToLowerInvariant();
         if (!commands.TryGetValue(name, out ConsoleCommand command))
         {
-            if (!silentFail)
-            {
-                AddString("Unknown command: " + args[0]);
-            }
-            return;
-        }
-        if (!command.IsValid(this, skipAllowedCheck))
-        {
-            if (!silentFail)
-            {
-                AddString("'" + name + "' is a cheat command; turn on devcommands first.");
-            }
+            AddString("Unknown command: " + args[0]);
             return;
         }
         command.RunAction(args);

@@ -37,28 +37,28 @@ public static partial class Vanilla
         all.AddRange(new[] { vfxPlace, vfxRemove, vfxPick, vfxGrow, connection });
 
         // Materials and foods.
-        all.Add(Item(holder, "Wood", "$item_wood", ItemDrop.ItemData.ItemType.Material, 50, 2f));
-        all.Add(Item(holder, "Stone", "$item_stone", ItemDrop.ItemData.ItemType.Material, 50, 2f));
-        all.Add(Item(holder, "BronzeNails", "$item_bronzenails", ItemDrop.ItemData.ItemType.Material, 100, 0.1f));
-        all.Add(Item(holder, "LeatherScraps", "$item_leatherscraps", ItemDrop.ItemData.ItemType.Material, 50, 0.5f));
-        all.Add(Item(holder, "CarrotSeeds", "$item_carrotseeds", ItemDrop.ItemData.ItemType.Material, 100, 0.1f));
-        all.Add(Item(holder, "Carrot", "$item_carrot", ItemDrop.ItemData.ItemType.Consumable, 50, 0.3f));
-        all.Add(Item(holder, "TurnipSeeds", "$item_turnipseeds", ItemDrop.ItemData.ItemType.Material, 100, 0.1f));
-        all.Add(Item(holder, "Turnip", "$item_turnip", ItemDrop.ItemData.ItemType.Material, 50, 0.3f));
-        all.Add(Item(holder, "Barley", "$item_barley", ItemDrop.ItemData.ItemType.Material, 50, 0.5f));
-        all.Add(Item(holder, "MushroomMagecap", "$item_magecap", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "BeechSeeds", "$item_beechseeds", ItemDrop.ItemData.ItemType.Material, 100, 0.1f));
-        all.Add(Item(holder, "Raspberry", "$item_raspberries", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "Blueberries", "$item_blueberries", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "Cloudberry", "$item_cloudberries", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "Lingonberry", "$item_lingonberries", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "Mushroom", "$item_mushroomcommon", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "MushroomYellow", "$item_mushroomyellow", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "MushroomBlue", "$item_mushroomblue", ItemDrop.ItemData.ItemType.Material, 50, 0.1f));
-        all.Add(Item(holder, "SmokePuff", "$item_smokepuff", ItemDrop.ItemData.ItemType.Material, 50, 0.1f));
-        all.Add(Item(holder, "Thistle", "$item_thistle", ItemDrop.ItemData.ItemType.Material, 50, 0.1f));
-        all.Add(Item(holder, "Dandelion", "$item_dandelion", ItemDrop.ItemData.ItemType.Material, 50, 0.1f));
-        all.Add(Item(holder, "Fiddleheadfern", "$item_fiddleheadfern", ItemDrop.ItemData.ItemType.Material, 50, 0.1f));
+        all.Add(Item(holder, "Wood", "$item_wood", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "Stone", "$item_stone", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "BronzeNails", "$item_bronzenails", ItemDrop.ItemData.ItemType.Material, 100));
+        all.Add(Item(holder, "LeatherScraps", "$item_leatherscraps", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "CarrotSeeds", "$item_carrotseeds", ItemDrop.ItemData.ItemType.Material, 100));
+        all.Add(Item(holder, "Carrot", "$item_carrot", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "TurnipSeeds", "$item_turnipseeds", ItemDrop.ItemData.ItemType.Material, 100));
+        all.Add(Item(holder, "Turnip", "$item_turnip", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "Barley", "$item_barley", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "MushroomMagecap", "$item_magecap", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "BeechSeeds", "$item_beechseeds", ItemDrop.ItemData.ItemType.Material, 100));
+        all.Add(Item(holder, "Raspberry", "$item_raspberries", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "Blueberries", "$item_blueberries", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "Cloudberry", "$item_cloudberries", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "Lingonberry", "$item_lingonberries", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "Mushroom", "$item_mushroomcommon", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "MushroomYellow", "$item_mushroomyellow", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "MushroomBlue", "$item_mushroomblue", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "SmokePuff", "$item_smokepuff", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "Thistle", "$item_thistle", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "Dandelion", "$item_dandelion", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "Fiddleheadfern", "$item_fiddleheadfern", ItemDrop.ItemData.ItemType.Material, 50));
 
         // Tools and their piece tables.
         PieceTable hammerTable = Table(holder, HammerTableName, true);
@@ -254,7 +254,7 @@ public static partial class Vanilla
         return list;
     }
 
-    private static GameObject Item(Transform holder, string name, string token, ItemDrop.ItemData.ItemType type, int maxStack, float weight)
+    private static GameObject Item(Transform holder, string name, string token, ItemDrop.ItemData.ItemType type, int maxStack)
     {
         GameObject go = New(holder, name, "item");
         AddNetView(go);
@@ -263,10 +263,8 @@ public static partial class Vanilla
         AddVisual(go, "visual", new Vector3(0.2f, 0.2f, 0.2f), s_plantMaterial);
         ItemDrop drop = go.AddComponent<ItemDrop>();
         drop.m_itemData.m_shared.m_name = token;
-        drop.m_itemData.m_shared.m_description = token + "_description";
         drop.m_itemData.m_shared.m_itemType = type;
         drop.m_itemData.m_shared.m_maxStackSize = maxStack;
-        drop.m_itemData.m_shared.m_weight = weight;
         drop.m_itemData.m_shared.m_icons = new[] { MakeIcon(name) };
         drop.m_itemData.m_dropPrefab = go;
         s_items[name] = go;
@@ -284,7 +282,7 @@ public static partial class Vanilla
 
     private static GameObject Tool(Transform holder, string name, string token, string animation, PieceTable table)
     {
-        GameObject go = Item(holder, name, token, ItemDrop.ItemData.ItemType.Tool, 1, 2f);
+        GameObject go = Item(holder, name, token, ItemDrop.ItemData.ItemType.Tool, 1);
         ItemDrop.SharedData shared = go.GetComponent<ItemDrop>().m_itemData.m_shared;
         shared.m_buildPieces = table;
         shared.m_useDurability = true;

@@ -7,30 +7,13 @@ using UnityEngine;
 
 public partial class WearNTear : MonoBehaviour
 {
-    public enum MaterialType
-    {
-        Wood = 0,
-        Stone = 1,
-        Iron = 2,
-        HardWood = 3,
-        Marble = 4,
-        Ashstone = 5,
-        Ancient = 6,
-    }
-
     public static readonly List<WearNTear> s_allInstances = new List<WearNTear>();
 
     public GameObject m_new;
     public GameObject m_worn;
     public GameObject m_broken;
     public float m_health = 100f;
-    public MaterialType m_materialType = MaterialType.Wood;
-    public bool m_supports = true;
-    public bool m_noRoofWear = true;
-    public bool m_noSupportWear = true;
     public EffectList m_destroyedEffect = new EffectList();
-    public EffectList m_hitEffect = new EffectList();
-    public Action m_onDestroyed;
 
     public ZNetView m_nview;
     public Piece m_piece;
@@ -70,23 +53,10 @@ public partial class WearNTear : MonoBehaviour
         if (m_broken != null) m_broken.SetActive(health <= 0.25f);
     }
 
+    // Every piece here is wood.
     public void GetMaterialProperties(out float maxSupport, out float minSupport, out float horizontalLoss, out float verticalLoss)
     {
-        switch (m_materialType)
-        {
-            case MaterialType.Stone:
-                maxSupport = 1000f; minSupport = 100f; verticalLoss = 0.125f; horizontalLoss = 1f;
-                break;
-            case MaterialType.Iron:
-                maxSupport = 1500f; minSupport = 20f; verticalLoss = 0.0769f; horizontalLoss = 0.0769f;
-                break;
-            case MaterialType.HardWood:
-                maxSupport = 140f; minSupport = 10f; verticalLoss = 0.1f; horizontalLoss = 0.1666f;
-                break;
-            default:
-                maxSupport = 100f; minSupport = 10f; verticalLoss = 0.125f; horizontalLoss = 0.2f;
-                break;
-        }
+        maxSupport = 100f; minSupport = 10f; verticalLoss = 0.125f; horizontalLoss = 0.2f;
     }
 
     public float GetMaxSupport()
@@ -123,7 +93,7 @@ public partial class WearNTear : MonoBehaviour
         float best = 0f;
         foreach (WearNTear other in s_allInstances)
         {
-            if (other == null || other == this || !other.m_supports)
+            if (other == null || other == this)
             {
                 continue;
             }
@@ -135,8 +105,6 @@ public partial class WearNTear : MonoBehaviour
         }
         return best;
     }
-
-    public bool HaveSupport() => GetSupport() >= GetMinSupport();
 
     public void OnPlaced()
     {
@@ -161,22 +129,6 @@ public partial class WearNTear : MonoBehaviour
         return true;
     }
 
-    public void Damage(HitData hit)
-    {
-        if (m_nview == null || !m_nview.IsValid())
-        {
-            return;
-        }
-        float health = m_nview.GetZDO().GetFloat(ZDOVars.s_health, m_health) - hit.GetTotalDamage();
-        m_nview.GetZDO().Set(ZDOVars.s_health, health);
-        m_hitEffect.Create(hit.m_point, Quaternion.identity, transform, 1f, -1, default(ZDOID));
-        UpdateVisual();
-        if (health <= 0f)
-        {
-            Destroy(hit, false);
-        }
-    }
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Destroy(HitData hitData = null, bool blockDrop = false)
     {
@@ -195,7 +147,6 @@ public partial class WearNTear : MonoBehaviour
         {
             container.DropAllItems();
         }
-        m_onDestroyed?.Invoke();
         ZNetScene.instance.Destroy(gameObject);
     }
 
@@ -208,33 +159,12 @@ public partial interface IRemoved
     void OnRemoved();
 }
 
-// Stand-in for Valheim's HitData (game assembly): one hit's damage, point, type and attacker.
+// Stand-in for Valheim's HitData (game assembly): one hit's damage, type and attacker.
 public partial class HitData
 {
     public enum HitType
     {
         Undefined = 0,
-        EnemyHit = 1,
-        PlayerHit = 2,
-        Fall = 3,
-        Drowning = 4,
-        Burning = 5,
-        Freezing = 6,
-        Poisoned = 7,
-        Water = 8,
-        Smoke = 9,
-        EdgeOfWorld = 10,
-        Impact = 11,
-        Cart = 12,
-        Tree = 13,
-        Self = 14,
-        Structural = 15,
-        Turret = 16,
-        Boat = 17,
-        Stalagtite = 18,
-        Catapult = 19,
-        CinderFire = 20,
-        AshlandsOcean = 21,
     }
 
     [Serializable]
@@ -259,10 +189,6 @@ public partial class HitData
     }
 
     public DamageTypes m_damage;
-    public Vector3 m_point;
-    public Vector3 m_dir;
-    public float m_pushForce;
-    public int m_toolTier;
     public HitType m_hitType;
     public ZDOID m_attacker = ZDOID.None;
 
@@ -276,10 +202,5 @@ public partial class HitData
         }
         GameObject go = ZNetScene.instance.FindInstance(m_attacker);
         return go != null ? go.GetComponent<Character>() : null;
-    }
-
-    public void SetAttacker(Character attacker)
-    {
-        m_attacker = attacker != null ? attacker.GetZDOID() : ZDOID.None;
     }
 }
