@@ -17,8 +17,6 @@ public partial class Container : MonoBehaviour, Hoverable, Interactable
     public int m_width = 3;
     public int m_height = 2;
     public PrivacySetting m_privacy = PrivacySetting.Public;
-    public EffectList m_openEffects = new EffectList();
-    public EffectList m_closeEffects = new EffectList();
 
     public ZNetView m_nview;
     public Inventory m_inventory;
@@ -72,7 +70,6 @@ public partial class Container : MonoBehaviour, Hoverable, Interactable
             m_nview.ClaimOwnership();
         }
         m_nview.GetZDO().Set(ZDOVars.s_inUse, inUse ? 1 : 0);
-        (inUse ? m_openEffects : m_closeEffects).Create(transform.position, transform.rotation, null, 1f, -1, default(ZDOID));
     }
 
     public bool CanBeRemoved()

@@ -199,11 +199,6 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
         {
             return m_shared.m_itemType == ItemType.Tool;
         }
-
-        public override string ToString()
-        {
-            return m_shared.m_name + " x" + m_stack;
-        }
     }
 
     [Serializable]

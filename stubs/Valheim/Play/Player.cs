@@ -670,11 +670,6 @@ public partial class Player : Humanoid
         {
             target.y = ground;
         }
-        HostLookAt(target);
-    }
-
-    public void HostLookAt(Vector3 target)
-    {
         SetLookDir(target - m_eye.position);
         if (GameCamera.instance != null)
         {

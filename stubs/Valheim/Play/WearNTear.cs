@@ -10,14 +10,11 @@ public partial class WearNTear : MonoBehaviour
     public static readonly List<WearNTear> s_allInstances = new List<WearNTear>();
 
     public GameObject m_new;
-    public GameObject m_worn;
-    public GameObject m_broken;
     public float m_health = 100f;
     public EffectList m_destroyedEffect = new EffectList();
 
     public ZNetView m_nview;
     public Piece m_piece;
-    public float m_support = -1f;
 
     public void Awake()
     {
@@ -28,29 +25,11 @@ public partial class WearNTear : MonoBehaviour
         {
             m_nview.GetZDO().Set(ZDOVars.s_health, m_health);
         }
-        UpdateVisual();
     }
 
     public void OnDestroy()
     {
         s_allInstances.Remove(this);
-    }
-
-    public float GetHealthPercentage()
-    {
-        if (m_nview == null || !m_nview.IsValid())
-        {
-            return 1f;
-        }
-        return Mathf.Clamp01(m_nview.GetZDO().GetFloat(ZDOVars.s_health, m_health) / m_health);
-    }
-
-    private void UpdateVisual()
-    {
-        float health = GetHealthPercentage();
-        if (m_new != null) m_new.SetActive(health > 0.75f);
-        if (m_worn != null) m_worn.SetActive(health > 0.25f && health <= 0.75f);
-        if (m_broken != null) m_broken.SetActive(health <= 0.25f);
     }
 
     // Every piece here is wood.
