@@ -12,28 +12,21 @@ public partial class EffectList
     public partial class EffectData
     {
         public GameObject m_prefab;
-        public bool m_enabled = true;
     }
 
     public EffectData[] m_effectPrefabs = new EffectData[0];
 
-    // Instantiates every enabled effect at the point; the source is who caused it.
+    // Instantiates every effect at the point.
     public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1, ZDOID source = default(ZDOID))
     {
         List<GameObject> created = new List<GameObject>();
         foreach (EffectData effect in m_effectPrefabs)
         {
-            if (effect == null || !effect.m_enabled || effect.m_prefab == null)
+            if (effect == null || effect.m_prefab == null)
             {
                 continue;
             }
-            GameObject go = UnityEngine.Object.Instantiate(effect.m_prefab, basePos, baseRot);
-            TimedDestruction timed = go.GetComponent<TimedDestruction>();
-            if (timed != null)
-            {
-                timed.m_source = source;
-            }
-            created.Add(go);
+            created.Add(UnityEngine.Object.Instantiate(effect.m_prefab, basePos, baseRot));
         }
         return created.ToArray();
     }
@@ -42,14 +35,8 @@ public partial class EffectList
 public partial class TimedDestruction : MonoBehaviour
 {
     public float m_timeout = 1f;
-    public ZDOID m_source = ZDOID.None;
 
     public void Awake()
-    {
-        Trigger();
-    }
-
-    public void Trigger()
     {
         Invoke("DestroyAfterTimeout", m_timeout);
     }

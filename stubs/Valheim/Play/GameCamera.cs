@@ -125,14 +125,9 @@ public partial class ZInput
         switch (name)
         {
             case "Attack": return Input.GetMouseButtonDown(0);
-            case "BuildMenu":
-            case "Block": return Input.GetMouseButtonDown(1);
+            case "BuildMenu": return Input.GetMouseButtonDown(1);
             case "Remove": return Input.GetMouseButtonDown(2);
             case "Use": return Input.GetKeyDown(KeyCode.E);
-            case "AltPlace": return Input.GetKeyDown(KeyCode.LeftAlt) || Input.GetKeyDown(KeyCode.RightAlt);
-            case "Inventory": return Input.GetKeyDown(KeyCode.Tab);
-            case "Jump": return Input.GetKeyDown(KeyCode.Space);
-            case "Chat": return Input.GetKeyDown(KeyCode.Return);
             default: return false;
         }
     }
@@ -141,14 +136,7 @@ public partial class ZInput
     {
         switch (name)
         {
-            case "Attack": return Input.GetMouseButton(0);
-            case "BuildMenu":
-            case "Block": return Input.GetMouseButton(1);
-            case "Remove": return Input.GetMouseButton(2);
-            case "Use": return Input.GetKey(KeyCode.E);
             case "AltPlace": return Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt);
-            case "Inventory": return Input.GetKey(KeyCode.Tab);
-            case "Jump": return Input.GetKey(KeyCode.Space);
             default: return false;
         }
     }

@@ -33,7 +33,6 @@ public partial class Piece : MonoBehaviour
     public Sprite m_icon;
     public PieceCategory m_category;
     public UsageTagFlags m_usage = UsageTagFlags.Default;
-    public new bool m_enabled = true;
     public Requirement[] m_resources = new Requirement[0];
     public CraftingStation m_craftingStation;
     public EffectList m_placeEffect = new EffectList();

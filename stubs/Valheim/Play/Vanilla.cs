@@ -249,7 +249,7 @@ public static partial class Vanilla
         list.m_effectPrefabs = new EffectList.EffectData[prefabs.Length];
         for (int i = 0; i < prefabs.Length; i++)
         {
-            list.m_effectPrefabs[i] = new EffectList.EffectData { m_prefab = prefabs[i], m_enabled = true };
+            list.m_effectPrefabs[i] = new EffectList.EffectData { m_prefab = prefabs[i] };
         }
         return list;
     }
