@@ -83,8 +83,6 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
         return Localization.instance.Localize(m_name + (IsEnabled() ? " ( $piece_guardstone_active )" : " ( $piece_guardstone_inactive )"));
     }
 
-    public string GetHoverName() => m_name;
-
     public bool Interact(Humanoid human, bool hold, bool alt)
     {
         if (hold || m_nview == null || !m_nview.IsValid())
@@ -99,8 +97,6 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
         m_nview.GetZDO().Set(s_enabledKey, !IsEnabled());
         return true;
     }
-
-    public bool UseItem(Humanoid user, ItemDrop.ItemData item) => false;
 }
 
 public partial class Location : MonoBehaviour
@@ -230,8 +226,6 @@ public partial class CraftingStation : MonoBehaviour, Hoverable
     }
 
     public string GetHoverText() => Localization.instance.Localize(m_name + " ( $msg_level " + GetLevel() + " )");
-
-    public string GetHoverName() => m_name;
 }
 
 public partial class StationExtension : MonoBehaviour, Hoverable
@@ -307,9 +301,7 @@ public partial class StationExtension : MonoBehaviour, Hoverable
         }
     }
 
-    public string GetHoverText() => GetHoverName();
-
-    public string GetHoverName()
+    public string GetHoverText()
     {
         Piece piece = GetComponent<Piece>();
         return Localization.instance.Localize(piece != null ? piece.m_name : name);

@@ -123,8 +123,6 @@ public partial class Character : MonoBehaviour, Hoverable
     }
 
     public virtual string GetHoverText() => Localization.instance.Localize(m_name);
-
-    public virtual string GetHoverName() => Localization.instance.Localize(m_name);
 }
 
 public partial class Humanoid : Character

@@ -153,8 +153,6 @@ public partial class Container : MonoBehaviour, Hoverable, Interactable
         return true;
     }
 
-    public bool UseItem(Humanoid user, ItemDrop.ItemData item) => false;
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetHoverText()
     {
@@ -162,8 +160,6 @@ public partial class Container : MonoBehaviour, Hoverable, Interactable
         text += "\n[<color=yellow><b>$KEY_Use</b></color>] $piece_container_open";
         return Localization.instance.Localize(text);
     }
-
-    public string GetHoverName() => m_name;
 
     // Drops everything it holds on the ground (when the chest is destroyed).
     public void DropAllItems()

@@ -9,13 +9,11 @@ using UnityEngine;
 public partial interface Hoverable
 {
     string GetHoverText();
-    string GetHoverName();
 }
 
 public partial interface Interactable
 {
     bool Interact(Humanoid user, bool hold, bool alt);
-    bool UseItem(Humanoid user, ItemDrop.ItemData item);
 }
 
 public static partial class GameUi

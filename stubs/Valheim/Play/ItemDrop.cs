@@ -134,20 +134,10 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
         return Pickup(user);
     }
 
-    public bool UseItem(Humanoid user, ItemData item)
-    {
-        return false;
-    }
-
     public string GetHoverText()
     {
         string text = m_itemData.m_shared.m_name + (m_itemData.m_stack > 1 ? " x" + m_itemData.m_stack : "");
         return Localization.instance.Localize(text + "\n[<color=yellow><b>$KEY_Use</b></color>] $inventory_pickup");
-    }
-
-    public string GetHoverName()
-    {
-        return m_itemData.m_shared.m_name;
     }
 
     [Serializable]

@@ -84,8 +84,6 @@ public partial class Pickable : MonoBehaviour, Hoverable, Interactable
         return m_useInteractAnimation;
     }
 
-    public bool UseItem(Humanoid user, ItemDrop.ItemData item) => false;
-
     // Runs on the owner: drops the item (scaled by the world's drop rate) and marks it picked.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RPC_Pick(long sender, int bonus)

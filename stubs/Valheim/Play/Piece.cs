@@ -144,8 +144,6 @@ public partial class Piece : MonoBehaviour
             }
         }
     }
-
-    public string GetHoverName() => m_name;
 }
 
 public partial class PieceTable : MonoBehaviour

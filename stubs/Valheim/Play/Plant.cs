@@ -248,6 +248,4 @@ public partial class Plant : MonoBehaviour, Hoverable
     {
         return Localization.instance.Localize(m_name + " ( " + GetStatusText() + " )");
     }
-
-    public string GetHoverName() => Localization.instance.Localize(m_name);
 }
