@@ -67,7 +67,6 @@ public partial class MessageHud : MonoBehaviour
     // Raised with the localized text of every message shown (the host prints it).
     public static event Action<string> Shown;
 
-
     public void Awake()
     {
         instance = this;

@@ -106,12 +106,6 @@ public partial class Inventory
         return null;
     }
 
-    public bool CanAddItem(GameObject prefab, int stack = -1)
-    {
-        ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
-        return drop != null && CanAddItem(drop.m_itemData, stack);
-    }
-
     // True when the whole stack fits: first into partial stacks, then into empty slots.
     public bool CanAddItem(ItemDrop.ItemData item, int stack = -1)
     {
@@ -164,19 +158,6 @@ public partial class Inventory
         }
         Changed();
         return left == 0;
-    }
-
-    // Adds an item at a given slot (used when loading); false when the slot is taken.
-    public bool AddItem(ItemDrop.ItemData item, Vector2i pos)
-    {
-        if (item == null || GetItemAt(pos.x, pos.y) != null)
-        {
-            return false;
-        }
-        item.m_gridPos = pos;
-        m_inventory.Add(item);
-        Changed();
-        return true;
     }
 
     // Adds amount of an item prefab, made from the prefab's own data.
@@ -241,16 +222,6 @@ public partial class Inventory
             }
         }
         Changed();
-    }
-
-    public bool RemoveItem(ItemDrop.ItemData item)
-    {
-        if (!m_inventory.Remove(item))
-        {
-            return false;
-        }
-        Changed();
-        return true;
     }
 
     public bool RemoveItem(ItemDrop.ItemData item, int amount)

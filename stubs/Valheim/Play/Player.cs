@@ -39,7 +39,6 @@ public partial class Player : Humanoid
     public PieceTable m_buildPieces;
     public GameObject m_placementGhost;
     public GameObject m_placementGhostSource;
-    public GameObject m_placementMarkerInstance;
     public PlacementStatus m_placementStatus = PlacementStatus.Invalid;
     public int m_placeRotation;
     public float m_placeRotationDegrees = 22.5f;
@@ -266,13 +265,8 @@ public partial class Player : Humanoid
         {
             UnityEngine.Object.Destroy(m_placementGhost);
         }
-        if (m_placementMarkerInstance != null)
-        {
-            UnityEngine.Object.Destroy(m_placementMarkerInstance);
-        }
         m_placementGhost = null;
         m_placementGhostSource = null;
-        m_placementMarkerInstance = null;
     }
 
     // The ghost is an inert look-alike of the selected piece: no scripts, no colliders.
@@ -299,18 +293,13 @@ public partial class Player : Humanoid
         ghost.SetActive(false);
         m_placementGhost = ghost;
         m_placementGhostSource = prefab;
-        m_placementMarkerInstance = new GameObject("placementmarker");
-        m_placementMarkerInstance.SetActive(false);
     }
 
     // Where the view ray meets something to build on, within reach.
-    public bool PieceRayTest(out Vector3 point, out Vector3 normal, out Piece piece, out Heightmap heightmap, out Collider hitCollider)
+    public bool PieceRayTest(out Vector3 point, out Heightmap heightmap)
     {
         point = Vector3.zero;
-        normal = Vector3.up;
-        piece = null;
         heightmap = null;
-        hitCollider = null;
         if (GameCamera.instance == null || m_eye == null)
         {
             return false;
@@ -325,9 +314,6 @@ public partial class Player : Humanoid
             return false;
         }
         point = hit.point;
-        normal = hit.normal;
-        hitCollider = hit.collider;
-        piece = hit.collider.GetComponentInParent<Piece>();
         heightmap = hit.collider.GetComponentInParent<Heightmap>();
         return true;
     }
@@ -363,18 +349,15 @@ public partial class Player : Humanoid
             SetupPlacementGhost(selected);
         }
         Piece piece = selected.GetComponent<Piece>();
-        if (!PieceRayTest(out Vector3 point, out Vector3 normal, out Piece hitPiece, out Heightmap heightmap, out Collider hitCollider))
+        if (!PieceRayTest(out Vector3 point, out Heightmap heightmap))
         {
             m_placementGhost.SetActive(false);
-            m_placementMarkerInstance.SetActive(false);
             m_placementStatus = PlacementStatus.NoRayHits;
             return;
         }
         Quaternion rotation = Quaternion.Euler(0f, m_placeRotationDegrees * m_placeRotation, 0f);
         m_placementGhost.transform.SetPositionAndRotation(point, rotation);
         m_placementGhost.SetActive(true);
-        m_placementMarkerInstance.transform.position = point;
-        m_placementMarkerInstance.SetActive(true);
 
         StationExtension extension = selected.GetComponent<StationExtension>();
         Plant plant = selected.GetComponent<Plant>();
