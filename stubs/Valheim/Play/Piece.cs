@@ -10,8 +10,6 @@ public partial class Piece : MonoBehaviour
     {
         Misc = 0,
         Crafting = 1,
-        BuildingWorkbench = 2,
-        Furniture = 4,
     }
 
     [Flags]

@@ -67,13 +67,13 @@ public static partial class Vanilla
         all.Add(Tool(holder, "Cultivator", "$item_cultivator", "swing_hoe", cultivatorTable));
 
         // Hammer pieces.
-        GameObject workbench = BuildPiece(holder, "piece_workbench", "$piece_workbench", Piece.PieceCategory.Crafting,
+        GameObject workbench = BuildPiece(holder, "piece_workbench", "$piece_workbench",
             new Vector3(2f, 1f, 1f), 1000f, vfxPlace, Req("Wood", 10));
         CraftingStation station = workbench.AddComponent<CraftingStation>();
         station.m_name = "$piece_workbench";
         station.m_rangeBuild = 20f;
 
-        GameObject extension = BuildPiece(holder, "piece_workbench_ext1", "$piece_workbench_ext1", Piece.PieceCategory.Crafting,
+        GameObject extension = BuildPiece(holder, "piece_workbench_ext1", "$piece_workbench_ext1",
             new Vector3(1f, 1f, 1f), 400f, vfxPlace, Req("Wood", 10));
         StationExtension ext = extension.AddComponent<StationExtension>();
         ext.m_craftingStation = station;
@@ -81,14 +81,14 @@ public static partial class Vanilla
         ext.m_connectionPrefab = connection;
         ext.m_connectionOffset = new Vector3(0f, 1f, 0f);
 
-        GameObject chest = BuildPiece(holder, "piece_chest_wood", "$piece_chest_wood", Piece.PieceCategory.Furniture,
+        GameObject chest = BuildPiece(holder, "piece_chest_wood", "$piece_chest_wood",
             new Vector3(1.5f, 1f, 1f), 200f, vfxPlace, Req("Wood", 10));
         Container container = chest.AddComponent<Container>();
         container.m_name = "$piece_chest_wood";
         container.m_width = 5;
         container.m_height = 2;
 
-        GameObject pole = BuildPiece(holder, "wood_pole2", "$piece_woodpole2", Piece.PieceCategory.BuildingWorkbench,
+        GameObject pole = BuildPiece(holder, "wood_pole2", "$piece_woodpole2",
             new Vector3(0.2f, 2f, 0.2f), 100f, vfxPlace, Req("Wood", 2));
 
         hammerTable.m_pieces.AddRange(new[] { workbench, extension, chest, pole });
@@ -152,7 +152,7 @@ public static partial class Vanilla
         all.Add(stone);
 
         // A ward and a no-build site (spawned with the console).
-        GameObject ward = BuildPiece(holder, "guard_stone", "$piece_guardstone", Piece.PieceCategory.Misc,
+        GameObject ward = BuildPiece(holder, "guard_stone", "$piece_guardstone",
             new Vector3(0.5f, 1.5f, 0.5f), 1000f, vfxPlace, Req("Wood", 5));
         PrivateArea area = ward.AddComponent<PrivateArea>();
         area.m_name = "$piece_guardstone";
@@ -307,7 +307,7 @@ public static partial class Vanilla
         return new Piece.Requirement { m_resItem = s_items[item].GetComponent<ItemDrop>(), m_amount = amount, m_recover = true };
     }
 
-    private static GameObject BuildPiece(Transform holder, string name, string token, Piece.PieceCategory category, Vector3 size,
+    private static GameObject BuildPiece(Transform holder, string name, string token, Vector3 size,
         float health, GameObject placeEffect, params Piece.Requirement[] cost)
     {
         GameObject go = New(holder, name, "piece");
@@ -318,8 +318,6 @@ public static partial class Vanilla
         GameObject visual = AddVisual(go, "new", size, s_pieceMaterial);
         Piece piece = go.AddComponent<Piece>();
         piece.m_name = token;
-        piece.m_description = token + "_description";
-        piece.m_category = category;
         piece.m_resources = cost;
         piece.m_icon = MakeIcon(name);
         piece.m_placeEffect = Effects(placeEffect);
@@ -360,8 +358,6 @@ public static partial class Vanilla
         unhealthy.SetActive(false);
         Piece piece = go.AddComponent<Piece>();
         piece.m_name = token;
-        piece.m_description = token + "_description";
-        piece.m_category = Piece.PieceCategory.Misc;
         piece.m_resources = new[] { Req(seed, 1) };
         piece.m_icon = MakeIcon(name);
         piece.m_groundOnly = true;
