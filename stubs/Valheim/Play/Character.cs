@@ -1,13 +1,10 @@
 // Stand-in for Valheim's Character and Humanoid (game assembly): anything alive with a ZDO, an
 // eye point, a look direction, health and stamina; a humanoid also carries an inventory and a
 // right-hand item (tool).
-using System.Collections.Generic;
 using UnityEngine;
 
 public partial class Character : MonoBehaviour, Hoverable
 {
-    public static readonly List<Character> s_characters = new List<Character>();
-
     public new string m_name = "";
     public Transform m_eye;
     public float m_health = 100f;
@@ -19,7 +16,6 @@ public partial class Character : MonoBehaviour, Hoverable
 
     public virtual void Awake()
     {
-        s_characters.Add(this);
         m_nview = GetComponent<ZNetView>();
         m_zanim = GetComponent<ZSyncAnimation>();
         if (m_eye == null)
@@ -34,11 +30,6 @@ public partial class Character : MonoBehaviour, Hoverable
         {
             m_nview.GetZDO().Set(ZDOVars.s_health, m_health);
         }
-    }
-
-    public virtual void OnDestroy()
-    {
-        s_characters.Remove(this);
     }
 
     public ZDOID GetZDOID()

@@ -3,7 +3,6 @@
 // take), Menu, Chat, Hud (piece selection, stamina flash) and GameUi, which brings them
 // up with the local player.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public partial interface Hoverable

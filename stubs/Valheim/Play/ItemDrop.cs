@@ -1,7 +1,6 @@
 // Stand-in for Valheim's ItemDrop (game assembly): an item lying in the world, its per-instance
 // ItemData and the SharedData every copy of one item type shares; DropItem and pick-up.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable

@@ -2,7 +2,6 @@
 // and build mode - placing the selected piece of the right-hand tool's PieceTable (requirements,
 // cultivated-ground rule, creator) and removing with the remove click. Host hooks at the end.
 using System;
-using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -69,9 +68,8 @@ public partial class Player : Humanoid
         }
     }
 
-    public override void OnDestroy()
+    public void OnDestroy()
     {
-        base.OnDestroy();
         DestroyPlacementGhost();
         if (m_localPlayer == this)
         {
