@@ -8,7 +8,6 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
 {
     public static readonly List<PrivateArea> m_allAreas = new List<PrivateArea>();
     public static readonly int s_enabledKey = "enabled".GetStableHashCode();
-    public static readonly int s_permittedKey = "permitted".GetStableHashCode();
 
     public new string m_name = "Guard stone";
     public float m_radius = 32f;
@@ -40,23 +39,8 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
         return offset.magnitude < m_radius + radius;
     }
 
-    // The creator and players on the permitted list ("id,id,...") may build here.
-    public bool IsPermitted(long playerID)
-    {
-        if (m_piece != null && m_piece.GetCreator() == playerID && playerID != 0L)
-        {
-            return true;
-        }
-        string permitted = m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetString(s_permittedKey, "") : "";
-        foreach (string id in permitted.Split(','))
-        {
-            if (long.TryParse(id, out long value) && value == playerID)
-            {
-                return true;
-            }
-        }
-        return false;
-    }
+    // Only the ward's creator may build here.
+    public bool IsPermitted(long playerID) => m_piece != null && m_piece.GetCreator() == playerID && playerID != 0L;
 
     // False when the point lies in an enabled ward the local player is not permitted in.
     public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false)
