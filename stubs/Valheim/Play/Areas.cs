@@ -8,13 +8,11 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
 {
     public static readonly List<PrivateArea> m_allAreas = new List<PrivateArea>();
     public static readonly int s_enabledKey = "enabled".GetStableHashCode();
-    public static readonly int s_permittedKey = "permitted".GetStableHashCode();
 
     public new string m_name = "Guard stone";
     public float m_radius = 32f;
     public ZNetView m_nview;
     public Piece m_piece;
-    public float m_flashTime;
 
     public void Awake()
     {
@@ -41,29 +39,8 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
         return offset.magnitude < m_radius + radius;
     }
 
-    // The creator and players on the permitted list ("id,id,...") may build here.
-    public bool IsPermitted(long playerID)
-    {
-        if (m_piece != null && m_piece.GetCreator() == playerID && playerID != 0L)
-        {
-            return true;
-        }
-        string permitted = m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetString(s_permittedKey, "") : "";
-        foreach (string id in permitted.Split(','))
-        {
-            if (long.TryParse(id, out long value) && value == playerID)
-            {
-                return true;
-            }
-        }
-        return false;
-    }
-
-    public void AddPermitted(long playerID)
-    {
-        string permitted = m_nview.GetZDO().GetString(s_permittedKey, "");
-        m_nview.GetZDO().Set(s_permittedKey, permitted.Length == 0 ? playerID.ToString() : permitted + "," + playerID);
-    }
+    // Only the ward's creator may build here.
+    public bool IsPermitted(long playerID) => m_piece != null && m_piece.GetCreator() == playerID && playerID != 0L;
 
     // False when the point lies in an enabled ward the local player is not permitted in.
     public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false)
@@ -81,10 +58,6 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
                 continue;
             }
             access = false;
-            if (flash)
-            {
-                area.m_flashTime = Time.time;
-            }
         }
         return access;
     }
@@ -93,8 +66,6 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
     {
         return Localization.instance.Localize(m_name + (IsEnabled() ? " ( $piece_guardstone_active )" : " ( $piece_guardstone_inactive )"));
     }
-
-    public string GetHoverName() => m_name;
 
     public bool Interact(Humanoid human, bool hold, bool alt)
     {
@@ -110,8 +81,6 @@ public partial class PrivateArea : MonoBehaviour, Hoverable, Interactable
         m_nview.GetZDO().Set(s_enabledKey, !IsEnabled());
         return true;
     }
-
-    public bool UseItem(Humanoid user, ItemDrop.ItemData item) => false;
 }
 
 public partial class Location : MonoBehaviour
@@ -120,7 +89,6 @@ public partial class Location : MonoBehaviour
 
     public bool m_noBuild = true;
     public float m_exteriorRadius = 20f;
-    public bool m_hasInterior;
 
     public void Awake()
     {
@@ -150,25 +118,12 @@ public partial class Location : MonoBehaviour
         }
         return false;
     }
-
-    public static Location GetLocation(Vector3 point)
-    {
-        foreach (Location location in s_allLocations)
-        {
-            if (location != null && location.IsInside(point, 0f))
-            {
-                return location;
-            }
-        }
-        return null;
-    }
 }
 
 public partial class ShieldGenerator : MonoBehaviour
 {
     public static readonly List<ShieldGenerator> m_instances = new List<ShieldGenerator>();
 
-    public float m_maxShieldRadius = 30f;
     public float m_radius = 30f;
 
     public void Awake()
@@ -199,9 +154,7 @@ public partial class CraftingStation : MonoBehaviour, Hoverable
     public static readonly List<CraftingStation> m_allStations = new List<CraftingStation>();
 
     public new string m_name = "";
-    public Sprite m_icon;
     public float m_rangeBuild = 20f;
-    public float m_discoverRange = 4f;
     public readonly List<StationExtension> m_attachedExtensions = new List<StationExtension>();
     public ZNetView m_nview;
 
@@ -221,8 +174,6 @@ public partial class CraftingStation : MonoBehaviour, Hoverable
     }
 
     public int GetLevel() => 1 + m_attachedExtensions.Count;
-
-    public int GetExtensionCount() => m_attachedExtensions.Count;
 
     public bool InUseDistance(Vector3 point) => Vector3.Distance(transform.position, point) < m_rangeBuild;
 
@@ -259,8 +210,6 @@ public partial class CraftingStation : MonoBehaviour, Hoverable
     }
 
     public string GetHoverText() => Localization.instance.Localize(m_name + " ( $msg_level " + GetLevel() + " )");
-
-    public string GetHoverName() => m_name;
 }
 
 public partial class StationExtension : MonoBehaviour, Hoverable
@@ -336,9 +285,7 @@ public partial class StationExtension : MonoBehaviour, Hoverable
         }
     }
 
-    public string GetHoverText() => GetHoverName();
-
-    public string GetHoverName()
+    public string GetHoverText()
     {
         Piece piece = GetComponent<Piece>();
         return Localization.instance.Localize(piece != null ? piece.m_name : name);

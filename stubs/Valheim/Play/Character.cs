@@ -1,18 +1,13 @@
 // Stand-in for Valheim's Character and Humanoid (game assembly): anything alive with a ZDO, an
 // eye point, a look direction, health and stamina; a humanoid also carries an inventory and a
 // right-hand item (tool).
-using System.Collections.Generic;
 using UnityEngine;
 
 public partial class Character : MonoBehaviour, Hoverable
 {
-    public static readonly List<Character> s_characters = new List<Character>();
-
     public new string m_name = "";
     public Transform m_eye;
     public float m_health = 100f;
-    public float m_walkSpeed = 1.6f;
-    public float m_runSpeed = 7f;
     public Vector3 m_lookDir = Vector3.forward;
     public float m_noiseRange;
 
@@ -21,7 +16,6 @@ public partial class Character : MonoBehaviour, Hoverable
 
     public virtual void Awake()
     {
-        s_characters.Add(this);
         m_nview = GetComponent<ZNetView>();
         m_zanim = GetComponent<ZSyncAnimation>();
         if (m_eye == null)
@@ -38,17 +32,10 @@ public partial class Character : MonoBehaviour, Hoverable
         }
     }
 
-    public virtual void OnDestroy()
-    {
-        s_characters.Remove(this);
-    }
-
     public ZDOID GetZDOID()
     {
         return m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().m_uid : ZDOID.None;
     }
-
-    public virtual bool IsPlayer() => false;
 
     public float GetHealth()
     {
@@ -110,10 +97,6 @@ public partial class Character : MonoBehaviour, Hoverable
         m_staminaLastUseTime = Time.time;
     }
 
-    public float GetStamina() => m_stamina;
-
-    public float GetMaxStamina() => m_maxStamina;
-
     // A message to this character's player: shown on the HUD when it is the local player.
     public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null, bool localize = false)
     {
@@ -131,8 +114,6 @@ public partial class Character : MonoBehaviour, Hoverable
     }
 
     public virtual string GetHoverText() => Localization.instance.Localize(m_name);
-
-    public virtual string GetHoverName() => Localization.instance.Localize(m_name);
 }
 
 public partial class Humanoid : Character
@@ -145,7 +126,7 @@ public partial class Humanoid : Character
     public override void Awake()
     {
         // Each character gets its own inventory (an instance never shares its prefab's).
-        m_inventory = new Inventory("Inventory", null, m_inventoryWidth, m_inventoryHeight);
+        m_inventory = new Inventory("Inventory", m_inventoryWidth, m_inventoryHeight);
         m_rightItem = null;
         base.Awake();
     }
@@ -189,6 +170,4 @@ public partial class Humanoid : Character
             m_zanim.SetBool("rightHandItem", m_rightItem != null);
         }
     }
-
-    public bool IsItemEquiped(ItemDrop.ItemData item) => item != null && item == m_rightItem;
 }

@@ -9,23 +9,20 @@ public partial class Inventory
     public const int c_version = 106;
 
     public string m_name = "";
-    public Sprite m_bkg;
     public int m_width = 4;
     public int m_height = 4;
     public List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
     public Action m_onChanged;
 
-    public Inventory(string name, Sprite bkg, int w, int h)
+    public Inventory(string name, int w, int h)
     {
         m_name = name;
-        m_bkg = bkg;
         m_width = w;
         m_height = h;
     }
 
     public int GetWidth() => m_width;
     public int GetHeight() => m_height;
-    public string GetName() => m_name;
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
     public int NrOfItems() => m_inventory.Count;
 
@@ -70,8 +67,6 @@ public partial class Inventory
         return Mathf.Max(0, m_width * m_height - used);
     }
 
-    public bool HaveEmptySlot() => GetEmptySlots() > 0;
-
     private static bool SameItem(ItemDrop.ItemData a, string name, int quality, float worldLevel, bool matchWorldLevel)
     {
         if (a.m_shared.m_name != name)
@@ -109,12 +104,6 @@ public partial class Inventory
             }
         }
         return null;
-    }
-
-    public bool CanAddItem(GameObject prefab, int stack = -1)
-    {
-        ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
-        return drop != null && CanAddItem(drop.m_itemData, stack);
     }
 
     // True when the whole stack fits: first into partial stacks, then into empty slots.
@@ -171,19 +160,6 @@ public partial class Inventory
         return left == 0;
     }
 
-    // Adds an item at a given slot (used when loading); false when the slot is taken.
-    public bool AddItem(ItemDrop.ItemData item, Vector2i pos)
-    {
-        if (item == null || GetItemAt(pos.x, pos.y) != null)
-        {
-            return false;
-        }
-        item.m_gridPos = pos;
-        m_inventory.Add(item);
-        Changed();
-        return true;
-    }
-
     // Adds amount of an item prefab, made from the prefab's own data.
     public bool AddItem(GameObject prefab, int amount)
     {
@@ -219,21 +195,6 @@ public partial class Inventory
         return count;
     }
 
-    public bool HaveItem(string name, bool matchWorldLevel = true) => CountItems(name, -1, matchWorldLevel) > 0;
-
-    public ItemDrop.ItemData GetItem(string name, int quality = -1, bool isPrefabName = false)
-    {
-        foreach (ItemDrop.ItemData item in m_inventory)
-        {
-            string itemName = isPrefabName ? (item.m_dropPrefab != null ? item.m_dropPrefab.name : "") : item.m_shared.m_name;
-            if (itemName == name && (quality < 0 || item.m_quality == quality))
-            {
-                return item;
-            }
-        }
-        return null;
-    }
-
     // Removes amount of the named item, smallest stacks first.
     public void RemoveItem(string name, int amount, int itemQuality = -1, bool worldLevelBased = true)
     {
@@ -261,16 +222,6 @@ public partial class Inventory
             }
         }
         Changed();
-    }
-
-    public bool RemoveItem(ItemDrop.ItemData item)
-    {
-        if (!m_inventory.Remove(item))
-        {
-            return false;
-        }
-        Changed();
-        return true;
     }
 
     public bool RemoveItem(ItemDrop.ItemData item, int amount)

@@ -1,13 +1,10 @@
 // Stand-in for Valheim's ItemDrop (game assembly): an item lying in the world, its per-instance
 // ItemData and the SharedData every copy of one item type shares; DropItem and pick-up.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
 {
-    public static readonly List<ItemDrop> s_instances = new List<ItemDrop>();
-
     // ZDO keys of a dropped item's own state.
     public static readonly int s_stackKey = "stack".GetStableHashCode();
     public static readonly int s_durabilityKey = "durability".GetStableHashCode();
@@ -15,7 +12,6 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
 
     public ItemData m_itemData = new ItemData();
     public ZNetView m_nview;
-    public bool m_autoPickup = true;
 
     public void Awake()
     {
@@ -35,17 +31,11 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
         {
             m_itemData.m_durability = m_itemData.m_shared.m_maxDurability;
         }
-        s_instances.Add(this);
         if (m_nview == null || !m_nview.IsValid())
         {
             return;
         }
         Load();
-    }
-
-    public void OnDestroy()
-    {
-        s_instances.Remove(this);
     }
 
     // Reads stack, durability and quality from the ZDO; a new drop writes its own state there.
@@ -81,20 +71,6 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
         Save();
     }
 
-    // Called for a drop spawned by game code: stores its state in its fresh ZDO.
-    public static void OnCreateNew(ItemDrop item)
-    {
-        if (item != null)
-        {
-            item.Save();
-        }
-    }
-
-    public static void OnCreateNew(GameObject go)
-    {
-        OnCreateNew(go != null ? go.GetComponent<ItemDrop>() : null);
-    }
-
     // Puts a copy of the item into the world at a position.
     public static ItemDrop DropItem(ItemData item, int amount, Vector3 position, Quaternion rotation)
     {
@@ -119,15 +95,10 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
         return drop;
     }
 
-    public bool CanPickup()
-    {
-        return m_nview == null || !m_nview.IsValid() || !m_nview.GetZDO().GetBool("pickedUp".GetStableHashCode(), false);
-    }
-
     // Moves the item into the humanoid's inventory and removes it from the world.
     public bool Pickup(Humanoid character)
     {
-        if (character == null || !CanPickup())
+        if (character == null)
         {
             return false;
         }
@@ -162,20 +133,10 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
         return Pickup(user);
     }
 
-    public bool UseItem(Humanoid user, ItemData item)
-    {
-        return false;
-    }
-
     public string GetHoverText()
     {
         string text = m_itemData.m_shared.m_name + (m_itemData.m_stack > 1 ? " x" + m_itemData.m_stack : "");
         return Localization.instance.Localize(text + "\n[<color=yellow><b>$KEY_Use</b></color>] $inventory_pickup");
-    }
-
-    public string GetHoverName()
-    {
-        return m_itemData.m_shared.m_name;
     }
 
     [Serializable]
@@ -183,24 +144,8 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
     {
         public enum ItemType
         {
-            None = 0,
             Material = 1,
             Consumable = 2,
-            OneHandedWeapon = 3,
-            Bow = 4,
-            Shield = 5,
-            Helmet = 6,
-            Chest = 7,
-            Ammo = 9,
-            Customization = 10,
-            Legs = 11,
-            Hands = 12,
-            Trophy = 13,
-            TwoHandedWeapon = 14,
-            Torch = 15,
-            Misc = 16,
-            Shoulder = 17,
-            Utility = 18,
             Tool = 19,
         }
 
@@ -241,13 +186,7 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
 
         public bool IsEquipable()
         {
-            return m_shared.m_itemType == ItemType.Tool || m_shared.m_itemType == ItemType.OneHandedWeapon
-                || m_shared.m_itemType == ItemType.TwoHandedWeapon || m_shared.m_itemType == ItemType.Torch;
-        }
-
-        public override string ToString()
-        {
-            return m_shared.m_name + " x" + m_stack;
+            return m_shared.m_itemType == ItemType.Tool;
         }
     }
 
@@ -255,22 +194,13 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
     public partial class SharedData
     {
         public string m_name = "";
-        public string m_description = "";
         public ItemData.ItemType m_itemType = ItemData.ItemType.Material;
         public Sprite[] m_icons = new Sprite[0];
         public int m_maxStackSize = 1;
-        public int m_maxQuality = 1;
-        public float m_weight = 1f;
-        public int m_value;
-        public bool m_teleportable = true;
         public bool m_useDurability;
         public float m_maxDurability = 100f;
         public float m_durabilityPerLevel = 50f;
         public float m_useDurabilityDrain = 1f;
-        public bool m_canBeReparied = true;
-        public float m_food;
-        public float m_foodStamina;
-        public float m_foodBurnTime;
         public PieceTable m_buildPieces;
         public Attack m_attack = new Attack();
     }

@@ -2,7 +2,6 @@
 // and build mode - placing the selected piece of the right-hand tool's PieceTable (requirements,
 // cultivated-ground rule, creator) and removing with the remove click. Host hooks at the end.
 using System;
-using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -11,29 +10,21 @@ public partial class Player : Humanoid
     public enum RequirementMode
     {
         CanBuild = 0,
-        IsKnown = 1,
-        CanAlmostBuild = 2,
     }
 
     public enum PlacementStatus
     {
         Valid = 0,
         Invalid = 1,
-        BlockedbyPlayer = 2,
         NoBuildZone = 3,
         PrivateZone = 4,
         MoreSpace = 5,
-        NoTeleportArea = 6,
         ExtensionMissingStation = 7,
-        WrongBiome = 8,
         NeedCultivated = 9,
-        NeedDirt = 10,
-        NotInDungeon = 11,
         NoRayHits = 12,
     }
 
     public static Player m_localPlayer;
-    public static readonly List<Player> s_players = new List<Player>();
 
     public static int s_placeRayMask;
     public static int s_removeRayMask;
@@ -47,7 +38,6 @@ public partial class Player : Humanoid
     public PieceTable m_buildPieces;
     public GameObject m_placementGhost;
     public GameObject m_placementGhostSource;
-    public GameObject m_placementMarkerInstance;
     public PlacementStatus m_placementStatus = PlacementStatus.Invalid;
     public int m_placeRotation;
     public float m_placeRotationDegrees = 22.5f;
@@ -57,16 +47,13 @@ public partial class Player : Humanoid
     public float m_lastToolUseTime;
     public float m_removeDelay = 0.25f;
     public float m_placeDelay = 0.4f;
-    public bool m_noPlacementCost;
     public EffectList m_removeEffects = new EffectList();
 
     public GameObject m_hovering;
-    public Character m_hoveringCreature;
 
     public override void Awake()
     {
         base.Awake();
-        s_players.Add(this);
         if (s_placeRayMask == 0)
         {
             s_placeRayMask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "piece_nonsolid", "terrain", "vehicle");
@@ -81,18 +68,14 @@ public partial class Player : Humanoid
         }
     }
 
-    public override void OnDestroy()
+    public void OnDestroy()
     {
-        base.OnDestroy();
-        s_players.Remove(this);
         DestroyPlacementGhost();
         if (m_localPlayer == this)
         {
             m_localPlayer = null;
         }
     }
-
-    public override bool IsPlayer() => true;
 
     // Makes this the local player: gives it a player id and brings up the camera and the HUD.
     public void SetLocalPlayer()
@@ -128,8 +111,6 @@ public partial class Player : Humanoid
 
     public string GetPlayerName() => m_playerName;
 
-    public static List<Player> GetAllPlayers() => s_players;
-
     public override void Update()
     {
         base.Update();
@@ -152,7 +133,7 @@ public partial class Player : Humanoid
     public bool TakeInput()
     {
         bool chat = Chat.instance != null && Chat.instance.HasFocus();
-        return !chat && !Console.IsVisible() && !InventoryGui.IsVisible() && !Menu.IsVisible() && !TextInput.IsVisible();
+        return !chat && !Console.IsVisible() && !InventoryGui.IsVisible() && !Menu.IsVisible();
     }
 
     // ---- Tool costs ----
@@ -175,7 +156,6 @@ public partial class Player : Humanoid
     public void UpdateHover()
     {
         m_hovering = null;
-        m_hoveringCreature = null;
         if (GameCamera.instance == null || m_eye == null)
         {
             return;
@@ -194,10 +174,7 @@ public partial class Player : Humanoid
             return;
         }
         m_hovering = hit.collider.attachedRigidbody != null ? hit.collider.attachedRigidbody.gameObject : hit.collider.gameObject;
-        m_hoveringCreature = hit.collider.GetComponentInParent<Character>();
     }
-
-    public GameObject GetHoverObject() => m_hovering;
 
     public bool Interact(GameObject go, bool hold, bool alt)
     {
@@ -286,13 +263,8 @@ public partial class Player : Humanoid
         {
             UnityEngine.Object.Destroy(m_placementGhost);
         }
-        if (m_placementMarkerInstance != null)
-        {
-            UnityEngine.Object.Destroy(m_placementMarkerInstance);
-        }
         m_placementGhost = null;
         m_placementGhostSource = null;
-        m_placementMarkerInstance = null;
     }
 
     // The ghost is an inert look-alike of the selected piece: no scripts, no colliders.
@@ -319,18 +291,13 @@ public partial class Player : Humanoid
         ghost.SetActive(false);
         m_placementGhost = ghost;
         m_placementGhostSource = prefab;
-        m_placementMarkerInstance = new GameObject("placementmarker");
-        m_placementMarkerInstance.SetActive(false);
     }
 
     // Where the view ray meets something to build on, within reach.
-    public bool PieceRayTest(out Vector3 point, out Vector3 normal, out Piece piece, out Heightmap heightmap, out Collider hitCollider)
+    public bool PieceRayTest(out Vector3 point, out Heightmap heightmap)
     {
         point = Vector3.zero;
-        normal = Vector3.up;
-        piece = null;
         heightmap = null;
-        hitCollider = null;
         if (GameCamera.instance == null || m_eye == null)
         {
             return false;
@@ -345,9 +312,6 @@ public partial class Player : Humanoid
             return false;
         }
         point = hit.point;
-        normal = hit.normal;
-        hitCollider = hit.collider;
-        piece = hit.collider.GetComponentInParent<Piece>();
         heightmap = hit.collider.GetComponentInParent<Heightmap>();
         return true;
     }
@@ -383,18 +347,15 @@ public partial class Player : Humanoid
             SetupPlacementGhost(selected);
         }
         Piece piece = selected.GetComponent<Piece>();
-        if (!PieceRayTest(out Vector3 point, out Vector3 normal, out Piece hitPiece, out Heightmap heightmap, out Collider hitCollider))
+        if (!PieceRayTest(out Vector3 point, out Heightmap heightmap))
         {
             m_placementGhost.SetActive(false);
-            m_placementMarkerInstance.SetActive(false);
             m_placementStatus = PlacementStatus.NoRayHits;
             return;
         }
         Quaternion rotation = Quaternion.Euler(0f, m_placeRotationDegrees * m_placeRotation, 0f);
         m_placementGhost.transform.SetPositionAndRotation(point, rotation);
         m_placementGhost.SetActive(true);
-        m_placementMarkerInstance.transform.position = point;
-        m_placementMarkerInstance.SetActive(true);
 
         StationExtension extension = selected.GetComponent<StationExtension>();
         Plant plant = selected.GetComponent<Plant>();
@@ -470,10 +431,7 @@ public partial class Player : Humanoid
             return false;
         }
         PlacePiece(piece, m_placementGhost.transform.position, m_placementGhost.transform.rotation, true, false);
-        if (!m_noPlacementCost)
-        {
-            ConsumeResources(piece.m_resources, 0, -1, 1);
-        }
+        ConsumeResources(piece.m_resources, 0, -1, 1);
         UseStamina(GetBuildStamina());
         if (tool != null && tool.m_shared.m_useDurability)
         {
@@ -592,7 +550,7 @@ public partial class Player : Humanoid
         {
             return false;
         }
-        if (m_noPlacementCost || (ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(piece.FreeBuildKey())))
+        if (ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(piece.FreeBuildKey()))
         {
             return true;
         }
@@ -603,11 +561,7 @@ public partial class Player : Humanoid
                 continue;
             }
             int have = m_inventory.CountItems(requirement.m_resItem.m_itemData.m_shared.m_name, -1, true);
-            if (mode == RequirementMode.IsKnown)
-            {
-                continue;
-            }
-            if (mode == RequirementMode.CanAlmostBuild ? have <= 0 : have < requirement.m_amount)
+            if (have < requirement.m_amount)
             {
                 return false;
             }
@@ -627,7 +581,7 @@ public partial class Player : Humanoid
             {
                 continue;
             }
-            int amount = requirement.GetAmount(qualityLevel) * multiplier;
+            int amount = requirement.m_amount * multiplier;
             if (amount > 0)
             {
                 m_inventory.RemoveItem(requirement.m_resItem.m_itemData.m_shared.m_name, amount, itemQuality, true);
@@ -697,11 +651,6 @@ public partial class Player : Humanoid
         {
             target.y = ground;
         }
-        HostLookAt(target);
-    }
-
-    public void HostLookAt(Vector3 target)
-    {
         SetLookDir(target - m_eye.position);
         if (GameCamera.instance != null)
         {

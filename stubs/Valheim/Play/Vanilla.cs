@@ -37,28 +37,28 @@ public static partial class Vanilla
         all.AddRange(new[] { vfxPlace, vfxRemove, vfxPick, vfxGrow, connection });
 
         // Materials and foods.
-        all.Add(Item(holder, "Wood", "$item_wood", ItemDrop.ItemData.ItemType.Material, 50, 2f));
-        all.Add(Item(holder, "Stone", "$item_stone", ItemDrop.ItemData.ItemType.Material, 50, 2f));
-        all.Add(Item(holder, "BronzeNails", "$item_bronzenails", ItemDrop.ItemData.ItemType.Material, 100, 0.1f));
-        all.Add(Item(holder, "LeatherScraps", "$item_leatherscraps", ItemDrop.ItemData.ItemType.Material, 50, 0.5f));
-        all.Add(Item(holder, "CarrotSeeds", "$item_carrotseeds", ItemDrop.ItemData.ItemType.Material, 100, 0.1f));
-        all.Add(Item(holder, "Carrot", "$item_carrot", ItemDrop.ItemData.ItemType.Consumable, 50, 0.3f));
-        all.Add(Item(holder, "TurnipSeeds", "$item_turnipseeds", ItemDrop.ItemData.ItemType.Material, 100, 0.1f));
-        all.Add(Item(holder, "Turnip", "$item_turnip", ItemDrop.ItemData.ItemType.Material, 50, 0.3f));
-        all.Add(Item(holder, "Barley", "$item_barley", ItemDrop.ItemData.ItemType.Material, 50, 0.5f));
-        all.Add(Item(holder, "MushroomMagecap", "$item_magecap", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "BeechSeeds", "$item_beechseeds", ItemDrop.ItemData.ItemType.Material, 100, 0.1f));
-        all.Add(Item(holder, "Raspberry", "$item_raspberries", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "Blueberries", "$item_blueberries", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "Cloudberry", "$item_cloudberries", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "Lingonberry", "$item_lingonberries", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "Mushroom", "$item_mushroomcommon", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "MushroomYellow", "$item_mushroomyellow", ItemDrop.ItemData.ItemType.Consumable, 50, 0.1f));
-        all.Add(Item(holder, "MushroomBlue", "$item_mushroomblue", ItemDrop.ItemData.ItemType.Material, 50, 0.1f));
-        all.Add(Item(holder, "SmokePuff", "$item_smokepuff", ItemDrop.ItemData.ItemType.Material, 50, 0.1f));
-        all.Add(Item(holder, "Thistle", "$item_thistle", ItemDrop.ItemData.ItemType.Material, 50, 0.1f));
-        all.Add(Item(holder, "Dandelion", "$item_dandelion", ItemDrop.ItemData.ItemType.Material, 50, 0.1f));
-        all.Add(Item(holder, "Fiddleheadfern", "$item_fiddleheadfern", ItemDrop.ItemData.ItemType.Material, 50, 0.1f));
+        all.Add(Item(holder, "Wood", "$item_wood", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "Stone", "$item_stone", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "BronzeNails", "$item_bronzenails", ItemDrop.ItemData.ItemType.Material, 100));
+        all.Add(Item(holder, "LeatherScraps", "$item_leatherscraps", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "CarrotSeeds", "$item_carrotseeds", ItemDrop.ItemData.ItemType.Material, 100));
+        all.Add(Item(holder, "Carrot", "$item_carrot", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "TurnipSeeds", "$item_turnipseeds", ItemDrop.ItemData.ItemType.Material, 100));
+        all.Add(Item(holder, "Turnip", "$item_turnip", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "Barley", "$item_barley", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "MushroomMagecap", "$item_magecap", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "BeechSeeds", "$item_beechseeds", ItemDrop.ItemData.ItemType.Material, 100));
+        all.Add(Item(holder, "Raspberry", "$item_raspberries", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "Blueberries", "$item_blueberries", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "Cloudberry", "$item_cloudberries", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "Lingonberry", "$item_lingonberries", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "Mushroom", "$item_mushroomcommon", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "MushroomYellow", "$item_mushroomyellow", ItemDrop.ItemData.ItemType.Consumable, 50));
+        all.Add(Item(holder, "MushroomBlue", "$item_mushroomblue", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "SmokePuff", "$item_smokepuff", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "Thistle", "$item_thistle", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "Dandelion", "$item_dandelion", ItemDrop.ItemData.ItemType.Material, 50));
+        all.Add(Item(holder, "Fiddleheadfern", "$item_fiddleheadfern", ItemDrop.ItemData.ItemType.Material, 50));
 
         // Tools and their piece tables.
         PieceTable hammerTable = Table(holder, HammerTableName, true);
@@ -67,13 +67,13 @@ public static partial class Vanilla
         all.Add(Tool(holder, "Cultivator", "$item_cultivator", "swing_hoe", cultivatorTable));
 
         // Hammer pieces.
-        GameObject workbench = BuildPiece(holder, "piece_workbench", "$piece_workbench", Piece.PieceCategory.Crafting,
+        GameObject workbench = BuildPiece(holder, "piece_workbench", "$piece_workbench",
             new Vector3(2f, 1f, 1f), 1000f, vfxPlace, Req("Wood", 10));
         CraftingStation station = workbench.AddComponent<CraftingStation>();
         station.m_name = "$piece_workbench";
         station.m_rangeBuild = 20f;
 
-        GameObject extension = BuildPiece(holder, "piece_workbench_ext1", "$piece_workbench_ext1", Piece.PieceCategory.Crafting,
+        GameObject extension = BuildPiece(holder, "piece_workbench_ext1", "$piece_workbench_ext1",
             new Vector3(1f, 1f, 1f), 400f, vfxPlace, Req("Wood", 10));
         StationExtension ext = extension.AddComponent<StationExtension>();
         ext.m_craftingStation = station;
@@ -81,14 +81,14 @@ public static partial class Vanilla
         ext.m_connectionPrefab = connection;
         ext.m_connectionOffset = new Vector3(0f, 1f, 0f);
 
-        GameObject chest = BuildPiece(holder, "piece_chest_wood", "$piece_chest_wood", Piece.PieceCategory.Furniture,
+        GameObject chest = BuildPiece(holder, "piece_chest_wood", "$piece_chest_wood",
             new Vector3(1.5f, 1f, 1f), 200f, vfxPlace, Req("Wood", 10));
         Container container = chest.AddComponent<Container>();
         container.m_name = "$piece_chest_wood";
         container.m_width = 5;
         container.m_height = 2;
 
-        GameObject pole = BuildPiece(holder, "wood_pole2", "$piece_woodpole2", Piece.PieceCategory.BuildingWorkbench,
+        GameObject pole = BuildPiece(holder, "wood_pole2", "$piece_woodpole2",
             new Vector3(0.2f, 2f, 0.2f), 100f, vfxPlace, Req("Wood", 2));
 
         hammerTable.m_pieces.AddRange(new[] { workbench, extension, chest, pole });
@@ -154,7 +154,7 @@ public static partial class Vanilla
         all.Add(stone);
 
         // A ward and a no-build site (spawned with the console).
-        GameObject ward = BuildPiece(holder, "guard_stone", "$piece_guardstone", Piece.PieceCategory.Misc,
+        GameObject ward = BuildPiece(holder, "guard_stone", "$piece_guardstone",
             new Vector3(0.5f, 1.5f, 0.5f), 1000f, vfxPlace, Req("Wood", 5));
         PrivateArea area = ward.AddComponent<PrivateArea>();
         area.m_name = "$piece_guardstone";
@@ -251,12 +251,12 @@ public static partial class Vanilla
         list.m_effectPrefabs = new EffectList.EffectData[prefabs.Length];
         for (int i = 0; i < prefabs.Length; i++)
         {
-            list.m_effectPrefabs[i] = new EffectList.EffectData { m_prefab = prefabs[i], m_enabled = true };
+            list.m_effectPrefabs[i] = new EffectList.EffectData { m_prefab = prefabs[i] };
         }
         return list;
     }
 
-    private static GameObject Item(Transform holder, string name, string token, ItemDrop.ItemData.ItemType type, int maxStack, float weight)
+    private static GameObject Item(Transform holder, string name, string token, ItemDrop.ItemData.ItemType type, int maxStack)
     {
         GameObject go = New(holder, name, "item");
         AddNetView(go);
@@ -265,10 +265,8 @@ public static partial class Vanilla
         AddVisual(go, "visual", new Vector3(0.2f, 0.2f, 0.2f), s_plantMaterial);
         ItemDrop drop = go.AddComponent<ItemDrop>();
         drop.m_itemData.m_shared.m_name = token;
-        drop.m_itemData.m_shared.m_description = token + "_description";
         drop.m_itemData.m_shared.m_itemType = type;
         drop.m_itemData.m_shared.m_maxStackSize = maxStack;
-        drop.m_itemData.m_shared.m_weight = weight;
         drop.m_itemData.m_shared.m_icons = new[] { MakeIcon(name) };
         drop.m_itemData.m_dropPrefab = go;
         s_items[name] = go;
@@ -286,7 +284,7 @@ public static partial class Vanilla
 
     private static GameObject Tool(Transform holder, string name, string token, string animation, PieceTable table)
     {
-        GameObject go = Item(holder, name, token, ItemDrop.ItemData.ItemType.Tool, 1, 2f);
+        GameObject go = Item(holder, name, token, ItemDrop.ItemData.ItemType.Tool, 1);
         ItemDrop.SharedData shared = go.GetComponent<ItemDrop>().m_itemData.m_shared;
         shared.m_buildPieces = table;
         shared.m_useDurability = true;
@@ -311,7 +309,7 @@ public static partial class Vanilla
         return new Piece.Requirement { m_resItem = s_items[item].GetComponent<ItemDrop>(), m_amount = amount, m_recover = true };
     }
 
-    private static GameObject BuildPiece(Transform holder, string name, string token, Piece.PieceCategory category, Vector3 size,
+    private static GameObject BuildPiece(Transform holder, string name, string token, Vector3 size,
         float health, GameObject placeEffect, params Piece.Requirement[] cost)
     {
         GameObject go = New(holder, name, "piece");
@@ -322,8 +320,6 @@ public static partial class Vanilla
         GameObject visual = AddVisual(go, "new", size, s_pieceMaterial);
         Piece piece = go.AddComponent<Piece>();
         piece.m_name = token;
-        piece.m_description = token + "_description";
-        piece.m_category = category;
         piece.m_resources = cost;
         piece.m_icon = MakeIcon(name);
         piece.m_placeEffect = Effects(placeEffect);
@@ -364,8 +360,6 @@ public static partial class Vanilla
         unhealthy.SetActive(false);
         Piece piece = go.AddComponent<Piece>();
         piece.m_name = token;
-        piece.m_description = token + "_description";
-        piece.m_category = Piece.PieceCategory.Misc;
         piece.m_resources = new[] { Req(seed, 1) };
         piece.m_icon = MakeIcon(name);
         piece.m_groundOnly = true;
