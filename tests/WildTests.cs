@@ -34,7 +34,7 @@ namespace LetItGrow.Tests
         }
 
         [Fact]
-        public void J22_PlantedBushStartsBareRegrowsAndTheSettingsApplyLive()
+        public void PlantedBushStartsBareRegrowsAndTheSettingsApplyLive()
         {
             Keeping(new[] { "Growth Speed Multiplier", "Nature Pickable List", "Exclude List", "Plant Nature Pickables",
                 "Planting Cost", "Cultivated Ground Only" }, () =>
@@ -73,7 +73,7 @@ namespace LetItGrow.Tests
         }
 
         [Fact]
-        public void J21_RemoveClickTakesOutBushAndSaplingWithRefundAndNeedsStamina()
+        public void RemoveClickTakesOutBushAndSaplingWithRefundAndNeedsStamina()
         {
             Keeping(new[] { "Cultivated Ground Only" }, () =>
             {
@@ -99,7 +99,7 @@ namespace LetItGrow.Tests
         }
 
         [Fact]
-        public void J23_MagecapGrownFromSaplingStaysAfterPickingAndRegrows()
+        public void MagecapGrownFromSaplingStaysAfterPickingAndRegrows()
         {
             Keeping(new[] { "Growth Speed Multiplier" }, () =>
             {
@@ -114,7 +114,7 @@ namespace LetItGrow.Tests
         }
 
         [Fact]
-        public void J24_ModdedPlantPickableIsPlantableAndListed()
+        public void ModdedPlantPickableIsPlantableAndListed()
         {
             string output = HostProcess.Run(HostProcess.NewConfigDir(),
                 "at 0 400\nequip Cultivator\ngive Raspberry 1\ncultivate 0 403 2\nselect LetItGrow_Wild_WildBerryBush\n"

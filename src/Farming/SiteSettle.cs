@@ -78,20 +78,9 @@ namespace LetItGrow.Farming
         /// </summary>
         public static int CountRingObjects(Vector3 pos, int ring)
         {
-            if (ZDOMan.instance == null)
-            {
-                return 0;
-            }
             Scratch.Clear();
             ZoneCompat.FindSector(ZoneSystem.GetZone(pos), ring, 0, Scratch);
-            int count = 0;
-            foreach (ZDO zdo in Scratch)
-            {
-                if (zdo != null)
-                {
-                    count++;
-                }
-            }
+            int count = Scratch.Count;
             Scratch.Clear();
             return count;
         }
