@@ -22,6 +22,7 @@ namespace LetItGrow.Tests
                 // As the server: changed values go to the peer that joins.
                 string joined = _world.Run("config Growth Speed Multiplier = 5", "config Grid Mode Toggle Key = H",
                     "config Scarecrow Panel X = 300", "peer join grower 200 185");
+                Assert.Contains("[host] Grid Mode Toggle Key = H", joined);
                 Assert.Contains("[net] grower <- weldevex.letitgrow ConfigSync", joined);
                 sent = sync.LastSentTo[ZNet.instance.GetPeerByPlayerName("grower").m_uid];
             }
@@ -35,6 +36,7 @@ namespace LetItGrow.Tests
                 // As that client (not an admin): it takes the server's package.
                 Assert.True(sync.ApplyReceived(new ZPackage(sent)));
                 Assert.Equal(5f, ConfigManager.GrowthSpeedMultiplier.Value);
+                // The grid key was H when the package left; the client keeps its own G.
                 Assert.Equal(UnityEngine.KeyCode.G, ConfigManager.GridModeToggleKey.Value);
                 Assert.Equal(-1f, ConfigManager.ScarecrowWindowX.Value);
                 // Lock Configuration is on: its own change goes back to the server's value.
