@@ -149,11 +149,18 @@ namespace LetItGrow.Tests
         [Fact]
         public void TheTerrainGuardLogsASecondCompilerAndARescanRepairsALateOne()
         {
-            // Back at the farm its zone's compiler wakes before the zone's heightmap.
-            string back = WaitFor("repaired a terrain compiler at (0.00, 0.00, -384.00)", 120, "at 2400 -400", "wait 40", "at 0 -400");
-            Assert.Contains("that woke before its heightmap (vanilla force-load race)", back);
+            // The keeper force-loads the farm's zones: their compiler wakes before the zone's heightmap.
+            try
+            {
+                string visit = Fast("at 2400 -400") + WaitFor("repaired a terrain compiler at (0.00, 0.00, -384.00)", 900);
+                Assert.Contains("that woke before its heightmap (vanilla force-load race)", visit);
+            }
+            finally
+            {
+                Restore();
+            }
 
-            string spawned = _world.Run("console spawn _TerrainCompiler 0 -384");
+            string spawned = _world.Run("wait 2", "console spawn _TerrainCompiler 0 -384");
             Assert.Contains("two different terrain compiler ZDOs in the zone at (0.00, 0.00, -384.00)", spawned);
             Assert.Contains("so vanilla will destroy the arriving one", spawned);
         }

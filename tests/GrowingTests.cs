@@ -76,6 +76,17 @@ namespace LetItGrow.Tests
         }
 
         [Fact]
+        public void AHandPlantedCropKeepsItsCultivatedGroundAcrossAWalkAwayAndBack()
+        {
+            string back = _world.Run("at 200 182", "wait 1", "equip Cultivator", "cultivate 200 185 3", "give CarrotSeeds 2",
+                "select sapling_carrot", "look 200 185", "place", "at 800 800", "wait 20", "at 200 182", "wait 12",
+                "look 201 186", "place", "objects 5");
+
+            Assert.Contains("[object] sapling_carrot (200.0, 185.0) Healthy", back);
+            Assert.Contains("[object] sapling_carrot (201.0, 186.0)", back);
+        }
+
+        [Fact]
         public void HoveringACropShowsItsTimerAndTheRemoveHintWithTheCultivator()
         {
             string withCultivator = _world.Run("at 185 200", "wait 1", "equip Cultivator", "cultivate 183 200 1", "give CarrotSeeds 1",

@@ -3,7 +3,8 @@
 // instances. Each frame until the network shuts down it drives the zone system: finds the active zones, keeps owned
 // instances' positions in their ZDOs (and remote ones' ZDO positions on their transforms),
 // removes instances whose ZDO is gone or outside the active zones, creates instances for ZDOs in
-// active zones, then lets the zone system build heightmaps (one frame after a zone's objects).
+// active zones, then lets the zone system build the heightmaps of zones only a poke holds (one
+// frame after their objects).
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;

@@ -2,8 +2,10 @@
 // centred at (x*64, 0, y*64) and covers 32 m either side. Active zones are those within
 // m_activeArea (2) zones of the local player and of every connected peer, plus every zone poked
 // (PokeLocalZone) in the last m_pokeSeconds seconds. ZNetScene drives it each frame:
-// UpdateActiveZones, then instances, then UpdateHeightmaps, which builds a zone's heightmap one
-// frame after the zone became active (after its objects) and removes those of inactive zones.
+// UpdateActiveZones, which builds the heightmap of a zone near the player or a peer before its
+// objects wake, then instances, then UpdateHeightmaps, which builds the heightmap of a zone that
+// only a poke holds one frame after it became active (after its objects: the force-load race)
+// and removes those of inactive zones.
 // Also holds the global keys.
 using System.Collections.Generic;
 using UnityEngine;
@@ -72,6 +74,8 @@ public partial class ZoneSystem : MonoBehaviour
             foreach (ZNetPeer peer in ZNet.instance.GetPeers())
                 if (peer.IsReady()) AddArea(wanted, GetZone(peer.GetRefPos()), m_activeArea);
         }
+        foreach (Vector2i zone in wanted)
+            if (!m_zoneHeightmaps.ContainsKey(zone)) m_zoneHeightmaps[zone] = Heightmap.CreateZoneHeightmap(zone);
         List<Vector2i> expired = new List<Vector2i>();
         foreach (KeyValuePair<Vector2i, float> poke in m_pokedZones)
         {
