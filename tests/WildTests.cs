@@ -118,13 +118,17 @@ namespace LetItGrow.Tests
         {
             string output = HostProcess.Run(HostProcess.NewConfigDir(),
                 "at 0 400\nequip Cultivator\ngive Raspberry 1\ncultivate 0 403 2\nselect LetItGrow_Wild_WildBerryBush\n"
-                + "look 0 403\nwait 1\nplace\nwait 0.5\nobjects 3.5\nconsole letitgrow pickables\nconfig Exclude List = WildBerryBush\nconsole letitgrow pickables\n",
+                + "look 0 403\nwait 1\nplace\nwait 0.5\nobjects 3.5\nconsole letitgrow pickables\nconfig Exclude List = WildBerryBush\nconsole letitgrow pickables\n"
+                + "config Plant Modded Pickables = false\nconfig Exclude List = Pickable_Thistle\nconsole letitgrow pickables\n",
                 "--modded-pickable", "WildBerryBush");
 
             Assert.Contains("from other mods (1): WildBerryBush.", output);
             Assert.Contains("[object] WildBerryBush (0.0, 403.0) picked", output);
             Assert.Contains("[modded] WildBerryBush: plantable", output);
             Assert.Contains("[modded] WildBerryBush: skipped - on the Exclude List", output);
+            // Taken out of the Cultivator, so the report no longer calls them plantable.
+            Assert.Contains("[modded] WildBerryBush: would be plantable - Plant Modded Pickables is off", output);
+            Assert.Contains("[list]   Pickable_Thistle: NOT plantable - see the log", output);
         }
     }
 }

@@ -226,11 +226,16 @@ public static class NaturePickables
             return lines;
         }
 
+        // Plantable means in the Cultivator's table now: MenuPieces keeps the pieces pruned out of it.
+        var cultivator = ObjectDB.instance?.GetItemPrefab("Cultivator");
+        var table = cultivator == null ? null : cultivator.GetComponent<ItemDrop>()?.m_itemData?.m_shared?.m_buildPieces;
+        bool Offered(string name) => MenuPieces.TryGetValue(name, out var piece) && piece != null && table?.m_pieces?.Contains(piece) == true;
+
         var listed = new HashSet<string>(ParseList(ConfigManager.NaturePickableList.Value));
         foreach (var name in listed.OrderBy(n => n))
         {
             lines.Add("  [list]   " + name + ": "
-                + (MenuPieces.TryGetValue(name, out var piece) && piece != null ? "plantable" : "NOT plantable - see the log"));
+                + (Offered(name) ? "plantable" : "NOT plantable - see the log"));
         }
 
         var count = 0;
@@ -247,7 +252,7 @@ public static class NaturePickables
             var refusal = ModdedRefusal(prefab);
             lines.Add(refusal == null
                 ? "  [modded] " + prefab.name + ": "
-                    + (MenuPieces.TryGetValue(prefab.name, out var piece) && piece != null
+                    + (Offered(prefab.name)
                         ? "plantable"
                         : ConfigManager.PlantModdedPickables.Value
                             ? "plantable after the next world load"
