@@ -1,7 +1,7 @@
 // Stand-in for Valheim's Heightmap (game assembly): the ground of one 64 m zone, built by the
-// zone system before the objects of a zone near a player or peer, one frame after them where only a
-// poke holds the zone. Flat ground from WorldGenerator (y = 0), one
-// cell per metre; cultivated cells come from the zone's TerrainComp and are re-read when the
+// zone system before the objects of a zone near a player or peer, one frame after them where only
+// a poke holds the zone. Flat ground from WorldGenerator (y = 0), one cell per metre; cultivated
+// cells come from the zone's TerrainComp and are re-read when the
 // heightmap is poked (a queued rebuild runs on its next Update). Carries a TerrainCollider (layer
 // "terrain") so raycasts hit the ground. Biome enum (flags) and lookups by position.
 using System;
