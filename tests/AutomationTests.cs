@@ -40,9 +40,12 @@ namespace LetItGrow.Tests
                 "click Min Reserve > +", "click Min Reserve > +", "click Min Reserve > +");
             try
             {
-                string output = _world.Run("wait 320", "look -227 -200", "contents", "look -230 -203", "hover");
+                // While the player has the only Silo open, its seeds can't be taken, so none are planted.
+                string output = _world.Run("look -227 -200", "use", "wait 6", "close",
+                    "wait 320", "look -227 -200", "contents", "look -230 -203", "hover");
 
                 var planted = Regex.Matches(output, Regex.Escape(me) + @"planted (\d+) 'Carrot seeds'").Select(m => int.Parse(m.Groups[1].Value));
+                Assert.Contains(me + "not replanting - not enough 'Carrot seeds' in the Silo(s) in range (have 0,", output);
                 Assert.Equal(new[] { 10, 10, 2 }, planted);
                 Assert.Contains(me + "harvested", output);
                 Assert.Contains("CarrotSeeds x3", output);

@@ -893,12 +893,15 @@ namespace LetItGrow.Farming
             bool cropHasRoom = cropHold == null;
             bool partnerHasRoom = partnerHold == null;
 
-            int have = CountInSilos(silos, seedName);
+            // Seeds are counted only in the Silos they can be taken from: one someone has open is skipped.
+            List<FarmSilo> seedSilos = silos.FindAll(silo => silo.Container.m_nview != null && silo.Container.m_nview.IsValid()
+                && silo.Container.m_nview.GetZDO().GetInt(ZDOVars.s_inUse, 0) != 1);
+            int have = CountInSilos(seedSilos, seedName);
             // Planting leaves at least minReserve seeds behind. For example, with 2 seeds per
             // plant and a reserve of 10, 12 seeds allow one more planting and 11 do not.
             bool canPlantCrop = cropHasRoom && have >= seedsPerPlant && have - seedsPerPlant >= minReserve;
             bool canPlantPartner = partnerHasRoom && partnerPiece != null
-                                   && CountInSilos(silos, partner.SeedItemName) >= partner.SeedCost;
+                                   && CountInSilos(seedSilos, partner.SeedItemName) >= partner.SeedCost;
             if (!canPlantCrop && !canPlantPartner)
             {
                 // The Silo-full reason is shown only when neither the crop nor any partner has
@@ -927,10 +930,10 @@ namespace LetItGrow.Farming
             {
                 // Affordability is re-read every iteration because each planting removes seeds
                 // from the Silos.
-                int count = CountInSilos(silos, seedName);
+                int count = CountInSilos(seedSilos, seedName);
                 bool cropAffordable = cropHasRoom && count >= seedsPerPlant && count - seedsPerPlant >= minReserve;
                 bool partnerAffordable = partnerHasRoom && partnerPiece != null
-                                         && CountInSilos(silos, partner.SeedItemName) >= partner.SeedCost;
+                                         && CountInSilos(seedSilos, partner.SeedItemName) >= partner.SeedCost;
                 // The partner is planted once seedRatio main crops have gone in since the last
                 // partner, or whenever the main crop can't be paid for. For example, a ratio of 3
                 // gives crop, crop, crop, partner.
@@ -960,7 +963,7 @@ namespace LetItGrow.Farming
                 }
 
                 PlantCrop(toPlant, spot);
-                RemoveFromSilos(silos, plantPartner ? partner.SeedItemName : seedName, plantPartner ? partner.SeedCost : seedsPerPlant);
+                RemoveFromSilos(seedSilos, plantPartner ? partner.SeedItemName : seedName, plantPartner ? partner.SeedCost : seedsPerPlant);
                 _trackedEmptySlots.RemoveAt(slot);
                 planted++;
                 if (plantPartner)
