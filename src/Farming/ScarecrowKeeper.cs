@@ -10,6 +10,7 @@ namespace LetItGrow.Farming
         private const int SettledPolls = 6;
         private const float PollInterval = 0.25f;
         private static UnityEngine.Coroutine _routine;
+        private static System.Collections.IEnumerator _holding;
         static volatile bool _wantRunning;
         private static readonly Dictionary<ZDOID, int> IdleSkipLaps
             = new Dictionary<ZDOID, int>();
@@ -31,6 +32,8 @@ namespace LetItGrow.Farming
             if (_routine != null && Plugin.Instance != null)
                 Plugin.Instance.StopCoroutine(_routine);
             _routine = null;
+            // StopCoroutine does not dispose the site being held, so its finally runs here.
+            (_holding as IDisposable)?.Dispose();
             ZoneAnchor.Clear();
             IdleSkipLaps.Clear();
             CapWarnedAt.Clear();
@@ -59,7 +62,7 @@ namespace LetItGrow.Farming
                 foreach (ScarecrowSite site in new List<ScarecrowSite>(sites))
                 {
                     if (!_wantRunning || !Enabled()) break;
-                    yield return HoldSite(site);
+                    yield return _holding = HoldSite(site);
                 }
                 float lapSeconds = Time.realtimeSinceStartup - lapStarted;
                 // Pads short laps up to the minimum cycle: a 120 s lap with a 300 s minimum waits
@@ -236,8 +239,8 @@ namespace LetItGrow.Farming
             }
             finally
             {
-                // Runs on every exit from the try, including the settle-timeout yield break, so
-                // the anchor is released and the visit closed with the right note.
+                // Runs on every exit from the try, including the settle-timeout yield break and
+                // Stop, so the anchor is released and the visit closed with the right note.
                 ZoneAnchor.Clear();
                 CloseVisit(site, visitNote, objects);
             }
