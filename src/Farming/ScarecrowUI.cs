@@ -46,8 +46,8 @@ namespace LetItGrow.Farming
         /// <summary>Open the panel for a Scarecrow.</summary>
         public static void Open(ScarecrowController target)
         {
-            // Child pickers belong to the Scarecrow the panel showed, so they close when it changes.
-            if (_open && _target != target) { LetItGrow.UI.InventoryPickerGUI.Close(); LetItGrow.UI.SiloLinkUI.Close(); }
+            // Another Scarecrow closes the panel first, so the last one's pickers go with it.
+            if (_open && _target != target) Close();
             _target = target;
             _open = true;
             // Each Open starts the body scrolled to the top.
