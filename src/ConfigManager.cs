@@ -16,9 +16,9 @@ public static class ConfigManager
     /// without the mod is refused. Changing the id breaks syncing between builds that disagree on
     /// it.
     /// </summary>
-    private static readonly ConfigSync configSync = new("weldevex.letitgrow")
+    private static readonly ConfigSync configSync = new(Plugin.PluginGUID)
     {
-        DisplayName = "LetItGrow", CurrentVersion = "0.4.1",
+        DisplayName = Plugin.PluginName, CurrentVersion = Plugin.PluginVersion,
         MinimumRequiredVersion = "0.4.0",
         ModRequired = true
     };

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J10-J13: the Scarecrow farming on its own, driven as a player sets a farm up. Each test has
+    // The Scarecrow farming on its own, driven as a player sets a farm up. Each test has
     // its own farm 30 m from (-200, -200), so no Scarecrow reaches another's Silo or field, and
     // switches its Scarecrow off when done.
     [Collection("world")]

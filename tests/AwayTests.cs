@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J26-J30, J32: the server's side of farming - tending farms nobody is near, scarecrow
+    // The server's side of farming - tending farms nobody is near, scarecrow
     // ownership, the export, the destroy log, the terrain guard and headless picking. The farm
     // sits at (0, -400); "away" is (2400, -400).
     [Collection("world")]

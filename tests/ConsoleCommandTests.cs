@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J25: the letitgrow console command - usage, count and purge of stacked crop pickables.
+    // The letitgrow console command - usage, count and purge of stacked crop pickables.
     [Collection("world")]
     public class ConsoleCommandTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J19 and J20: grid planting with the Cultivator and its seed source, around (-400, 0).
+    // Grid planting with the Cultivator and its seed source, around (-400, 0).
     // Grid mode, its size and the seed source are static in the mod: each test starts from a 1x1
     // grid and turns grid mode (and the chest source) off again at the end.
     [Collection("world")]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J4, J5, J6: crops planted around (200, 200) in the Meadows, each test on its own patch.
+    // Crops planted around (200, 200) in the Meadows, each test on its own patch.
     [Collection("world")]
     public class GrowingTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J14, J15, J16, J31: the Scarecrow panel, its crop picker, its ring and the input it takes,
+    // The Scarecrow panel, its crop picker, its ring and the input it takes,
     // around (200, -200): a Scarecrow at (204, -200), a stocked silo at 196 (in range) and one at
     // 218 (out of its 10 m silo range).
     [Collection("world")]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J7, J8, J9: the Farm Silo and Scarecrow pieces, the silo's size and its hover, around (-200, 200).
+    // The Farm Silo and Scarecrow pieces, the silo's size and its hover, around (-200, 200).
     [Collection("world")]
     public class PiecesTests
     {

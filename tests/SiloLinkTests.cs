@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J17 and J18: Scarecrow-to-Silo links from both panels, and the server's refusals in RPC_Link.
+    // Scarecrow-to-Silo links from both panels, and the server's refusals in RPC_Link.
     [Collection("world")]
     public class SiloLinkTests
     {

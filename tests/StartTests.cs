@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J1 and J2: the plugin's start and its config file, each through a real start of the host.
+    // The plugin's start and its config file, each through a real start of the host.
     public class StartTests
     {
         private const string ConfigName = "weldevex.letitgrow.cfg";

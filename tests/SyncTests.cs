@@ -4,7 +4,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J3: the server sends its synchronized settings to a joining peer; a client takes them.
+    // The server sends its synchronized settings to a joining peer; a client takes them.
     [Collection("world")]
     public class SyncTests
     {

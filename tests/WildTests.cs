@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LetItGrow.Tests
 {
-    // J21-J24: wild pickables planted with the Cultivator, removing crops, regrow in place and
+    // Wild pickables planted with the Cultivator, removing crops, regrow in place and
     // modded pickables. Works around (0, 400); each test in its own spot there.
     [Collection("world")]
     public class WildTests

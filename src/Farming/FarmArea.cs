@@ -16,7 +16,7 @@ namespace LetItGrow.Farming
         public readonly FarmShape Shape;
         public readonly Vector3 Centre;
 
-        /// <summary>Half the extent along the rotated X axis (the width, at yaw 0) - or the radius of a circle or a square.</summary>
+        /// <summary>Half the extent along the rotated X axis (the width, at yaw 0) - or the radius of a circle, or half the side of a square.</summary>
         public readonly float HalfX;
 
         /// <summary>Half the extent along the rotated Z axis (the depth, at yaw 0).</summary>

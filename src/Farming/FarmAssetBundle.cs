@@ -51,7 +51,7 @@ namespace LetItGrow.Farming
 
             if (_bundle == null)
             {
-                Plugin.Log.LogInfo($"LetItGrow: no 'letitgrow_kit' embedded resource yet - pieces will use donor meshes.");
+                Plugin.Log.LogInfo($"LetItGrow: no '{BundleName}' embedded resource yet - pieces will use donor meshes.");
             }
 
             return _bundle != null;
@@ -83,8 +83,7 @@ namespace LetItGrow.Farming
             var visualGo = new GameObject("LetItGrow_Visual");
             visualGo.transform.SetParent(prefab.transform, false);
             visualGo.AddComponent<MeshFilter>().sharedMesh = mesh;
-            var skinnedMeshRenderer = visualGo.AddComponent<MeshRenderer>();
-            skinnedMeshRenderer.sharedMaterial = material;
+            visualGo.AddComponent<MeshRenderer>().sharedMaterial = material;
 
             ApplyOffset(visualGo.transform, mesh, moduleName);
         }
@@ -245,17 +244,17 @@ namespace LetItGrow.Farming
                     }
                 }
 
-                var floats = new List<string>();
+                var setValues = new List<string>();
                 foreach (var prop in new[] { "_Metallic", "_MetalGloss", "_Metallicness" })
-                    if (m.HasProperty(prop)) { m.SetFloat(prop, 0f); floats.Add(prop + "=0"); }
+                    if (m.HasProperty(prop)) { m.SetFloat(prop, 0f); setValues.Add(prop + "=0"); }
                 foreach (var prop in new[] { "_Glossiness", "_Smoothness", "_Gloss" })
-                    if (m.HasProperty(prop)) { m.SetFloat(prop, 0.15f); floats.Add(prop + "=0.15"); }
+                    if (m.HasProperty(prop)) { m.SetFloat(prop, 0.15f); setValues.Add(prop + "=0.15"); }
 
                 foreach (var prop in new[] { "_Color", "_BaseColor", "_TintColor" })
-                    if (m.HasProperty(prop)) { m.SetColor(prop, Color.white); floats.Add(prop + "=white"); }
+                    if (m.HasProperty(prop)) { m.SetColor(prop, Color.white); setValues.Add(prop + "=white"); }
 
                 foreach (var prop in new[] { "_ValueNoise", "_ValueNoiseVertex" })
-                    if (m.HasProperty(prop)) { m.SetFloat(prop, 0f); floats.Add(prop + "=0"); }
+                    if (m.HasProperty(prop)) { m.SetFloat(prop, 0f); setValues.Add(prop + "=0"); }
 
                 var tilingWasNonIdentity = new List<string>();
                 // A donor texture may tile or offset its UVs. A texture made for this mesh needs
@@ -271,10 +270,10 @@ namespace LetItGrow.Farming
                     m.SetTextureScale(prop, Vector2.one);
                     m.SetTextureOffset(prop, Vector2.zero);
                 }
-                floats.Add(tilingWasNonIdentity.Count == 0 ? "texture tiling already identity" : $"texture tiling reset to identity ({string.Join("; ", tilingWasNonIdentity.ToArray())})");
+                setValues.Add(tilingWasNonIdentity.Count == 0 ? "texture tiling already identity" : $"texture tiling reset to identity ({string.Join("; ", tilingWasNonIdentity.ToArray())})");
 
                 Plugin.Log.LogInfo(
-                    $"LetItGrow: {moduleName} - neutralised the donor's surface: cleared [{(cleared.Count == 0 ? "nothing" : string.Join(", ", cleared.ToArray()))}], set [{(floats.Count == 0 ? "nothing" : string.Join(", ", floats.ToArray()))}].{HeadlessNote}");
+                    $"LetItGrow: {moduleName} - neutralised the donor's surface: cleared [{(cleared.Count == 0 ? "nothing" : string.Join(", ", cleared.ToArray()))}], set [{(setValues.Count == 0 ? "nothing" : string.Join(", ", setValues.ToArray()))}].{HeadlessNote}");
             }
             catch (Exception ex)
             {

@@ -168,27 +168,27 @@ namespace LetItGrow.Farming
             Player localPlayer = Player.m_localPlayer;
             bool inPlaceMode = localPlayer != null && localPlayer.InPlaceMode();
 
-            ZDO pickedZDO = __instance.m_nview != null && __instance.m_nview.IsValid()
+            ZDO zdo = __instance.m_nview != null && __instance.m_nview.IsValid()
                 ? __instance.m_nview.GetZDO()
                 : null;
-            if (pickedZDO == null) return;
+            if (zdo == null) return;
 
             string name = Localization.instance.Localize(__instance.GetHoverName());
-            string extra = Localization.instance != null
+            string removeHint = Localization.instance != null
                 ? Localization.instance.Localize("\n[<color=yellow><b>$KEY_Remove</b></color>] $hud_remove")
                 : "\n[<color=yellow><b>MMB</b></color>] Remove";
             // Unpicked plants keep the game's hover text, except in place mode, where it becomes
             // the name plus the remove hint.
             if (!__instance.m_picked)
             {
-                if (inPlaceMode) __result = name + extra;
+                if (inPlaceMode) __result = name + removeHint;
                 return;
             }
 
             // The picked time is stored as DateTime ticks, and 0 or 1 counts as unset, which shows
             // the full regrow time. For example, a 3600 s regrow picked 600 s ago leaves 3000 s,
             // shown as "50m 0s".
-            long pickedTime = pickedZDO.GetLong(ZDOVars.s_pickedTime, 0L);
+            long pickedTime = zdo.GetLong(ZDOVars.s_pickedTime, 0L);
             double regrowIn = NaturePickables.RegrowSeconds(__instance);
             double secondsLeft = pickedTime > 1L
                 ? regrowIn - (ZNet.instance.GetTime() - new System.DateTime(pickedTime)).TotalSeconds
@@ -198,7 +198,7 @@ namespace LetItGrow.Farming
                 ? name + "\nRegrowing..."
                 : name + "\nRegrows in " + Format(secondsLeft);
 
-            __result = inPlaceMode ? text + extra : text;
+            __result = inPlaceMode ? text + removeHint : text;
         }
 
         private static string Format(double seconds)

@@ -463,12 +463,12 @@ namespace LetItGrow.Farming
             // tracked for harvest, but every ZDO position still counts when checking spacing
             // below.
             NaturePickables.CollectPlanted(centre, radius, _plantedWild);
-            foreach (ZDO spd in _plantedWild)
+            foreach (ZDO plantedZdo in _plantedWild)
             {
-                if (!isRect || area.Contains(spd.GetPosition(), TrackSlack))
-                    if (ZNetScene.instance.FindInstance(spd)?.GetComponent<Pickable>() is Pickable realOne
-                        && _seenPickables.Add(realOne))
-                        _trackedPickables.Add(realOne);
+                if (!isRect || area.Contains(plantedZdo.GetPosition(), TrackSlack))
+                    if (ZNetScene.instance.FindInstance(plantedZdo)?.GetComponent<Pickable>() is Pickable livePickable
+                        && _seenPickables.Add(livePickable))
+                        _trackedPickables.Add(livePickable);
             }
             // The sets are emptied so they hold no object references between rescans.
             _seenPickables.Clear();
@@ -497,7 +497,7 @@ namespace LetItGrow.Farming
 
             int notCultivated = 0, noGroundHeight = 0, alreadyOccupied = 0, occupiedByCrop = 0,
                 wrongBiome = 0, noSun = 0, tooHotCold = 0;
-            Quaternion tilt = area.Rotation;
+            Quaternion rotation = area.Rotation;
 
             float halfX = area.HalfX, halfZ = area.HalfZ;
             // The cells lie on a spacing-sized grid in the farm's local frame, centred on the
@@ -514,7 +514,7 @@ namespace LetItGrow.Farming
                     if (!area.ContainsLocal(local, 0f)) continue;
                     // The local offset is rotated by the farm's yaw. Its height is replaced later
                     // by the ground height.
-                    Vector3 candidate = centre + tilt * local;
+                    Vector3 candidate = centre + rotation * local;
 
                     var hm = Heightmap.FindHeightmap(candidate);
                     if (hm == null || !hm.IsCultivated(candidate)) { notCultivated++; continue; }
@@ -1201,7 +1201,7 @@ namespace LetItGrow.Farming
         {
             // Reuse the resolved list when the caller already has one.
             foreach (FarmSilo silo in silosInUse ?? GetSilosInRange())
-                LinkBeams.Pulse(this, silo, 0.3f);
+                LinkBeams.Pulse(this, silo);
         }
 
         // The Silo's inventory, reloaded first when its ZDO changed since the last load.

@@ -56,7 +56,7 @@ namespace LetItGrow.Farming
                     // Fetches in batches and yields between them, spreading the world-wide search
                     // over frames; index carries the cursor.
                     done = ZDOMan.instance.GetAllZDOsWithPrefabIterative(
-                        "LetItGrow_Scarecrow", Scratch, ref index);
+                        FarmPrefabManager.ScarecrowPrefabName, Scratch, ref index);
                 }
                 catch (System.Exception ex)
                 {
@@ -234,13 +234,13 @@ namespace LetItGrow.Farming
                 ZDO zdo = scarecrowId.IsNone() ? null : ZDOMan.instance?.GetZDO(scarecrowId);
                 ZDO siloZdo = siloId.IsNone() ? null : ZDOMan.instance?.GetZDO(siloId);
                 // Ids that point at some other kind of object are treated as missing.
-                if (zdo != null && zdo.GetPrefab() != "LetItGrow_Scarecrow".GetStableHashCode())
+                if (zdo != null && zdo.GetPrefab() != FarmPrefabManager.ScarecrowPrefabName.GetStableHashCode())
                     zdo = null;
                 // A live Silo's position comes from its ZDO. The sent position is used only when
                 // the Silo is gone, so a link to a destroyed Silo can still be removed.
                 if (siloZdo != null)
                 {
-                    if (siloZdo.GetPrefab() != "LetItGrow_FarmSilo".GetStableHashCode())
+                    if (siloZdo.GetPrefab() != FarmPrefabManager.FarmSiloPrefabName.GetStableHashCode())
                         siloZdo = null;
                     else
                         siloPos = siloZdo.GetPosition();

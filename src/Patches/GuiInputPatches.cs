@@ -138,7 +138,7 @@ namespace LetItGrow.Patches
             // on from the instruction that followed the pair.
             for (int i = 0; i + 1 < list.Count; i++)
             {
-                if (!list[i].LoadsField(localPlayerField) || !CodeInstructionExtensions.Calls(list[i + 1], getZdoidMethod))
+                if (!list[i].LoadsField(localPlayerField) || !list[i + 1].Calls(getZdoidMethod))
                 {
                     continue;
                 }

@@ -1,6 +1,7 @@
 using System;
 using HarmonyLib;
 using ServerSync;
+using LetItGrow.Farming;
 using UnityEngine;
 
 namespace LetItGrow.Patches
@@ -27,8 +28,8 @@ namespace LetItGrow.Patches
     {
         // Compared with zdo.GetPrefab(), so these must use the same stable string hash as the
         // prefab names.
-        private static readonly int SiloHash = "LetItGrow_FarmSilo".GetStableHashCode();
-        private static readonly int ScarecrowHash = "LetItGrow_Scarecrow".GetStableHashCode();
+        private static readonly int SiloHash = FarmPrefabManager.FarmSiloPrefabName.GetStableHashCode();
+        private static readonly int ScarecrowHash = FarmPrefabManager.ScarecrowPrefabName.GetStableHashCode();
 
         [HarmonyPrefix]
         public static void Prefix(WearNTear __instance, HitData hitData, bool blockDrop)

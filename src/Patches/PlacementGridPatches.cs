@@ -132,17 +132,17 @@ namespace LetItGrow.Patches
             }
 
             if (FarmingTargeting.FindRemovalTarget(player, true,
-                       out Pickable corpusPickable, out Piece corpusCrop))
+                       out Pickable targetPickable, out Piece targetCrop))
             {
-                if (corpusPickable != null && NaturePickables.IsRemovableByUs(corpusPickable))
+                if (targetPickable != null && NaturePickables.IsRemovableByUs(targetPickable))
                 {
-                    NaturePickables.Remove(player, corpusPickable);
+                    NaturePickables.Remove(player, targetPickable);
                     return;
                 }
 
-                if (corpusCrop != null && FarmingTargeting.IsRemovableCrop(corpusCrop))
+                if (targetCrop != null && FarmingTargeting.IsRemovableCrop(targetCrop))
                 {
-                    NaturePickables.RemoveCropPiece(player, corpusCrop);
+                    NaturePickables.RemoveCropPiece(player, targetCrop);
                 }
             }
         }

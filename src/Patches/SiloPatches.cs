@@ -60,9 +60,7 @@ namespace LetItGrow.Patches
                 string suffix = Linked.Count == 0
                     ? "Shared with nearby Scarecrows"
                     : $"Reserved for {Linked.Count} linked Scarecrow{(Linked.Count == 1 ? "" : "s")}";
-                string altE = "$KEY_AltPlace";
-                string eKey = "$KEY_Use";
-                __result += $"\n{suffix}\n[<color=yellow><b>{Localization.instance.Localize(altE)} + {Localization.instance.Localize(eKey)}</b></color>] Scarecrow links";
+                __result += $"\n{suffix}\n[<color=yellow><b>{Localization.instance.Localize("$KEY_AltPlace")} + {Localization.instance.Localize("$KEY_Use")}</b></color>] Scarecrow links";
 
                 // re-affirm the link visual while the player looks at it; cheap enough to do here
                 if (Time.frameCount % 8 != 0)
@@ -83,7 +81,7 @@ namespace LetItGrow.Patches
                     }
                     if (scarecrow.GetSilosInRange().Contains(silo))
                     {
-                        LinkBeams.Pulse(scarecrow, silo, 0.3f);
+                        LinkBeams.Pulse(scarecrow, silo);
                     }
                 }
             }

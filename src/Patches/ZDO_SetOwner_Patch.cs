@@ -1,4 +1,5 @@
 using HarmonyLib;
+using LetItGrow.Farming;
 
 namespace LetItGrow.Patches;
 
@@ -10,7 +11,7 @@ public static class ZDO_SetOwner_Patch
     /// <summary>
     /// Compared against ZDO.GetPrefab(), which holds the stable hash of the prefab name.
     /// </summary>
-    private static readonly int ScarecrowHash = "LetItGrow_Scarecrow".GetStableHashCode();
+    private static readonly int ScarecrowHash = FarmPrefabManager.ScarecrowPrefabName.GetStableHashCode();
 
     [HarmonyPrefix]
     public static bool Prefix(ZDO __instance, long uid)

@@ -294,31 +294,31 @@ namespace LetItGrow.UI
                 return;
             }
 
-            Vector3 siloPos2 = _silo.transform.position;
+            Vector3 thisSiloPos = _silo.transform.position;
             float maxRange = SiloLinks.MaxRange;
             List<ScarecrowController> scarecrows = new List<ScarecrowController>();
             foreach (ScarecrowController scarecrow in ScarecrowController.Instances)
             {
                 // Scarecrows without a ZDO are skipped. Comparing squared distances avoids a
                 // square root; for example, a MaxRange of 50 compares against 2500.
-                if (scarecrow != null && scarecrow.GetZdo() != null && (scarecrow.transform.position - siloPos2).sqrMagnitude <= maxRange * maxRange)
+                if (scarecrow != null && scarecrow.GetZdo() != null && (scarecrow.transform.position - thisSiloPos).sqrMagnitude <= maxRange * maxRange)
                 {
                     scarecrows.Add(scarecrow);
                 }
             }
             // Nearest scarecrow first.
-            scarecrows.Sort((a, b) => (a.transform.position - siloPos2).sqrMagnitude.CompareTo((b.transform.position - siloPos2).sqrMagnitude));
+            scarecrows.Sort((a, b) => (a.transform.position - thisSiloPos).sqrMagnitude.CompareTo((b.transform.position - thisSiloPos).sqrMagnitude));
             foreach (ScarecrowController scarecrow in scarecrows)
             {
                 bool linked = SiloLinks.IndexOf(scarecrow.GetSiloLinks(), _silo) >= 0;
                 float range = scarecrow.GetSiloRange();
                 // A scarecrow within MaxRange can still be beyond its own range. It is listed, but
                 // Link stays disabled unless it is already linked.
-                bool inRange = Vector3.Distance(scarecrow.transform.position, siloPos2) <= range;
+                bool inRange = Vector3.Distance(scarecrow.transform.position, thisSiloPos) <= range;
                 string crop = CropRegistry.FindByPiecePrefabName(scarecrow.GetCropPrefabName())?.SeedDisplayName ?? "no crop";
                 Rows.Add(new Row
                 {
-                    Label = "Scarecrow " + SiloLinks.Where(siloPos2, scarecrow.transform.position) + "  ·  " + crop + (linked ? "  ·  <color=#8fe08f>linked</color>" : (!inRange ? "  ·  beyond its " + range.ToString("0") + "m range" : "")),
+                    Label = "Scarecrow " + SiloLinks.Where(thisSiloPos, scarecrow.transform.position) + "  ·  " + crop + (linked ? "  ·  <color=#8fe08f>linked</color>" : (!inRange ? "  ·  beyond its " + range.ToString("0") + "m range" : "")),
                     Tooltip = linked
                         ? "This Scarecrow is linked to this Silo. Unlink to free the Silo from it (if it was that Scarecrow's last link, it goes back to using every unreserved Silo in range)."
                         : (inRange
@@ -328,7 +328,7 @@ namespace LetItGrow.UI
                     CanLink = inRange,
                     Scarecrow = scarecrow,
                     Silo = _silo,
-                    SiloPos = siloPos2
+                    SiloPos = thisSiloPos
                 });
             }
         }
@@ -364,7 +364,7 @@ namespace LetItGrow.UI
             {
                 if (row.Linked && row.Scarecrow != null)
                 {
-                    LinkBeams.Pulse(row.Scarecrow, _silo, 0.3f);
+                    LinkBeams.Pulse(row.Scarecrow, _silo);
                 }
             }
         }
