@@ -10,15 +10,15 @@ using UnityEngine;
 
 namespace LetItGrow.Farming
 {
-        // The farming dashboard's data spine.
-        //
-        // Nothing here samples on a schedule: ScarecrowController files a report
-        // whenever it already had one in hand, and this class folds those reports into
-        // one JSON per 60s into a file an operator-side bot watches.
-        //
-        // Writes only on a server - a client's ticks are not authoritative about
-        // multiplayer farms - so in solo play the single machine is both.
-        public static class FarmStatsExport
+    // The farming dashboard's data spine.
+    //
+    // Nothing here samples on a schedule: ScarecrowController files a report
+    // whenever it already had one in hand, and this class folds those reports into
+    // one JSON per 60s into a file an operator-side bot watches.
+    //
+    // Writes only on a server - a client's ticks are not authoritative about
+    // multiplayer farms - so in solo play the single machine is both.
+    public static class FarmStatsExport
     {
         /// <summary>
         /// Written as schema_version so the reader can tell which field set it is parsing.
@@ -340,7 +340,7 @@ namespace LetItGrow.Farming
             sb.Append("  \"schema_version\": ").Append(Num(SchemaVersion)).Append(",\n");
             sb.Append("  \"part\": 1,\n  \"part_of\": 1,\n");
             sb.Append("  \"generated_at\": ").Append(Str(Iso(DateTime.UtcNow))).Append(",\n");
-            sb.Append("  \"source\": ").Append(Str("Let It Grow 0.4.1")).Append(",\n");
+            sb.Append("  \"source\": ").Append(Str("Let It Grow " + Plugin.PluginVersion)).Append(",\n");
             sb.Append("  \"intervals\": { \"write_seconds\": ").Append(Num(WriteSeconds)).Append(" },\n");
             sb.Append("  \"session_started_at\": ").Append(Str(Iso(_sessionStartedUtc))).Append(",\n");
             sb.Append("  \"counter_notes\": ").Append(Str("All *_since_session counters reset when the server restarts. A farm row exists once its Scarecrow has ticked this session OR once the away-tending keeper has evaluated the site (reported_at is null in the second case until a tick fills the row in); an empty farms map means nothing has run yet, never that no farms exist. crops_harvested counts picked plants, not items - one harvest can yield several items, which items_swept_to_silo counts.")).Append(",\n");

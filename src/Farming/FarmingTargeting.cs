@@ -17,8 +17,7 @@ namespace LetItGrow.Farming
                 // and is rebuilt on every access.
                 if (_targetingMask == 0)
                 {
-                    int mask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "piece_nonsolid", "item", "terrain");
-                    _targetingMask = mask;
+                    _targetingMask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "piece_nonsolid", "item", "terrain");
                 }
                 return _targetingMask;
             }
@@ -58,7 +57,7 @@ namespace LetItGrow.Farming
             Piece bestPiece = null;
             float bestScore = float.MaxValue;
 
-            void ConsiderCandidate(GameObject go, Pickable s, Piece pc, Vector3 targetPos)
+            void ConsiderCandidate(GameObject go, Pickable pickable, Piece piece, Vector3 targetPos)
             {
                 if (go == null) return;
                 float distToEye = Vector3.Distance(targetPos, eyePos);
@@ -75,15 +74,15 @@ namespace LetItGrow.Farming
                 if (offLine > 0.85f) return;
 
                 // Distance from the view line dominates and eye distance only breaks near-ties.
-                // Example: offLine 0.2 at 3 m scores 0.2 + 0.15 = 0.35, which beats offLine 0.3 at
-                // 1 m (0.35 vs 0.3 + 0.05... 0.35), so the two tie.
+                // Example: offLine 0.2 at 3 m scores 0.2 + 0.15 = 0.35, the same as offLine 0.3 at
+                // 1 m (0.3 + 0.05), so the two tie and the first one considered is kept.
                 float score = offLine + distToEye * 0.05f;
                 if (score < bestScore)
                 {
                     bestScore = score;
                     bestGo = go;
-                    bestPickable = s;
-                    bestPiece = pc;
+                    bestPickable = pickable;
+                    bestPiece = piece;
                 }
             }
 
@@ -108,19 +107,19 @@ namespace LetItGrow.Farming
                 // Planted crop pieces are eligible only in cultivator mode.
                 if (!cultivatorMode) continue;
 
-                var pc = col.GetComponentInParent<Piece>();
-                if (pc != null && IsRemovableCrop(pc))
+                var piece = col.GetComponentInParent<Piece>();
+                if (piece != null && IsRemovableCrop(piece))
                 {
-                    ConsiderCandidate(pc.gameObject, null, pc, pc.transform.position);
+                    ConsiderCandidate(piece.gameObject, null, piece, piece.transform.position);
                 }
             }
 
-            bool gotHit = Physics.Raycast(camPos, camDir, out var hit2, 50f, TargetingMask);
+            bool gotHit = Physics.Raycast(camPos, camDir, out var rayHit, 50f, TargetingMask);
             // The second search runs only when the view ray lands on terrain within reach. It
             // gathers small objects near that ground point that the sphere cast may pass over.
-            if (gotHit && hit2.collider != null && hit2.collider.GetComponentInParent<Heightmap>() != null && Vector3.Distance(hit2.point, eyePos) <= maxPlaceDist + 0.6f)
+            if (gotHit && rayHit.collider != null && rayHit.collider.GetComponentInParent<Heightmap>() != null && Vector3.Distance(rayHit.point, eyePos) <= maxPlaceDist + 0.6f)
             {
-                var hits = Physics.OverlapSphere(hit2.point, 0.75f, TargetingMask);
+                var hits = Physics.OverlapSphere(rayHit.point, 0.75f, TargetingMask);
                 foreach (var col in hits)
                 {
                     if (col == null) continue;
@@ -136,10 +135,10 @@ namespace LetItGrow.Farming
 
                     if (!cultivatorMode) continue;
 
-                    var pc = col.GetComponentInParent<Piece>();
-                    if (pc != null && IsRemovableCrop(pc))
+                    var piece = col.GetComponentInParent<Piece>();
+                    if (piece != null && IsRemovableCrop(piece))
                     {
-                        ConsiderCandidate(pc.gameObject, null, pc, pc.transform.position);
+                        ConsiderCandidate(piece.gameObject, null, piece, piece.transform.position);
                     }
                 }
             }

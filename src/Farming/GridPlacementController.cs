@@ -277,7 +277,7 @@ namespace LetItGrow.Farming
         {
             List<(string, object)> options = new List<(string, object)>
             {
-                ("Player Inventory", (object)null)
+                ("Player Inventory", null)
             };
             // This checks all layers. A chest with several colliders is listed once, thanks to the
             // seen set.
@@ -293,8 +293,8 @@ namespace LetItGrow.Farming
                 float distance = Vector3.Distance(player.transform.position, container.transform.position);
                 options.Add((String.Format("{0} ({1:0.0}m)", container.m_name, distance), container));
             }
-            Rect located = new Rect(Screen.width / 2.0f, Screen.height / 2.0f, 1f, 1f);
-            InventoryPickerGUI.Open("Seed source", options, located, delegate (object picked)
+            Rect anchor = new Rect(Screen.width / 2.0f, Screen.height / 2.0f, 1f, 1f);
+            InventoryPickerGUI.Open("Seed source", options, anchor, delegate (object picked)
             {
                 SeedSourceContainer = picked as Container;
                 Message(SeedSourceContainer == null ? "Seed source: player inventory" : "Seed source: " + SeedSourceContainer.m_name);
@@ -430,10 +430,10 @@ namespace LetItGrow.Farming
             int count = Physics.OverlapSphereNonAlloc(pos, overlapRadius, SpaceHits, SpaceMask);
             for (int i = 0; i < count; i++)
             {
-                Plant plant2 = SpaceHits[i].GetComponent<Plant>();
+                Plant hitPlant = SpaceHits[i].GetComponent<Plant>();
                 // Any non-plant collider blocks, and so does a Healthy plant. A plant in any other
                 // status does not block.
-                if (plant2 == null || plant2.GetStatus() == Plant.Status.Healthy)
+                if (hitPlant == null || hitPlant.GetStatus() == Plant.Status.Healthy)
                 {
                     return false;
                 }

@@ -150,10 +150,10 @@ namespace LetItGrow.Farming
         {
             int lapsToSkip = ConfigManager.AwayTendingIdleSkipLaps.Value;
             int skipping = 0;
-            // A visit counts as idle only when EndVisit returns true and sowAdvanced is positive
-            // and equal to sowAttempts; setting 0 skip laps disables skipping.
-            if (ScarecrowController.EndVisit(site.Id, out int sowAdvanced, out int sowAttempts,
-                    out string outcome) && sowAdvanced > 0 && sowAttempts == sowAdvanced
+            // A visit counts as idle only when EndVisit returns true and ticks is positive
+            // and equal to stuckTicks; setting 0 skip laps disables skipping.
+            if (ScarecrowController.EndVisit(site.Id, out int ticks, out int stuckTicks,
+                    out string outcome) && ticks > 0 && stuckTicks == ticks
                 && lapsToSkip > 0)
             {
                 IdleSkipLaps[site.Id] = lapsToSkip;

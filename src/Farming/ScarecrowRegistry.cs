@@ -322,7 +322,7 @@ namespace LetItGrow.Farming
                 if (SiloLinks.IndexOf(current, siloPos, siloCreator) >= 0)
                 { Reply(sender, true, "Already linked."); return; }
                 if (current.Count >= 16)
-                { Reply(sender, false, $"A Scarecrow can link at most {16} Silos."); return; }
+                { Reply(sender, false, "A Scarecrow can link at most 16 Silos."); return; }
                 // Drops any entry at the same position, e.g. one saved under another creator, so
                 // each position holds one link.
                 current.RemoveAll(l => SiloLinks.Matches(l.Pos, siloPos));
@@ -351,9 +351,9 @@ namespace LetItGrow.Farming
             scarecrow.Set("lig_silos", SiloLinks.Format(current));
             return true;
         }
-        private static bool IsSenderTheCreator(long sender, ZDO scarecrow)
+        private static bool IsSenderTheCreator(long sender, ZDO zdo)
         {
-            long creator = scarecrow.GetLong(ZDOVars.s_creator, 0L);
+            long creator = zdo.GetLong(ZDOVars.s_creator, 0L);
             if (creator == 0L) return false;
             // The host's own requests compare against its local player; remote senders compare
             // against the player id on their character's ZDO.

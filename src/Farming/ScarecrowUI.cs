@@ -29,7 +29,7 @@ namespace LetItGrow.Farming
         /// The height given here is overwritten by FitToScreen before the first draw. The width of
         /// 440 stays fixed.
         /// </summary>
-        private static Rect _windowRect = new Rect(20f, 20f, 440f, 720f);
+        private static Rect _windowRect = new Rect(20f, 20f, 440f, DesignHeight);
 
         private static Vector2 _bodyScroll;
         private static GUIStyle _tooltipStyle;
@@ -271,11 +271,11 @@ namespace LetItGrow.Farming
             DrawAreaControls();
 
             // Planting: how many seeds a plant spends, and how many the Silos keep held back.
-            DrawStepper($"Seeds/Plant", _target.GetSeedsPerPlant(), 1f, 20f, 1f,
+            DrawStepper("Seeds/Plant", _target.GetSeedsPerPlant(), 1f, 20f, 1f,
                 "How many seeds to take from the Silos per plant. Leave at 1 unless you want planting to " +
                 "cost extra.",
                 v => Send(seedsPerPlant: (int)v));
-            DrawStepper($"Min Reserve", _target.GetMinReserve(), 0f, 200f, 1f,
+            DrawStepper("Min Reserve", _target.GetMinReserve(), 0f, 200f, 1f,
                 "Seeds the Scarecrow will never spend, so a stock you're saving isn't planted away. " +
                 "0 means it may use everything.",
                 v => Send(minReserve: (int)v));
@@ -290,7 +290,7 @@ namespace LetItGrow.Farming
                       $"Some of the harvest can be replanted to grow new seeds, closing the loop. " +
                       $"At a ratio of {breakEven} or less the farm fully sustains itself.");
                 // A ratio of 0 turns the seed loop off, and the label says so.
-                DrawStepper($"Seed Ratio" + (ratio == 0 ? " (off)" : ""), ratio, 0f, 20f, 1f,
+                DrawStepper("Seed Ratio" + (ratio == 0 ? " (off)" : ""), ratio, 0f, 20f, 1f,
                     $"Plants 1 seed-making '{partner.SeedDisplayName}' for every N " +
                     $"'{assignedCrop.SeedDisplayName}'. " +
                     $"{breakEven} or less keeps the Silos' seeds from ever running out; 0 disables " +
@@ -417,14 +417,14 @@ namespace LetItGrow.Farming
             {
                 case FarmShape.Circle:
                     // A circle uses HalfX as its radius and ignores HalfZ.
-                    DrawStepper($"Radius", area.HalfX, 1f, cap, 1f,
+                    DrawStepper("Radius", area.HalfX, 1f, cap, 1f,
                         "How far out from the Scarecrow to harvest and replant, in meters. Only cultivated ground inside this circle is used.",
                         v => Send(halfX: v));
                     break;
                 case FarmShape.Square:
                     // The side is twice HalfX, capped so the corner stays within the cap. Example:
                     // cap 32 gives 32/1.414*2 = 45.25, floored to 45. Only halfX is sent.
-                    DrawStepper($"Side", area.HalfX * 2f, 1f,
+                    DrawStepper("Side", area.HalfX * 2f, 1f,
                         Top(cap / Mathf.Sqrt(2f) * 2f, area.HalfX * 2f), 1f,
                         "Width of the square field in meters, centred on the Scarecrow. Only cultivated ground inside the square is used.",
                         v => Send(halfX: v / 2f));
@@ -432,11 +432,11 @@ namespace LetItGrow.Farming
                 default: // Rectangle: width and length, capped together by the corner radius.
                     // The width's top depends on the current length, and the length's top on the
                     // current width, so each limits the other.
-                    DrawStepper($"Width", area.HalfX * 2f, 1f,
+                    DrawStepper("Width", area.HalfX * 2f, 1f,
                         Top(FarmArea.MaxHalfFor(area.HalfZ, cap) * 2f, area.HalfX * 2f), 1f,
                         "Width of the field in meters, side to side, centred on the Scarecrow. Width and length share one cap: the farther corner may be at most the server's Max Scan Radius from the Scarecrow.",
                         v => Send(halfX: v / 2f));
-                    DrawStepper($"Length", area.HalfZ * 2f, 1f,
+                    DrawStepper("Length", area.HalfZ * 2f, 1f,
                         Top(FarmArea.MaxHalfFor(area.HalfX, cap) * 2f, area.HalfZ * 2f), 1f,
                         "Length of the field in meters, front to back, centred on the Scarecrow. Width and length share one cap: the farther corner may be at most the server's Max Scan Radius from the Scarecrow.",
                         v => Send(halfZ: v / 2f));
@@ -450,7 +450,7 @@ namespace LetItGrow.Farming
                 float period = area.Shape == FarmShape.Square ? 90f : 180f;
                 // The square wraps at 90° and the rectangle at 180°, the angles after which each
                 // shape looks the same again.
-                DrawWrappingStepper($"Rotation", area.Yaw, RotationStep, period,
+                DrawWrappingStepper("Rotation", area.Yaw, RotationStep, period,
                     "Turns the field around the Scarecrow, in 5 degree steps, so it can line up with " +
                     "your fences. The planting rows turn with it.",
                     v => Send(yaw: v));
